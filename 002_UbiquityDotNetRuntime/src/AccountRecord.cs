@@ -1,0 +1,17 @@
+[Marker]
+internal struct AccountRecord {
+    [FieldOrder(0)]
+    public byte[] Blob;
+    [FieldOrder(1)]
+    public DateSpan Kind;
+    [FieldOrder(2)]
+    public string Title;
+    [FieldOrder(3)]
+    public string Address;
+    [FieldOrder(4)]
+    public string Token;
+    [FieldOrder(5)]
+    public bool IsEnabled;
+    [FieldOrder(6)]
+    public string Note;
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+[Marker]
+internal struct ChunkEnvelope {
+    [FieldOrder(0)]
+    public ContainerHeader Header;
+    [FieldOrder(1)]
+    public List<ChunkItem> Items;
+}

@@ -1,0 +1,5 @@
+[Marker]
+internal struct DataHolder {
+    [FieldOrder(0)]
+    public byte[] Data;
+}

@@ -1,0 +1,1 @@
+internal delegate void DataReceivedHandler(object sender, ClientAcceptedEventArgs e);

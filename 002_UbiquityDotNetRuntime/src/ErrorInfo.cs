@@ -1,0 +1,7 @@
+[Marker]
+internal struct ErrorInfo {
+    [FieldOrder(0)]
+    public int Code;
+    [FieldOrder(1)]
+    public string Text;
+}

@@ -1,0 +1,7 @@
+[Marker]
+internal struct GridSize {
+    [FieldOrder(0)]
+    public int Columns;
+    [FieldOrder(1)]
+    public int Rows;
+}

@@ -1,0 +1,3 @@
+public interface IFlagChecker {
+    bool IsPrivateAddress(uint address);
+}

@@ -1,0 +1,5 @@
+using System.Net;
+
+public interface IRouteChecker {
+    bool ValidateRoute(IPAddress address, string host, IPAddress gateway);
+}

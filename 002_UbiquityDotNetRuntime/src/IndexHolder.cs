@@ -1,0 +1,5 @@
+[Marker]
+internal struct IndexHolder {
+    [FieldOrder(0)]
+    public int Index;
+}

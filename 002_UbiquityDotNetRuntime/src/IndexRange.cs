@@ -1,0 +1,7 @@
+[Marker]
+internal struct IndexRange {
+    [FieldOrder(0)]
+    public int Start;
+    [FieldOrder(1)]
+    public int End;
+}

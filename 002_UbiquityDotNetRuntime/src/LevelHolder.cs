@@ -1,0 +1,5 @@
+[Marker]
+internal struct LevelHolder {
+    [FieldOrder(0)]
+    public int Level;
+}

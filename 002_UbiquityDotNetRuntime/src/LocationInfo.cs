@@ -1,0 +1,5 @@
+[Marker]
+internal struct LocationInfo {
+    [FieldOrder(0)]
+    public string Location;
+}

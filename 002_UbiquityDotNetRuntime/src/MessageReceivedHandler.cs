@@ -1,0 +1,1 @@
+internal delegate void MessageReceivedHandler(object sender, MessageReceivedArgs e);

@@ -1,0 +1,7 @@
+[Marker]
+internal struct OwnedCount {
+    [FieldOrder(0)]
+    public OwnerInfo Owner;
+    [FieldOrder(1)]
+    public int Count;
+}

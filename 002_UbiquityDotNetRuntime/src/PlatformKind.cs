@@ -1,0 +1,18 @@
+public enum PlatformKind : int {
+    GenericPlatform = 0,
+    HMI25 = 1,
+    HMI30 = 2,
+    UbiquityRouter = 3,
+    R271iMX6 = 4,
+    HMI40 = 5,
+    LBM40 = 6,
+    HMI50 = 7,
+    RT50_WebPanel = 8,
+    HMI55 = 9,
+    WP55 = 10,
+    HMI100 = 11,
+    WP100 = 12,
+    HMI80 = 13,
+    CMEE_1756 = 14,
+    HMI60 = 15,
+}

@@ -1,0 +1,5 @@
+[Marker]
+internal struct RecordHolder {
+    [FieldOrder(0)]
+    public StoredRecord Record;
+}

@@ -1,0 +1,5 @@
+[Marker]
+internal struct RetryPolicy {
+    [FieldOrder(0)]
+    public int Retries;
+}

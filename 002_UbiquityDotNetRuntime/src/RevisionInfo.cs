@@ -1,0 +1,5 @@
+[Marker]
+internal struct RevisionInfo {
+    [FieldOrder(0)]
+    public int Revision;
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+[Marker]
+internal struct RouteDescriptor {
+    [FieldOrder(0)]
+    public RemoteCommandKind Source;
+    [FieldOrder(1)]
+    public DateSpan Target;
+    [FieldOrder(2)]
+    public int Flags;
+    [FieldOrder(3)]
+    public List<string> Tags;
+}

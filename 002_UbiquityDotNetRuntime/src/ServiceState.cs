@@ -1,0 +1,5 @@
+public enum ServiceState : int {
+    Stopped = 1,
+    StartPending = 2,
+    Running = 3,
+}

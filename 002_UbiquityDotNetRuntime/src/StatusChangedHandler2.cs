@@ -1,0 +1,1 @@
+internal delegate void StatusChangedHandler2(object sender, StatusChangedArgs e);

@@ -1,0 +1,108 @@
+using System;
+using System.Net;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using System.Text;
+
+internal sealed class DnsResolver2
+{
+    #region Private Vars
+    #endregion
+    #region Public Methods
+
+    public IPHostEntry ResolveHost(string hostName)
+    {
+        List<string> servers = GetDnsServerAddresses();
+
+        if (servers.Count == 0)
+        {
+            Logger.Error("DNS Not Available Using Default");
+            throw new Exception("DNS Not Defined");
+        }
+        if (AddressFilter.Instance().IsUbiquityRouter())
+        {
+            AddressFilter.Instance().ReapplyRoutes();
+        }
+        string query = "DNS Query:" + hostName + " Servers:";
+        foreach (string ip in servers)
+            query += ((servers[0] == ip) ? string.Empty : ",") + ip;
+        Logger.Debug(query);
+        HostResolver resolver = new HostResolver(servers);
+        IPHostEntry entry = resolver.ResolveHost(hostName);
+        Logger.Debug("DNS Result:" + entry.AddressList[0].ToString());
+        return entry;
+    }
+
+    /// <summary>
+    /// work around code for querying dns from the wince registry
+    /// </summary>
+    public static List<string> GetDnsServerAddresses()
+    {
+        List<string> servers = new List<string>();
+        IntPtr buffer = IntPtr.Zero;
+        try
+        {
+            int bufferSize = 0; int status;
+            status = NativeMethods3.GetAdaptersInfo(IntPtr.Zero, ref bufferSize);
+            if (status != 111 && status != 0)
+                throw new SystemException();
+            buffer = NativeMethods3.LocalAlloc(64, bufferSize);
+            status = NativeMethods3.GetAdaptersInfo(buffer, ref bufferSize);
+            if (status == 0)
+            {
+                for (AdapterEnumerator adapter = new AdapterEnumerator(buffer, 0); adapter != null; adapter = adapter.GetNext())
+                {
+                    bool active = (adapter.GetIpAddressList().GetIpAddress().GetString() != "0.0.0.0" && adapter.GetIpAddressList().GetIpMask().GetString() != "0.0.0.0" && adapter.GetIpAddressList().GetIpAddress().GetString().IndexOf(".") == -1);
+                    if (active)
+                    {
+                        List<string> interfaceServers = GetInterfaceNameServers(adapter.GetAdapterName());
+                        foreach (string server in interfaceServers)
+                        {
+                            bool valid = !string.IsNullOrEmpty(server) && NetUtil.IsIPAddress(server);
+                            if (valid)
+                                servers.Add(server);
+                        }
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("DNS Registry Parse Failed:" + ex.Message);
+        }
+        finally
+        {
+            if (buffer != IntPtr.Zero)
+                NativeMethods3.LocalFree(buffer);
+        }
+        return servers;
+    }
+    public static List<string> GetInterfaceNameServers(string interfaceName)
+    {
+        List<string> servers = new List<string>();
+        if (!string.IsNullOrEmpty(interfaceName))
+        {
+            object dhcpFlag = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "DhcpServer", null);//Int32
+            if (dhcpFlag == null || (int)dhcpFlag == 1)
+            {
+                string[] staticAddresses = (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "IpAddress", null);
+                if (staticAddresses != null)
+                {
+                    foreach (string address in staticAddresses)
+                        servers.Add(address);
+                }
+            }
+            if (dhcpFlag == null || (int)dhcpFlag == 0)
+            {
+                string[] dhcpAddresses = (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "DhcpIPAddress", null);
+                if (dhcpAddresses != null)
+                {
+                    foreach (string address in dhcpAddresses)
+                        servers.Add(address);
+                }
+            }
+        }
+        return servers;
+    }
+    #endregion
+}

@@ -1,0 +1,5 @@
+[Marker]
+internal struct TitleHolder {
+    [FieldOrder(0)]
+    public string Title;
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+[Marker]
+internal struct Bundle
+	{
+	[FieldOrder(0)]
+	public om Context;
+	[FieldOrder(1)]
+	public List<MetaRecord> Records;
+	[FieldOrder(2)]
+	public List<TimedMessage> Entries;
+	}

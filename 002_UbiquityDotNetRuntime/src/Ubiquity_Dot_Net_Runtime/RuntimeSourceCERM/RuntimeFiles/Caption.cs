@@ -1,0 +1,6 @@
+[Marker]
+internal struct Caption
+    {
+    [FieldOrder(0)]
+    public string Text;
+    }

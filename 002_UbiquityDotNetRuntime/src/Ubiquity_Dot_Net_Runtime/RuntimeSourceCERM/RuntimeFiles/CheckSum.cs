@@ -1,0 +1,6 @@
+[Marker]
+internal struct CheckSum
+	{
+	[FieldOrder(0)]
+	public int Value;
+	}

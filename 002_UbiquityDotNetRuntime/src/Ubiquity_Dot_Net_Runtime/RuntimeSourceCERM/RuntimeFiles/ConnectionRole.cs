@@ -1,0 +1,5 @@
+internal enum ConnectionRole
+    {
+    Server,
+    Client,
+    }

@@ -1,0 +1,6 @@
+[Marker]
+internal struct ContextHolder
+	{
+	[FieldOrder(0)]
+	public me Context;
+	}

@@ -1,0 +1,6 @@
+internal enum DataMode
+    {
+    DataOnly,
+    DataPortConfigCtrlSignals,
+    DataPortConfig,
+    }

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Enabled
+	{
+	[FieldOrder(0)]
+	public bool Value;
+	}

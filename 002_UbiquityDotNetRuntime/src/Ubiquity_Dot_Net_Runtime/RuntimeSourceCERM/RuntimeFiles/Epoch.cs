@@ -1,0 +1,6 @@
+[Marker]
+internal struct Epoch
+	{
+	[FieldOrder(0)]
+	public int Value;
+	}

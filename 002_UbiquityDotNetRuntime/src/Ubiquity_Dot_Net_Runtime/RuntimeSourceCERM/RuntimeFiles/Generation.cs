@@ -1,0 +1,6 @@
+[Marker]
+internal struct Generation
+	{
+	[FieldOrder(0)]
+	public int Value;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Handle
+	{
+	[FieldOrder(0)]
+	public int Value;
+	}

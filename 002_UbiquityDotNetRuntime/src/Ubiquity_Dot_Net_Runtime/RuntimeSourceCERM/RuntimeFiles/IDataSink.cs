@@ -1,0 +1,13 @@
+using System.Runtime.CompilerServices;
+using System;
+
+internal interface IDataSink : IDisposable
+	{
+	void Write(byte[] data);
+	void WriteAll(byte[] data);
+	void WriteSegment(byte[] dataToCopy, int firstIdx, int length);
+	[MethodImpl(MethodImplOptions.Synchronized)]
+	void AddDataReceived(EventHandler<DataEventArgs> newHandler);
+	[MethodImpl(MethodImplOptions.Synchronized)]
+	void RemoveDataReceived(EventHandler<DataEventArgs> delHandler);
+	}

@@ -1,0 +1,6 @@
+using System.Drawing;
+internal interface IHitTester
+	{
+	bool HitTest(ref Point coordinates);
+	int GetIndex();
+	}

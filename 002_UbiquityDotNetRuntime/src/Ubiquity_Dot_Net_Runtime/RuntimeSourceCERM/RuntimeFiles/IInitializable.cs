@@ -1,0 +1,1 @@
+internal interface IInitializable { void Initialize(); }

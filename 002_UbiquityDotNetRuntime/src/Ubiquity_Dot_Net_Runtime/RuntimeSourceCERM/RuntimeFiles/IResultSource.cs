@@ -1,0 +1,4 @@
+internal interface IResultSource<T> : IChannelProvider
+	{
+	IValueSource<T> GetResults();
+	}

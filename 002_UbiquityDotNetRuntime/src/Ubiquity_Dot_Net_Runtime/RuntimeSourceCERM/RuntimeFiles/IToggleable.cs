@@ -1,0 +1,5 @@
+internal interface IToggleable
+	{
+	bool IsActive();
+	void SetActive(bool setting);
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Identifier
+    {
+    [FieldOrder(0)]
+    public int Value;
+    }

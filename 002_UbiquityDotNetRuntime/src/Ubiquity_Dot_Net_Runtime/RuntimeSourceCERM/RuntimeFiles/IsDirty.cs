@@ -1,0 +1,6 @@
+[Marker]
+internal struct IsDirty
+	{
+	[FieldOrder(0)]
+	public bool Value;
+	}

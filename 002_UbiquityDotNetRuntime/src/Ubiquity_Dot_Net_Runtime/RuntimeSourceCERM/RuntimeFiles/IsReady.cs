@@ -1,0 +1,6 @@
+[Marker]
+internal struct IsReady
+	{
+	[FieldOrder(0)]
+	public bool Value;
+	}

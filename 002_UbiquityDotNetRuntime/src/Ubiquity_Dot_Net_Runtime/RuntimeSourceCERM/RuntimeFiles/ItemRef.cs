@@ -1,0 +1,6 @@
+[Marker]
+internal struct ItemRef
+	{
+	[FieldOrder(0)]
+	public CloseAssistanceResult Item;
+	}

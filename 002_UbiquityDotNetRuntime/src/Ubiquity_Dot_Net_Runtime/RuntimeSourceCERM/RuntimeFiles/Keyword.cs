@@ -1,0 +1,6 @@
+[Marker]
+internal struct Keyword
+    {
+    [FieldOrder(0)]
+    public string Text;
+    }

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Message2
+    {
+    [FieldOrder(0)]
+    public string Text;
+    }

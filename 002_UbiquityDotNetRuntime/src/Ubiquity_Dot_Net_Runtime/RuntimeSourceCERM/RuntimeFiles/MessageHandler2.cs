@@ -1,0 +1,1 @@
+internal delegate void MessageHandler2(string message);

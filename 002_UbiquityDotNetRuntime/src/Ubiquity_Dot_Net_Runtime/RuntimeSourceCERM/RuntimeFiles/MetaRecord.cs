@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+[Marker]
+internal struct MetaRecord 
+	{
+	[FieldOrder(0)]
+	public string Title;
+	[FieldOrder(1)]
+	public string Author;
+	[FieldOrder(2)]
+	public string Summary;
+	[FieldOrder(3)]
+	public string Url;
+	[FieldOrder(4)]
+	public DateSpan Start;
+	[FieldOrder(5)]
+	public DateSpan End;
+	[FieldOrder(6)]
+	public List<RouteDescriptor> Tags;
+	}

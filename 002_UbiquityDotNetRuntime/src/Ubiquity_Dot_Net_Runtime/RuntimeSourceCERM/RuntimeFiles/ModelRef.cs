@@ -1,0 +1,6 @@
+[Marker]
+internal struct ModelRef
+	{
+	[FieldOrder(0)]
+	public vl Model;
+	}

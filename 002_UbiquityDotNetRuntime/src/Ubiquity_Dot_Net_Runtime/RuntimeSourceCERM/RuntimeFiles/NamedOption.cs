@@ -1,0 +1,8 @@
+[Marker]
+internal struct NamedOption
+	{
+	[FieldOrder(0)]
+	public int Id;
+	[FieldOrder(1)]
+	public string Value;
+	}

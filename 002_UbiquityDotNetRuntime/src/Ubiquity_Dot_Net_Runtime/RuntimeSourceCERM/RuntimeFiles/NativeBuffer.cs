@@ -1,0 +1,29 @@
+using System.Runtime.InteropServices;
+
+[Marker]
+internal struct NativeBuffer
+	{
+	[FieldOrder(0)]
+	public int Size;
+
+	[MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+	[FieldOrder(1)]
+	public byte[] Header;
+
+	[MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+	[FieldOrder(2)]
+	public byte[] Footer;
+
+	[FieldOrder(3)]
+	public int Offset;
+
+	[FieldOrder(4)]
+	public int Length;
+
+	[FieldOrder(5)]
+	public MessageKind Info;
+
+	[FieldOrder(6)]
+	public int Flags;
+
+	}

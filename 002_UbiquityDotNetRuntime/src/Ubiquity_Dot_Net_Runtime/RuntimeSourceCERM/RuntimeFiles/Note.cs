@@ -1,0 +1,6 @@
+[Marker]
+internal struct Note
+	{
+	[FieldOrder(0)]
+	public string Text;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Position
+	{
+	[FieldOrder(0)]
+	public int Index;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Prefix
+    {
+    [FieldOrder(0)]
+    public string Text;
+    }

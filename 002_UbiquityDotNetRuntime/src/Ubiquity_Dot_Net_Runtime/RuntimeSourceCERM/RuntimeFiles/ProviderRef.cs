@@ -1,0 +1,6 @@
+[Marker]
+internal struct ProviderRef
+	{
+	[FieldOrder(0)]
+	public rh Provider;
+	}

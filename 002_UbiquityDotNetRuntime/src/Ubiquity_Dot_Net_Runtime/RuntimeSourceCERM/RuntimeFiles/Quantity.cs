@@ -1,0 +1,6 @@
+[Marker]
+internal struct Quantity
+	{
+	[FieldOrder(0)]
+	public int Amount;
+	}

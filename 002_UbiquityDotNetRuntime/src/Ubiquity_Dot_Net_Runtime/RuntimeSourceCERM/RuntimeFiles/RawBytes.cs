@@ -1,0 +1,6 @@
+[Marker]
+internal struct RawBytes
+	{
+	[FieldOrder(0)]
+	public byte[] Data;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct RawPayload
+	{
+	[FieldOrder(0)]
+	public byte[] Data;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct RequestRef
+	{
+	[FieldOrder(0)]
+	public rk Request;
+	}

@@ -1,0 +1,12 @@
+[Marker]
+internal struct ServerInfo2
+    {
+    [FieldOrder(0)]
+    public string Name;
+    [FieldOrder(1)]
+    public string Version;
+    [FieldOrder(2)]
+    public string Host;
+    [FieldOrder(3)]
+    public int Port;
+    }

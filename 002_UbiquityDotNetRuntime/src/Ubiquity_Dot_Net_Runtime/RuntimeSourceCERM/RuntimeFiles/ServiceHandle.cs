@@ -1,0 +1,6 @@
+[Marker]
+internal struct ServiceHandle
+    {
+    [FieldOrder(0)]
+    public ns Service;
+    }

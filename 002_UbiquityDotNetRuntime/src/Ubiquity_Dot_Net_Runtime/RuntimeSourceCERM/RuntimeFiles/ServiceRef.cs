@@ -1,0 +1,6 @@
+[Marker]
+internal struct ServiceRef
+	{
+	[FieldOrder(0)]
+	public au Service;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct Thumbnail
+	{
+	[FieldOrder(0)]
+	public byte[] ImageBytes;
+	}

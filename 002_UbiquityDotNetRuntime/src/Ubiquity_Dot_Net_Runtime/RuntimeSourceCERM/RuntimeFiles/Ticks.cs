@@ -1,0 +1,6 @@
+[Marker]
+internal struct Ticks
+	{
+	[FieldOrder(0)]
+	public int Value;
+	}

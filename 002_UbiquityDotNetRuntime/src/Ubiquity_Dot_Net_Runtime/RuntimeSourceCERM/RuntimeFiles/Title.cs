@@ -1,0 +1,6 @@
+[Marker]
+internal struct Title
+	{
+	[FieldOrder(0)]
+	public string Text;
+	}

@@ -1,0 +1,6 @@
+[Marker]
+internal struct TokenRef
+    {
+    [FieldOrder(0)]
+    public pt Provider;
+    }

@@ -1,0 +1,6 @@
+[Marker]
+internal struct ViewRef
+	{
+	[FieldOrder(0)]
+	public cq View;
+	}

@@ -1,0 +1,5 @@
+[Marker]
+internal struct VersionInfo {
+    [FieldOrder(0)]
+    public int Version;
+}

@@ -1,0 +1,7 @@
+[Marker]
+internal struct VisibilityFlags {
+    [FieldOrder(0)]
+    public bool IsVisible;
+    [FieldOrder(1)]
+    public bool IsEnabled;
+}
