@@ -44,7 +44,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     private byte[] receiveBuffer;
     public bool IsEncrypted = false;
     protected StreamCipher Cipher = null;
-    private EqValue stream = null;
+    private TlsSocketStream stream = null;
     private bool active = false;
     private string name;
     private object tag = null;
@@ -158,11 +158,11 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         this.options = options;
     }
 
-    public EqValue GetStream() {
+    public TlsSocketStream GetStream() {
         return this.stream;
     }
 
-    public void SetStream(EqValue stream) {
+    public void SetStream(TlsSocketStream stream) {
         this.stream = stream;
     }
 
@@ -483,9 +483,9 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
 
     private void HandshakeCallback(IAsyncResult result) {
         try {
-            this.GetStream().bln(result);
+            this.GetStream().EndRequest(result);
             if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                Logger.bqo(StringResources.GetResourceString(-1190933165) + this.GetStream().blj().ToString() + StringResources.GetResourceString(-1190930903) + this.GetStream().bli());
+                Logger.bqo(StringResources.GetResourceString(-1190933165) + this.GetStream().GetSessionInfo().ToString() + StringResources.GetResourceString(-1190930903) + this.GetStream().IsSendFinished());
             }
             if ((this.options & ConnectionOptions2.SSLSessionCaching) > ConnectionOptions2.None) {
                 this.GetStream().Dispose();
@@ -522,11 +522,11 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                         if (this.GetSocket() == null) {
                             return;
                         }
-                        this.SetStream(new EqValue(this.GetSocket(), this.transportKind));
+                        this.SetStream(new TlsSocketStream(this.GetSocket(), false));
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
                             Logger.bqo(StringResources.GetResourceString(-1190933221));
                         }
-                        this.GetStream().blk(this.host, new AsyncCallback(this.HandshakeCallback), null);
+                        this.GetStream().BeginRequest(this.host, new AsyncCallback(this.HandshakeCallback), null);
                     }
                     else {
                         this.OnConnected();
@@ -588,7 +588,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         try {
             if (this.GetStream() != null) {
                 this.pendingStreamWrite = this.sendLength - this.sendOffset;
-                this.sendResult = this.GetStream().bll(this.sendBuffer, this.sendOffset, this.sendLength - this.sendOffset, new AsyncCallback(this.SendCallback), this.GetStream());
+                this.sendResult = this.GetStream().BeginWriteData(this.sendBuffer, this.sendOffset, this.sendLength - this.sendOffset, new AsyncCallback(this.SendCallback), this.GetStream());
             }
             else {
                 this.sendResult = this.GetSocket().BeginSend(this.sendBuffer, this.sendOffset, this.sendLength - this.sendOffset, SocketFlags.None, new AsyncCallback(this.SendCallback), this.GetSocket());
@@ -639,10 +639,10 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 }
             }
             else {
-                EqValue sendingStream = (EqValue) result.AsyncState;
+                TlsSocketStream sendingStream = (TlsSocketStream) result.AsyncState;
                 if (sendingStream != this.GetStream()) {
                     try {
-                        sendingStream.blo(result);
+                        sendingStream.EndWriteData(result);
                         return;
                     }
                     catch (System.Exception exception) {
@@ -660,7 +660,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             int sent = 0;
             if (this.GetStream() != null) {
                 sent = this.pendingStreamWrite;
-                this.GetStream().blo(result);
+                this.GetStream().EndWriteData(result);
             }
             else {
                 sent = this.GetSocket().EndSend(result);
@@ -673,7 +673,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 if (this.sendOffset < this.sendLength) {
                     if (this.GetStream() != null) {
                         this.pendingStreamWrite = this.sendLength - this.sendOffset;
-                        this.sendResult = this.GetStream().bll(this.sendBuffer, this.sendOffset, this.sendLength - this.sendOffset, new AsyncCallback(this.SendCallback), this.GetStream());
+                        this.sendResult = this.GetStream().BeginWriteData(this.sendBuffer, this.sendOffset, this.sendLength - this.sendOffset, new AsyncCallback(this.SendCallback), this.GetStream());
                     }
                     else {
                         this.sendResult = this.GetSocket().BeginSend(this.sendBuffer, this.sendOffset, this.sendLength - this.sendOffset, SocketFlags.None, new AsyncCallback(this.SendCallback), this.GetSocket());
@@ -776,7 +776,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             this.receiveResult = this.socket.BeginReceiveFrom(this.receiveBuffer, 0, this.receiveBuffer.Length, SocketFlags.None, ref endPoint, new AsyncCallback(this.ReceiveCallback), this.GetSocket());
         }
         else if (this.GetStream() != null) {
-            this.receiveResult = this.GetStream().blm(this.receiveBuffer, 0, this.receiveBuffer.Length, new AsyncCallback(this.ReceiveCallback), this.GetStream());
+            this.receiveResult = this.GetStream().BeginReadData(this.receiveBuffer, 0, this.receiveBuffer.Length, new AsyncCallback(this.ReceiveCallback), this.GetStream());
         }
         else {
             this.receiveResult = this.socket.BeginReceive(this.receiveBuffer, 0, this.receiveBuffer.Length, SocketFlags.None, new AsyncCallback(this.ReceiveCallback), this.GetSocket());
@@ -861,10 +861,10 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 }
             }
             else {
-                EqValue receivingStream = (EqValue) result.AsyncState;
+                TlsSocketStream receivingStream = (TlsSocketStream) result.AsyncState;
                 if (receivingStream != this.GetStream()) {
                     try {
-                        receivingStream.blp(result);
+                        receivingStream.EndReadData(result);
                     }
                     catch (System.Exception exception) {
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
@@ -880,7 +880,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
             int received = 0;
             if (this.GetStream() != null) {
-                received = this.GetStream().blp(result);
+                received = this.GetStream().EndReadData(result);
             }
             else if (this.transportKind == TransportKind.UDP) {
                 received = this.GetSocket().EndReceiveFrom(result, ref endPoint);

@@ -109,7 +109,7 @@ internal sealed class TrustStore
             }
             SetSecurityFileContent(securityFiles.ToString());
             if (!string.IsNullOrEmpty(GetStoreText()))
-                EqValue.SetSecureSettingsResMgr(GetStoreText());
+                TlsSocketStream.SetTargetHost(GetStoreText());
         }
         customRepositoryExists = true;
     }

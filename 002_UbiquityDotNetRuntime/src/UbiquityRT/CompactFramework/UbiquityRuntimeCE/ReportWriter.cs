@@ -45,7 +45,7 @@ internal static class ReportWriter
 				});
 				writer.WriteLine(header);
 				List<TimedMessage> messages = bundle.Entries;
-				foreach (MetaRecord record in bundle.box)
+				foreach (MetaRecord record in bundle.Records)
 				{
 					foreach (RouteDescriptor route in record.Tags)
 					{

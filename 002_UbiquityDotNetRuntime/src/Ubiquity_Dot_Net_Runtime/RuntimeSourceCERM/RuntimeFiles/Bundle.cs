@@ -3,7 +3,7 @@ using System.Collections.Generic;
 internal struct Bundle
 	{
 	[FieldOrder(0)]
-	public om Context;
+	public ExportStatus Context;
 	[FieldOrder(1)]
 	public List<MetaRecord> Records;
 	[FieldOrder(2)]
