@@ -1,3 +1,4 @@
 public interface IFlagChecker {
     bool IsPrivateAddress(uint address);
+    bool IsReserved(uint address);
 }

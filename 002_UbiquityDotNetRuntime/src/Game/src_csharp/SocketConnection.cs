@@ -5,6 +5,10 @@ using System.Net.Sockets;
 internal class SocketConnection : global::System.IDisposable, IRelayClient {
     private static readonly byte[] fakeHandshakeHeader;
     public static readonly int BufferSize;
+    static SocketConnection() {
+        SocketConnection.fakeHandshakeHeader = new byte[] { 0x16, 0x03, 0x01, 0x00, 0x7b };
+        SocketConnection.BufferSize = 65536;
+    }
     private bool disposed = false;
     public object SendLock = new object();
     System.Net.IPEndPoint remoteEndPoint;

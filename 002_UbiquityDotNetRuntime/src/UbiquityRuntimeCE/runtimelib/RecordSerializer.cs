@@ -10,6 +10,18 @@ internal static class RecordSerializer {
     public static readonly int FormatVersion;
     public static readonly System.DateTime EpochStart;
     public static readonly System.DateTime DefaultTimestamp;
+    static RecordSerializer() {
+        PrimaryBuffer = new byte[] { 0x55, 0x42, 0x51, 0x01 };
+        SecondaryBuffer = new byte[] { 0x55, 0x42, 0x51, 0x02 };
+        TertiaryBuffer = new byte[] { 0x55, 0x42, 0x51, 0x50 };
+        QuaternaryBuffer = new byte[] { 0x55, 0x42, 0x51, 0x04 };
+        HeaderSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeBuffer));
+        MinRecordLength = HeaderSize;
+        MaxRecordLength = 16 * 1024 * 1024;
+        FormatVersion = 1;
+        EpochStart = new System.DateTime(1970, 1, 1);
+        DefaultTimestamp = EpochStart;
+    }
     public static string CombinePaths(string first, string second) {
         return System.IO.Path.Combine(first, second);
     }

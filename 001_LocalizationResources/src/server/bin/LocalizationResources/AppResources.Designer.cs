@@ -217,6 +217,24 @@ namespace LocalizationResources {
             }
         }
         
+        public static string NetworkFilterRegKey {
+            get {
+                return ResourceManager.GetString("NetworkFilterRegKey", resourceCulture);
+            }
+        }
+        
+        public static string NotifyPortRegKey {
+            get {
+                return ResourceManager.GetString("NotifyPortRegKey", resourceCulture);
+            }
+        }
+        
+        public static string ProcessingStarting {
+            get {
+                return ResourceManager.GetString("ProcessingStarting", resourceCulture);
+            }
+        }
+        
         public static string TrustStoreRegistryKey {
             get {
                 return ResourceManager.GetString("TrustStoreRegistryKey", resourceCulture);

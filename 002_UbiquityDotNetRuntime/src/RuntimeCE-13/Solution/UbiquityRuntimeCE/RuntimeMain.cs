@@ -1156,7 +1156,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             foreach (PeerSession conn in GetSessions())
             {
-                if (conn.IsDisposed() || !conn.IsStale())
+                if (conn.IsDisposed() || conn.IsStale())
                 {
                     dropped = conn;
                     break;
@@ -1168,7 +1168,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 break;
             }
 
-            if (!dropped.IsDisposed() && !dropped.IsStale())
+            if (!dropped.IsDisposed() && dropped.IsStale())
             {
                 Logger.LogInfo(StringResources.GetResourceString(-1190923798) + BitConverter.ToString(dropped.GetDeviceId()));
             }

@@ -56,7 +56,7 @@ internal struct ConnectionFilter
 		this.SourcePortStart = profile.Width;
 		this.SourcePortEnd = profile.Height;
 		this.SourceAddressBytes = profile.Modulus;
-		this.SourceScope = (PacketParser.AddressScope)profile.Profile;
+		this.SourceScope = (PacketParser.AddressScope)profile.Profile.Role;
 		this.DestinationScope = (PacketParser.IpProtocol)profile.Account;
 		if (profile.Owner == ContactInfo.Allow)
 		{

@@ -11,4 +11,7 @@ internal struct ConnectionStatus
 	public int RetryCount;
 	[FieldOrder(4)]
 	public int Errors;
+
+	// the session's rights (ConnectionFlags) that the status code carries
+	public uint Flags { get { return StatusCode; } set { StatusCode = value; } }
 	}

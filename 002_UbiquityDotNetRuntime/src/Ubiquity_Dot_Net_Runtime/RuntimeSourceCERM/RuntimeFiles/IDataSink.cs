@@ -7,7 +7,7 @@ internal interface IDataSink : IDisposable
 	void WriteAll(byte[] data);
 	void WriteSegment(byte[] dataToCopy, int firstIdx, int length);
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	void AddDataReceived(EventHandler<DataEventArgs> newHandler);
+	void AddDataReceived(EventHandler<DataReceivedEventArgs> newHandler);
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	void RemoveDataReceived(EventHandler<DataEventArgs> delHandler);
+	void RemoveDataReceived(EventHandler<DataReceivedEventArgs> delHandler);
 	}

@@ -53,4 +53,6 @@ internal struct ImageHeader
 	public List<GridSize> Chunks;
 	[FieldOrder(24)]
 	public long Size;
+	[FieldOrder(25)]
+	public int OemId;
 	}

@@ -306,3 +306,7 @@ internal enum PendingState2 : int { None = 0, Pending = 1, Migrating = 2 }
 internal enum HostState : int { OnDemand = 0, Always = 1, DigitalInput = 2, Never = 3 }
 internal enum RouterLedState : int { Unknown = 0, Disconnected = 1, Connecting = 2, Anonymous = 3, Registered = 4, NotRegistered = 5, AccountConflict = 6 }
 internal enum BusCommand2 : int { Startup = 1, Poll = 2, ConnectionState = 3, SessionsActive = 4 }
+
+// The handlers of a transport (TransportBase): its results and its cached messages.
+internal delegate void ResultHandler(object sender, ProgressEventArgs e);
+internal delegate void MessageHandler(string message);

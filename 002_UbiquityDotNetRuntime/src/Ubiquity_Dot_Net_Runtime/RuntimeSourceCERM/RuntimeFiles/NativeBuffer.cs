@@ -26,4 +26,9 @@ internal struct NativeBuffer
 	[FieldOrder(6)]
 	public int Flags;
 
+	// the sender's and receiver's ids and the message kind, as the handlers read them
+	public byte[] SourceId { get { return Header; } set { Header = value; } }
+	public byte[] TargetId { get { return Footer; } set { Footer = value; } }
+	public MessageKind Kind { get { return Info; } set { Info = value; } }
+
 	}

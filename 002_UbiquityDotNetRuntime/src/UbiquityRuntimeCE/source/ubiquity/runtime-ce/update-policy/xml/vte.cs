@@ -212,7 +212,7 @@ internal sealed partial class FilterDriverInstaller
 		List<string> result = new List<string>();
 		if (filteredAdapters.Count != 0)
 		{
-			PacketDetails[] adapters = AdapterCatalog.GetAdapters();
+			PacketDetails[] adapters = AdapterCatalog.GetAdapters().ToArray();
 			foreach (PacketDetails adapter in adapters)
 			{
 				if (!AdapterCatalog.IsDefaultAdapter(adapter))
@@ -230,7 +230,7 @@ internal sealed partial class FilterDriverInstaller
 		{
 			List<string> settings = SettingsManager.GetInstance().GetStringList();
 			List<string> licensedNames = LicenseValidator.CollectUniqueNames();
-			PacketDetails[] adapters = AdapterCatalog.GetAdapters();
+			PacketDetails[] adapters = AdapterCatalog.GetAdapters().ToArray();
 			foreach (PacketDetails adapter in adapters)
 			{
 				if (!AdapterCatalog.IsDefaultAdapter(adapter))
@@ -251,7 +251,7 @@ internal sealed partial class FilterDriverInstaller
 	{
 		List<string> adaptersToFilter = GetAdaptersToFilter();
 		List<string> result = new List<string>();
-		PacketDetails[] adapters = AdapterCatalog.GetAdapters();
+		PacketDetails[] adapters = AdapterCatalog.GetAdapters().ToArray();
 		foreach (PacketDetails adapter in adapters)
 		{
 			if (!AdapterCatalog.IsDefaultAdapter(adapter))
@@ -273,7 +273,7 @@ internal sealed partial class FilterDriverInstaller
 
 	private void LoadInstalledAdapters()
 	{
-		PacketDetails[] adapters = AdapterCatalog.GetAdapters();
+		PacketDetails[] adapters = AdapterCatalog.GetAdapters().ToArray();
 		foreach (PacketDetails adapter in adapters)
 		{
 			if (!AdapterCatalog.IsDefaultAdapter(adapter) && adapter.Name.Length > 4 && adapter.Name.Substring(0, 4) == StringResources.GetResourceString(-1190932217))
