@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class SerializationTests
+{
+    // A registration reply framed as the server sends it comes back field by field in FieldOrder.
+    [Fact]
+    public void RecordFrameCarriesMessageInFieldOrder()
+    {
+        ServerConnectionInfo reply = new ServerConnectionInfo();
+        reply.Reply = LoginResult.Accepted;
+        reply.DeviceName = "device";
+        reply.AnonymousID = "123";
+        reply.DomainID = 7;
+        byte[] payload = RecordSerializer.SerializeObject(reply);
+        RecordEnvelope envelope = new RecordEnvelope();
+        envelope.Payload = payload;
+        envelope.Header.Header = new byte[16];
+        envelope.Header.Footer = new byte[16];
+        envelope.Header.Kind = MessageKind.RegisterDeviceReply;
+        envelope.Header.Flags = payload.Length;
+        byte[] frame = RecordSerializer.SerializeEnvelope(envelope);
+
+        NativeBuffer header = RecordSerializer.ReadDescriptor(frame);
+        Assert.Equal(MessageKind.RegisterDeviceReply, header.Kind);
+        ServerConnectionInfo read = RecordSerializer.DeserializeRange<ServerConnectionInfo>(frame, RecordSerializer.HeaderSize, header.Flags);
+        Assert.Equal(LoginResult.Accepted, read.Reply);
+        Assert.Equal("device", read.DeviceName);
+        Assert.Equal("123", read.AnonymousID);
+        Assert.Equal(7, read.DomainID);
+    }
+
+    // BinarySerializer carries generic lists and nested structs (a device's registration).
+    [Fact]
+    public void BinarySerializerRoundTripsLists()
+    {
+        FileChunk chunk = new FileChunk();
+        chunk.DeviceID = new byte[] { 1, 2, 3 };
+        chunk.Entries = new List<string> { "a", "b" };
+        FileChunk read = BinarySerializer.Deserialize<FileChunk>(BinarySerializer.Serialize(chunk, false));
+        Assert.Equal(new byte[] { 1, 2, 3 }, read.DeviceID);
+        Assert.Equal(new List<string> { "a", "b" }, read.Entries);
+    }
+}
