@@ -1,43 +1,57 @@
 // The helpers of GetResourceString: the sequence that mixes the table's stream key, and the entry cipher.
 internal static class SequenceGenerators
 {
-    // Yields (count & 7) values baseAmount, baseAmount + 1, ...; its results start anew after Initialize.
+    // The key schedule that mixes the table's stream key: an iterator (constructed in state -2 as a
+    // sequence; GetResults gives its enumerator) over the first Length values of the linear congruential
+    // generator x' = x * 1664525 + 1013904223 started at baseAmount. Length is the one that the table's
+    // layout (entry offsets derived from the ids) was made for.
     internal sealed class TransformSequence : IResultSource<int>, IValueSource<int>
     {
+        public const int Length = 2821;
         public int baseAmount;
-        private readonly int count;
-        private int index = -1;
+        private int state;
+        private int produced;
+        private uint value;
 
-        public TransformSequence(int count)
+        public TransformSequence(int state)
         {
-            this.count = count & 7;
+            this.state = state;
         }
 
         public IValueSource<int> GetResults()
         {
-            TransformSequence results = new TransformSequence(count);
+            TransformSequence results = new TransformSequence(0);
             results.baseAmount = baseAmount;
             return results;
         }
 
         public bool MoveNext()
         {
-            if (index + 1 >= count)
+            if (state == 0)
             {
+                value = (uint)baseAmount;
+                produced = 0;
+                state = 1;
+            }
+            if (state != 1 || produced == Length)
+            {
+                state = -1;
                 return false;
             }
-            index++;
+            value = unchecked(value * 1664525u + 1013904223u);
+            produced++;
             return true;
         }
 
         public int GetCurrent()
         {
-            return baseAmount + index;
+            return unchecked((int)value);
         }
 
+        // Ends the enumeration (the finally of the caller).
         public void Initialize()
         {
-            index = -1;
+            state = -1;
         }
     }
 }

@@ -196,6 +196,7 @@ internal static class StringResources
                 }
                 offset = id ^ -766910292 + seed - mix ^ hash;
                 offset ^= (seed ^ -239466579) + mix;
+                offset <<= 2;
                 reader.GetStream().Position = offset;
                 if (sharedKey != null)
                 {
