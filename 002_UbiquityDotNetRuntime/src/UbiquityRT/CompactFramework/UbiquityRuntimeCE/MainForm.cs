@@ -87,54 +87,56 @@ internal sealed class MainForm : Form
         this.context = context;
         Text = AppResources.CompanyAndRuntimeName;
         Icon = AppResources.UbiquityIconCE;
-        ClientSize = new Size(460, 470);
+        ClientSize = new Size(460, 490);
 
-        MainMenu menu = new MainMenu();
-        MenuItem settings = menu.MenuItems.Add("Settings");
-        settings.MenuItems.Add("Port...", delegate { ShowPortDialog(); });
-        settings.MenuItems.Add("Address ranges...", delegate { ShowRangeEditor(); });
-        settings.MenuItems.Add("Security...", delegate { ShowSecurityEditor(); });
-        settings.MenuItems.Add("-");
-        settings.MenuItems.Add("Exit", delegate { Close(); });
-        Menu = menu;
+        MenuStrip menu = new MenuStrip();
+        ToolStripMenuItem settings = new ToolStripMenuItem("Settings");
+        settings.DropDownItems.Add("Port...", null, delegate { ShowPortDialog(); });
+        settings.DropDownItems.Add("Address ranges...", null, delegate { ShowRangeEditor(); });
+        settings.DropDownItems.Add("Security...", null, delegate { ShowSecurityEditor(); });
+        settings.DropDownItems.Add(new ToolStripSeparator());
+        settings.DropDownItems.Add("Exit", null, delegate { Close(); });
+        menu.Items.Add(settings);
+        Controls.Add(menu);
+        MainMenuStrip = menu;
 
         Label title = new Label();
         title.Text = Program.RuntimeDisplayName + " " + VersionInfo2.VersionString;
         title.Font = new Font(Font, FontStyle.Bold);
-        Place(title, 10, 10, 440);
-        Place(statusLabel, 10, 35, 440);
-        Place(errorLabel, 10, 55, 440);
+        Place(title, 10, 34, 440);
+        Place(statusLabel, 10, 59, 440);
+        Place(errorLabel, 10, 79, 440);
         errorLabel.ForeColor = Color.DarkRed;
-        Place(deviceLabel, 10, 75, 440);
-        Place(anonymousLabel, 10, 95, 440);
-        Place(licenseLabel, 10, 115, 440);
+        Place(deviceLabel, 10, 99, 440);
+        Place(anonymousLabel, 10, 119, 440);
+        Place(licenseLabel, 10, 139, 440);
 
-        AddButton(connectButton, "Connect", 10, 140, delegate { context.Client.ConnectToServer(); });
-        AddButton(disconnectButton, "Disconnect", 120, 140, delegate { context.Client.DisconnectFromServer(); });
-        AddButton(passwordButton, "New password", 230, 140, delegate { context.Client.RequestAnonymousPasswordChange(); });
-        AddButton(assistanceButton, "Request assistance", 10, 175, delegate { RequestAssistance(); });
-        AddButton(cancelAssistanceButton, "Cancel assistance", 120, 175, delegate { context.Client.RequestCloseAssistance(); });
+        AddButton(connectButton, "Connect", 10, 164, delegate { context.Client.ConnectToServer(); });
+        AddButton(disconnectButton, "Disconnect", 120, 164, delegate { context.Client.DisconnectFromServer(); });
+        AddButton(passwordButton, "New password", 230, 164, delegate { context.Client.RequestAnonymousPasswordChange(); });
+        AddButton(assistanceButton, "Request assistance", 10, 199, delegate { RequestAssistance(); });
+        AddButton(cancelAssistanceButton, "Cancel assistance", 120, 199, delegate { context.Client.RequestCloseAssistance(); });
 
         Label exportLabel = new Label();
         exportLabel.Text = "Connection logs from / to:";
-        Place(exportLabel, 10, 215, 440);
-        exportStart.SetBounds(10, 235, 140, 22);
+        Place(exportLabel, 10, 239, 440);
+        exportStart.SetBounds(10, 259, 140, 22);
         exportStart.Value = DateTime.Today.AddDays(-7);
-        exportEnd.SetBounds(160, 235, 140, 22);
+        exportEnd.SetBounds(160, 259, 140, 22);
         exportEnd.Value = DateTime.Today.AddDays(1);
         Controls.Add(exportStart);
         Controls.Add(exportEnd);
-        AddButton(exportButton, "Export...", 310, 233, delegate { ExportLogs(); });
-        Place(resultLabel, 10, 262, 440);
+        AddButton(exportButton, "Export...", 310, 257, delegate { ExportLogs(); });
+        Place(resultLabel, 10, 286, 440);
 
         Label sessionsLabel = new Label();
         sessionsLabel.Text = "Supervisor sessions:";
-        Place(sessionsLabel, 10, 285, 440);
-        sessionList.SetBounds(10, 305, 330, 150);
+        Place(sessionsLabel, 10, 309, 440);
+        sessionList.SetBounds(10, 329, 330, 150);
         Controls.Add(sessionList);
-        AddButton(allowButton, "Allow", 350, 305, delegate { Authorize(true); });
-        AddButton(denyButton, "Deny", 350, 340, delegate { Authorize(false); });
-        AddButton(dropButton, "Drop", 350, 375, delegate { DropSelected(); });
+        AddButton(allowButton, "Allow", 350, 329, delegate { Authorize(true); });
+        AddButton(denyButton, "Deny", 350, 364, delegate { Authorize(false); });
+        AddButton(dropButton, "Drop", 350, 399, delegate { DropSelected(); });
     }
 
     private void Place(Label label, int x, int y, int width)
@@ -207,7 +209,8 @@ internal sealed class MainForm : Form
         statusLabel.Text = "Status: " + status;
         deviceLabel.Text = "Device: " + client.DeviceName;
         anonymousLabel.Text = client.IsAnonymous && !string.IsNullOrEmpty(client.AnonymousID)
-            ? "Anonymous ID: " + client.AnonymousID + "   Password: " + client.AnonymousPassword : "Registered device";
+            ? "Anonymous ID: " + client.AnonymousID + "   Password: " + client.AnonymousPassword
+            : client.DeviceID == null ? "Not registered" : "Registered device";
         licenseLabel.Text = "Licence: " + client.LicenseType;
         bool online = status == global::ConnectionState.ConnectedAndValidated;
         connectButton.Enabled = status == global::ConnectionState.Disconnected || status == global::ConnectionState.Failed || status == global::ConnectionState.Undefined;
