@@ -3,5 +3,6 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build tests/UbiquityRuntimeCE.Tests -nologo -v q
+dotnet build stubs/server -nologo -v q
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)
 MONO_IOMAP=all mono "$runner/xunit.console.exe" tests/UbiquityRuntimeCE.Tests/bin/Debug/net48/UbiquityRuntimeCE.Tests.dll -noshadow

@@ -43,6 +43,20 @@ internal static class StubServer
 
     private static int Main(string[] args)
     {
+        if (args[0] == "--setup")
+        {
+            // The registry values the program's start reads, and the settings that point it at this server.
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\Ubiquity\QPlatform", "Path", args[1]);
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\Ubiquity\TrustStore", "Path", args[2]);
+            string settings = @"HKEY_CURRENT_USER\Software\Ubiquity\RuntimeCE";
+            if (Microsoft.Win32.Registry.GetValue(settings, "Server1RegKey", null) == null)
+            {
+                Microsoft.Win32.Registry.SetValue(settings, "Server1RegKey", args[3]);
+                Microsoft.Win32.Registry.SetValue(settings, "Server2RegKey", args[3]);
+                Microsoft.Win32.Registry.SetValue(settings, "PortRegKey", args[4]);
+            }
+            return 0;
+        }
         int port = int.Parse(args[0]);
         certificate = new X509Certificate2(args[1], string.Empty);
         stateFolder = args.Length > 2 ? args[2] : Path.Combine(Path.GetTempPath(), "ubiquity-server");
