@@ -30,14 +30,14 @@ public class SerializationTests
         Assert.Equal(7, read.DomainID);
     }
 
-    // BinarySerializer carries generic lists and nested structs (a device's registration).
+    // BinarySerializer carries generic lists, compressed through the zlib of Runtime0.
     [Fact]
     public void BinarySerializerRoundTripsLists()
     {
         FileChunk chunk = new FileChunk();
         chunk.DeviceID = new byte[] { 1, 2, 3 };
         chunk.Entries = new List<string> { "a", "b" };
-        FileChunk read = BinarySerializer.Deserialize<FileChunk>(BinarySerializer.Serialize(chunk, false));
+        FileChunk read = BinarySerializer.Deserialize<FileChunk>(BinarySerializer.Serialize(chunk, true));
         Assert.Equal(new byte[] { 1, 2, 3 }, read.DeviceID);
         Assert.Equal(new List<string> { "a", "b" }, read.Entries);
     }

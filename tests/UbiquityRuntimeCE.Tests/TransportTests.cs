@@ -1,0 +1,136 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Xunit;
+
+public class TransportTests
+{
+    // A certificate for 127.0.0.1 made with openssl (PEM for the trust store, PKCS#12 for the test server).
+    internal static string[] MakeCertificate(string name)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ubiquity-tests-" + name);
+        Directory.CreateDirectory(dir);
+        string pem = Path.Combine(dir, "server.crt"), key = Path.Combine(dir, "server.key"), pfx = Path.Combine(dir, "server.pfx");
+        Run("req -x509 -newkey rsa:2048 -nodes -keyout " + key + " -out " + pem + " -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1");
+        Run("pkcs12 -export -out " + pfx + " -inkey " + key + " -in " + pem + " -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+        return new[] { File.ReadAllText(pem), pfx };
+    }
+
+    private static void Run(string arguments)
+    {
+        using (Process process = Process.Start(new ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true }))
+        {
+            process.StandardError.ReadToEnd();
+            process.WaitForExit();
+        }
+    }
+
+    // One frame from the device to a TLS server and one back, as the server link carries them.
+    private static int Serve(TcpListener listener, X509Certificate2 certificate, byte[][] received)
+    {
+        using (TcpClient client = listener.AcceptTcpClient())
+        using (SslStream stream = new SslStream(client.GetStream()))
+        {
+            stream.AuthenticateAsServer(certificate, false, System.Security.Authentication.SslProtocols.Tls12, false);
+            byte[] header = new byte[RecordSerializer.HeaderSize];
+            int done = 0;
+            while (done < header.Length) done += stream.Read(header, done, header.Length - done);
+            NativeBuffer descriptor = RecordSerializer.ReadDescriptor(header);
+            byte[] payload = new byte[descriptor.Flags];
+            done = 0;
+            while (done < payload.Length) done += stream.Read(payload, done, payload.Length - done);
+            received[0] = payload;
+            RecordEnvelope reply = new RecordEnvelope();
+            reply.Payload = payload;
+            reply.Header.Header = new byte[16];
+            reply.Header.Footer = new byte[16];
+            reply.Header.Kind = MessageKind.ServerDevicePing;
+            reply.Header.Flags = payload.Length;
+            byte[] frame = RecordSerializer.SerializeEnvelope(reply);
+            stream.Write(frame, 0, frame.Length);
+            Thread.Sleep(500);
+            return 0;
+        }
+    }
+
+    // The TLS stream of Runtime0 completes a real handshake against the trust store and carries data both ways.
+    [Fact]
+    public void ServerLinkCarriesRecordsOverTrustedTls()
+    {
+        string[] certificate = MakeCertificate("tls");
+        TlsSocketStream.SetTargetHost("#UbiquityTrustStore\n" + certificate[0]);
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        byte[][] received = new byte[1][];
+        Thread server = new Thread(() => Serve(listener, new X509Certificate2(certificate[1], string.Empty), received));
+        server.Start();
+
+        ConnectionManager manager = new ConnectionManager("127.0.0.1", string.Empty, ProxyType.None, string.Empty, 0, string.Empty, string.Empty,
+            port, 0, ConnectionManager.ConnectionMode.None, ConnectionManager.ConnectionMode.None, "test");
+        ManualResetEvent connected = new ManualResetEvent(false), answered = new ManualResetEvent(false);
+        RecordEnvelope answer = new RecordEnvelope();
+        manager.AddServerAddressRequestedHandler(delegate { connected.Set(); });
+        manager.AddDataReceivedHandler(delegate (object sender, ProgressEventArgs e) { answer = e.Progress; answered.Set(); });
+        manager.Connect();
+        Assert.True(connected.WaitOne(15000));
+        Assert.Equal(0, manager.SSLResult);
+        Assert.Equal(global::ConnectionState.Connected, manager.ConnectionStatus);
+
+        Credentials2 sent = new Credentials2();
+        sent.Login = "device";
+        sent.Password = "secret";
+        Assert.True(manager.SendRequest(new byte[] { 1 }, null, MessageKind.AnonymousPasswordChangeRequest, sent, PatchOption.None));
+        Assert.True(answered.WaitOne(15000));
+        Assert.Equal(MessageKind.ServerDevicePing, answer.Header.Kind);
+        Assert.Equal("secret", BinarySerializer.Deserialize<Credentials2>(answer.Payload).Password);
+        manager.Dispose();
+        server.Join();
+        listener.Stop();
+    }
+
+    // A certificate that the trust store does not hold ends the handshake with the error that the link reports.
+    [Fact]
+    public void UntrustedCertificateIsReported()
+    {
+        string[] trusted = MakeCertificate("trusted");
+        string[] other = MakeCertificate("other");
+        TlsSocketStream.SetTargetHost("#UbiquityTrustStore\n" + trusted[0]);
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        Thread server = new Thread(() =>
+        {
+            try { Serve(listener, new X509Certificate2(other[1], string.Empty), new byte[1][]); } catch (Exception) { }
+        });
+        server.Start();
+        ConnectionManager manager = new ConnectionManager("127.0.0.1", string.Empty, ProxyType.None, string.Empty, 0, string.Empty, string.Empty,
+            port, 0, ConnectionManager.ConnectionMode.None, ConnectionManager.ConnectionMode.None, "test");
+        ManualResetEvent connected = new ManualResetEvent(false);
+        manager.AddServerAddressRequestedHandler(delegate { connected.Set(); });
+        manager.Connect();
+        Assert.True(connected.WaitOne(15000));
+        Assert.Equal((int)CertificateErrorCode.SELF_SIGNED_CERTIFICATE, manager.SSLResult);
+        manager.Dispose();
+        listener.Stop();
+    }
+
+    // AES-256-CBC of Runtime0 through the program's wrapper: padded on the way in, restored on the way out.
+    [Fact]
+    public void AesCbcRoundTrips()
+    {
+        using (StreamCipher cipher = new StreamCipher(new byte[32], new byte[16]))
+        {
+            byte[] data = System.Text.Encoding.ASCII.GetBytes("supervisor data");
+            byte[] encrypted = cipher.cap(data, 0, data.Length);
+            Assert.Equal(16, encrypted.Length);
+            Assert.NotEqual(data, encrypted);
+            Assert.Equal(data, cipher.caq(encrypted, 0, encrypted.Length));
+        }
+    }
+}
