@@ -1,8 +1,10 @@
 #!/bin/bash
-# Builds the program, its stand-ins and the tests, then runs the tests under Mono.
+# Builds the program, its stand-ins and the tests, then runs the tests under Mono (and Xvfb without a display).
 set -e
 cd "$(dirname "$0")"
 dotnet build tests/UbiquityRuntimeCE.Tests -nologo -v q
 dotnet build stubs/server -nologo -v q
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)
-MONO_IOMAP=all mono "$runner/xunit.console.exe" tests/UbiquityRuntimeCE.Tests/bin/Debug/net48/UbiquityRuntimeCE.Tests.dll -noshadow
+x=""
+[ -n "$DISPLAY" ] || x="xvfb-run -a"
+MONO_IOMAP=all $x mono "$runner/xunit.console.exe" tests/UbiquityRuntimeCE.Tests/bin/Debug/net48/UbiquityRuntimeCE.Tests.dll -noshadow

@@ -61,7 +61,7 @@ namespace Microsoft.WindowsCE.Forms
                 if (!string.IsNullOrEmpty(text))
                 {
                     Directory.CreateDirectory(WindowFolder);
-                    File.WriteAllText(CaptionFile(text), Hwnd.ToInt32().ToString());
+                    File.WriteAllText(CaptionFile(text), Hwnd.ToInt32() + " " + System.Diagnostics.Process.GetCurrentProcess().Id);
                 }
             }
         }
@@ -76,26 +76,12 @@ namespace Microsoft.WindowsCE.Forms
         {
             try
             {
-                int port = int.Parse(File.ReadAllText(CaptionFile(caption)));
-                using (Socket test = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-                {
-                    // a bound port cannot be bound again while its window lives
-                    try
-                    {
-                        test.Bind(new IPEndPoint(IPAddress.Loopback, port));
-                        return IntPtr.Zero;
-                    }
-                    catch (SocketException)
-                    {
-                        return new IntPtr(port);
-                    }
-                }
+                string[] entry = File.ReadAllText(CaptionFile(caption)).Split(' ');
+                // the window lives while the process that registered it runs
+                System.Diagnostics.Process.GetProcessById(int.Parse(entry[1])).Dispose();
+                return new IntPtr(int.Parse(entry[0]));
             }
-            catch (IOException)
-            {
-                return IntPtr.Zero;
-            }
-            catch (FormatException)
+            catch (Exception e) when (e is ArgumentException || e is IOException || e is FormatException || e is IndexOutOfRangeException)
             {
                 return IntPtr.Zero;
             }
@@ -111,7 +97,14 @@ namespace Microsoft.WindowsCE.Forms
             BitConverter.GetBytes(message.LParam.ToInt32()).CopyTo(data, 12);
             using (UdpClient client = new UdpClient())
             {
-                client.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, message.HWnd.ToInt32()));
+                try
+                {
+                    client.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, message.HWnd.ToInt32()));
+                }
+                catch (SocketException)
+                {
+                    // no such window (any more): the message is lost, as PostMessage to a closed window
+                }
             }
         }
 

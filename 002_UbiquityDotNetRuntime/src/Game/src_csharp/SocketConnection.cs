@@ -506,7 +506,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
 
     private void CompleteConnect(IAsyncResult result, bool endConnect) {
         try {
-            if (result.CompletedSynchronously || result == this.connectResult) {
+            if (result.CompletedSynchronously || result.AsyncState == this.GetSocket()) {
                 if (this.GetSocket() != null) {
                     Socket connectingSocket = (Socket) result.AsyncState;
                     if (endConnect) {

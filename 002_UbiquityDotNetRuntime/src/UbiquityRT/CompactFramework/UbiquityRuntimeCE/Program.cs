@@ -93,6 +93,12 @@ internal static class Program
 		}
 		SupportClient.Instance.Dispose();
 		Thread.Sleep(delay);
+		if (Type.GetType("Mono.Runtime") != null)
+		{
+			MessageHub.GetInstance().Dispose();
+			Process.Start("mono", "\"" + Assembly.GetExecutingAssembly().Location + "\"");
+			return;
+		}
 		Process.Start(Assembly.GetExecutingAssembly().GetName().CodeBase, string.Empty);
 	}
 }
