@@ -160,7 +160,8 @@ internal sealed class AdapterEnumerator
 
     public AdapterEnumerator(IntPtr buffer, int index)
     {
-        NetworkInterface[] all = NetworkInterface.GetAllNetworkInterfaces();
+        // as GetAdaptersInfo, without the loopback interface
+        NetworkInterface[] all = Array.FindAll(NetworkInterface.GetAllNetworkInterfaces(), a => a.NetworkInterfaceType != NetworkInterfaceType.Loopback);
         this.index = index;
         adapter = index < all.Length ? all[index] : null;
     }

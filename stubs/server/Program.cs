@@ -66,6 +66,8 @@ internal static class StubServer
         Console.WriteLine("listening on 127.0.0.1:" + port);
         Thread pinger = new Thread(PingLoop) { IsBackground = true };
         pinger.Start();
+        Thread prober = new Thread(() => AnswerProbes(port)) { IsBackground = true };
+        prober.Start();
         Thread console = new Thread(ReadCommands) { IsBackground = true };
         console.Start();
         while (true)
@@ -305,6 +307,34 @@ internal static class StubServer
         reply.PrimaryServer = "127.0.0.1";
         reply.SecondaryServer = "127.0.0.1";
         Send(session, MessageKind.RegisterDeviceReply, RecordSerializer.SerializeObject(reply));
+    }
+
+    // The server probe (PCP) on UDP: a request (probe magic, type 1, PacketHeader) is answered with type 2 and
+    // the address and port that the request came from, as the device is seen from outside.
+    private static void AnswerProbes(int port)
+    {
+        using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
+        {
+            int magic = RecordSerializer.TertiaryBuffer.Length;
+            while (true)
+            {
+                IPEndPoint from = null;
+                byte[] data = udp.Receive(ref from);
+                if (data.Length <= magic + 2 || BitConverter.ToUInt16(data, magic) != 1) continue;
+                PacketHeader request = RecordSerializer.DeserializeRange<PacketHeader>(data, magic + 2, data.Length - magic - 2);
+                ProcessInfo answer = new ProcessInfo();
+                answer.TransactionID = request.TransactionID;
+                answer.ExternalIPAddress = from.Address.ToString();
+                answer.ExternalPort = from.Port;
+                byte[] payload = RecordSerializer.SerializeObject(answer);
+                byte[] reply = new byte[magic + 2 + payload.Length];
+                Array.Copy(RecordSerializer.TertiaryBuffer, reply, magic);
+                BitConverter.GetBytes((ushort)2).CopyTo(reply, magic);
+                payload.CopyTo(reply, magic + 2);
+                udp.Send(reply, reply.Length, from);
+                Console.WriteLine("<- probe for " + request.TargetAddress + ":" + request.TargetPort + " from " + from);
+            }
+        }
     }
 
     private static void PingLoop()

@@ -31,6 +31,13 @@ internal sealed class ServerProbe
     private static int foundPortCount = 0;
     #endregion
     #region Public Methods
+    public ServerProbe(int[] ports)
+    {
+        candidatePorts = ports;
+        serverAddresses = new string[2];
+        receiveBuffer = new byte[1024];
+    }
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void AddResponseHandler(StateChangedHandler2 handler)
     {

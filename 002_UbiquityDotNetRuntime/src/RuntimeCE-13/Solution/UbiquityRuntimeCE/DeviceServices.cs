@@ -289,15 +289,10 @@ internal sealed class NetworkMonitor
     public string[] GetAllPrivateIP()
     {
         List<string> result = new List<string>();
-        foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+        foreach (PacketDetails adapter in AdapterCatalog.GetAdapters())
         {
-            if (adapter.NetworkInterfaceType == NetworkInterfaceType.Loopback || adapter.OperationalStatus != OperationalStatus.Up)
-                continue;
-            foreach (UnicastIPAddressInformation unicast in adapter.GetIPProperties().UnicastAddresses)
-            {
-                if (unicast.Address.AddressFamily == AddressFamily.InterNetwork)
-                    result.Add(unicast.Address.ToString());
-            }
+            foreach (AddressRule rule in adapter.IncludeRules)
+                result.Add(rule.Address);
         }
         return result.ToArray();
     }

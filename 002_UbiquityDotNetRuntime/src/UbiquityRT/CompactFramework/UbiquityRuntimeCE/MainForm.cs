@@ -23,11 +23,29 @@ internal sealed class HostContext
     // Called from timer and network threads, some inside locks: queued to the form, never waited for.
     private void Dispatch(HostEvent kind, object argument)
     {
+        if (kind == HostEvent.RegisterDeviceReply)
+        {
+            StartProbe();
+        }
         MainForm form = gog;
         if (form != null && form.IsHandleCreated && !form.IsDisposed)
         {
             form.BeginInvoke(new TypedHandler(form.OnHostEvent), kind, argument);
         }
+    }
+
+    // Probes the servers that the registration named over UDP on the server port; the form shows the result.
+    private void StartProbe()
+    {
+        ServerProbe probe = new ServerProbe(new int[] { ConnectionManager.ActivePort });
+        probe.AddResponseHandler(delegate(EntryDescriptor entry, bool success)
+        {
+            Logger.LogInfo("Server probe: " + entry.Mode + " " + entry.Title + ":" + entry.Index);
+            MainForm form = gog;
+            if (form != null && form.IsHandleCreated)
+                form.BeginInvoke(new MethodInvoker(delegate { form.resultLabel.Text = "Server probe: " + entry.Mode; }));
+        });
+        probe.Start();
     }
 
     // "/flags:N" applies protocol flags, "/connect" and "/disconnect" act on the server link; 0 when all were known.
