@@ -8,6 +8,10 @@ internal static class ProxySocketFactory
 	public static Socket ConnectViaProxy(string host, int port, string proxyHost, int proxyPort, string userName, string password)
 	{
 		Socket result;
+		if (Type.GetType("Mono.Runtime") != null)
+		{
+			return HttpConnectTunnel.Open(host, port, proxyHost, proxyPort, userName, password);
+		}
 		try
 		{
 			WebProxy webProxy = new WebProxy(string.Concat(new object[]
