@@ -13,9 +13,11 @@ if [ ! -f "$state/server.pfx" ]; then
   (printf '#UbiquityTrustStore\n'; cat "$state/server.crt") > "$state/truststore/Security.conf"
 fi
 mono stubs/server/bin/Debug/net48/UbiquityServerStub.exe --setup "$state" "$state/truststore" 127.0.0.1 4443
-mono stubs/server/bin/Debug/net48/UbiquityServerStub.exe 4443 "$state/server.pfx" "$state/server" &
+# commands for the server stand-in: echo "rename Kitchen" >> "$state/commands" (see README)
+touch "$state/commands"
+mono stubs/server/bin/Debug/net48/UbiquityServerStub.exe 4443 "$state/server.pfx" "$state/server" < <(tail -n0 -f "$state/commands") &
 server=$!
-trap 'kill $server 2>/dev/null' EXIT
+trap 'kill $server 2>/dev/null; pkill -P $$ tail' EXIT
 export MONO_IOMAP=all
 if [ -n "$DISPLAY" ]; then
   mono 002_UbiquityDotNetRuntime/bin/Debug/net48/UbiquityRuntimeCE.exe "$@"

@@ -30,6 +30,10 @@ internal static class StubServer
         public byte[] Blob;
         public string Addresses = string.Empty;
         public bool AssistanceRequested;
+        public int DomainId;
+        public bool LogEnabled = true;
+        public Session Session;
+        public string MigrationServer;
         public readonly List<MetaRecord> Log = new List<MetaRecord>();
     }
 
@@ -61,6 +65,7 @@ internal static class StubServer
         certificate = new X509Certificate2(args[1], string.Empty);
         stateFolder = args.Length > 2 ? args[2] : Path.Combine(Path.GetTempPath(), "ubiquity-server");
         Directory.CreateDirectory(stateFolder);
+        LoadDevices();
         TcpListener listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
         Console.WriteLine("listening on 127.0.0.1:" + port);
@@ -253,6 +258,25 @@ internal static class StubServer
                 Send(session, MessageKind.ConnectionLogsExportReply, BinarySerializer.Serialize(reply, false));
                 break;
             }
+            case MessageKind.AnonymousMigrationGetSerialNumberReply:
+            {
+                ReleaseInfo info = BinarySerializer.Deserialize<ReleaseInfo>(payload);
+                TagSet config = new TagSet();
+                config.Name = session.Device.MigrationServer;
+                config.Category = string.Empty;
+                config.Tags = new List<string> { "migrated from " + info.Channel };
+                Send(session, MessageKind.AnonymousMigrationChangeConfigurationRequest, BinarySerializer.Serialize(config, false));
+                break;
+            }
+            case MessageKind.AnonymousMigrationChangeConfigurationReply:
+                if (BinarySerializer.Deserialize<Generation>(payload).Value == 1)
+                    Send(session, MessageKind.AnonymousMigrationChangeConfigurationAcknowledge, null);
+                break;
+            case MessageKind.RegisterMultiLicenseSNRequest:
+                // the licence side of this stand-in knows no serial: every one is refused (no reply that would
+                // let the device drop its serials), nothing is registered
+                Console.WriteLine("   licence serials refused: " + string.Join(", ", BinarySerializer.Deserialize<FileChunk>(payload).Entries));
+                break;
             case MessageKind.DeliverCrashLog:
             case MessageKind.DeliverSetupLog:
             {
@@ -278,6 +302,22 @@ internal static class StubServer
         Device device;
         lock (sync)
         {
+            // a device that presents a blob must be the one the blob was given to
+            if (request.Digest != null && request.Digest.Length > 0)
+            {
+                Device owner = null;
+                foreach (KeyValuePair<string, Device> known in devices)
+                    if (known.Value.Blob != null && BitConverter.ToString(known.Value.Blob) == BitConverter.ToString(request.Digest)) owner = known.Value;
+                LoginResult refusal = owner == null ? LoginResult.DeviceRegistrationErrorMachineInBlobNotFound
+                    : owner != (devices.ContainsKey(key) ? devices[key] : null) ? LoginResult.DeviceRegistrationErrorBlobAndPassedHWMismatch : LoginResult.Accepted;
+                if (refusal != LoginResult.Accepted)
+                {
+                    Console.WriteLine("   registration refused: " + refusal);
+                    reply.Reply = refusal;
+                    Send(session, MessageKind.RegisterDeviceReply, RecordSerializer.SerializeObject(reply));
+                    return;
+                }
+            }
             if (!devices.TryGetValue(key, out device))
             {
                 device = new Device();
@@ -288,12 +328,15 @@ internal static class StubServer
                 device.Blob = RandomBytes(32);
                 devices[key] = device;
             }
+            SaveDevices();
         }
         session.Device = device;
+        device.Session = session;
         device.Addresses = request.Format;
         Console.WriteLine("   registered " + device.Name + " addresses " + request.Format + " platform " + request.Rows + " oem " + request.OemId);
         reply.Reply = LoginResult.Accepted;
-        reply.DomainID = 0;
+        reply.DomainID = device.DomainId;
+        reply.LogEnabled = device.LogEnabled;
         reply.DeviceID = device.Id;
         reply.DeviceName = device.Name;
         reply.BlobData = device.Blob;
@@ -357,12 +400,150 @@ internal static class StubServer
         }
     }
 
+    // One command a line: sends one server-initiated message to the connected devices, built from its arguments.
     private static void ReadCommands()
     {
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            Console.WriteLine("unknown command: " + line);
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            List<Device> current = new List<Device>();
+            lock (sync)
+                foreach (Session session in sessions)
+                    if (session.Device != null) current.Add(session.Device);
+            foreach (Device device in current)
+            {
+                try
+                {
+                    Execute(device, words);
+                }
+                catch (Exception exception)
+                {
+                    Console.WriteLine("command failed: " + exception.Message);
+                }
+            }
+            SaveDevices();
+        }
+    }
+
+    private static void Execute(Device device, string[] words)
+    {
+        string argument = words.Length > 1 ? string.Join(" ", words, 1, words.Length - 1) : string.Empty;
+        switch (words[0])
+        {
+            case "rename":
+            {
+                device.Name = argument;
+                EditDeviceReplyMessage reply = new EditDeviceReplyMessage();
+                reply.DeviceID = device.Id;
+                reply.DeviceName = device.Name;
+                Send(device.Session, MessageKind.EditDeviceReply, RecordSerializer.SerializeObject(reply));
+                break;
+            }
+            case "owner":
+            {
+                // the owner's name; the role is the licence that this stand-in's licence side grants: none
+                UserInfo info = new UserInfo();
+                info.Name = argument;
+                info.Role = LicenseType.Undefined;
+                Send(device.Session, MessageKind.DeviceRegistrationInfo, RecordSerializer.SerializeObject(info));
+                break;
+            }
+            case "account":
+            {
+                device.DomainId = int.Parse(words[1]);
+                ConfigRecord notify = new ConfigRecord();
+                notify.ConnectedDeviceID = device.DomainId;
+                notify.Login = device.DomainId == 0 ? device.AnonymousId : string.Empty;
+                notify.Password = device.DomainId == 0 ? device.AnonymousPassword : string.Empty;
+                notify.LogEnabled = device.LogEnabled;
+                notify.CanRequestAssistance = device.DomainId != 0;
+                notify.AssistanceRequested = device.AssistanceRequested;
+                Send(device.Session, MessageKind.RegisterDeviceAccountNotify, RecordSerializer.SerializeObject(notify));
+                break;
+            }
+            case "log":
+            {
+                device.LogEnabled = argument == "on";
+                ToggleFlags flags = new ToggleFlags();
+                flags.IsEnabled = true;
+                flags.IsVisible = device.LogEnabled;
+                Send(device.Session, MessageKind.DeviceConfigurationNotify, BinarySerializer.Serialize(flags, false));
+                break;
+            }
+            case "canrequest":
+            {
+                IsDirty notify = new IsDirty();
+                notify.Value = argument == "on";
+                Send(device.Session, MessageKind.DeviceCanRequestAssistanceNotify, BinarySerializer.Serialize(notify, false));
+                break;
+            }
+            case "requireinfo":
+            {
+                FlagWrapper notify = new FlagWrapper();
+                notify.Value = argument == "on";
+                Send(device.Session, MessageKind.DeviceRequireInfoForAssistanceRequestNotify, BinarySerializer.Serialize(notify, false));
+                break;
+            }
+            case "closeassistance":
+            {
+                // a supervisor took or closed the request: the device's request is no longer open
+                device.AssistanceRequested = false;
+                AccountRecord notify = new AccountRecord();
+                notify.Kind.StartTime = RecordSerializer.EpochStart;
+                Send(device.Session, MessageKind.RequestAssistanceNotify, BinarySerializer.Serialize(notify, false));
+                AddLog(device, "Assistance request closed by the server", DateTime.Now, DateTime.Now);
+                break;
+            }
+            case "migrate":
+            {
+                device.MigrationServer = argument;
+                SerialNumberRequest request = new SerialNumberRequest();
+                request.SerialNumber = device.AnonymousId;
+                Send(device.Session, MessageKind.AnonymousMigrationGetSerialNumberRequest, BinarySerializer.Serialize(request, false));
+                break;
+            }
+            case "forget":
+                // the server loses the device: its next registration presents a blob that nobody here has
+                lock (sync)
+                    foreach (string key in new List<string>(devices.Keys))
+                        if (devices[key] == device) devices.Remove(key);
+                Console.WriteLine("   forgot " + device.Name);
+                break;
+            default:
+                Console.WriteLine("unknown command: " + words[0]);
+                break;
+        }
+    }
+
+    // The devices the server knows, kept in the state folder: hardware key, id, name, anonymous account, blob, domain.
+    private static void SaveDevices()
+    {
+        List<string> lines = new List<string>();
+        lock (sync)
+            foreach (KeyValuePair<string, Device> known in devices)
+                lines.Add(string.Join("\t", known.Key, Convert.ToBase64String(known.Value.Id), known.Value.Name, known.Value.AnonymousId,
+                    known.Value.AnonymousPassword, Convert.ToBase64String(known.Value.Blob), known.Value.DomainId, known.Value.LogEnabled));
+        File.WriteAllLines(Path.Combine(stateFolder, "devices.txt"), lines);
+    }
+
+    private static void LoadDevices()
+    {
+        string file = Path.Combine(stateFolder, "devices.txt");
+        if (!File.Exists(file)) return;
+        foreach (string line in File.ReadAllLines(file))
+        {
+            string[] fields = line.Split('\t');
+            Device device = new Device();
+            device.Id = Convert.FromBase64String(fields[1]);
+            device.Name = fields[2];
+            device.AnonymousId = fields[3];
+            device.AnonymousPassword = fields[4];
+            device.Blob = Convert.FromBase64String(fields[5]);
+            device.DomainId = int.Parse(fields[6]);
+            device.LogEnabled = bool.Parse(fields[7]);
+            devices[fields[0]] = device;
         }
     }
 }
