@@ -34,6 +34,7 @@ internal static class StubServer
         public bool LogEnabled = true;
         public Session Session;
         public string MigrationServer;
+        public readonly List<Supervisor> Supervisors = new List<Supervisor>();
         public readonly List<MetaRecord> Log = new List<MetaRecord>();
     }
 
@@ -43,6 +44,57 @@ internal static class StubServer
         public Device Device;
         public DateTime Connected = DateTime.Now;
         public int Pongs;
+    }
+
+    // A supervisor that this stand-in logs in for the commands: it reaches the device through the server.
+    internal sealed class Supervisor
+    {
+        public byte[] Id;
+        public string Name;
+        public bool Quiet;
+    }
+
+    // What the device sends to a supervisor, as the supervisor's side prints it.
+    private static void Relay(Supervisor supervisor, MessageKind kind, byte[] payload)
+    {
+        string text = string.Empty;
+        switch (kind)
+        {
+            case MessageKind.ConnectReply:
+                ProtocolMessage reply = BinarySerializer.Deserialize<ProtocolMessage>(payload);
+                text = reply.DeviceName + " " + reply.PrivateIP;
+                break;
+            case MessageKind.RuntimeAccessAuthorization:
+                text = BinarySerializer.Deserialize<AccessAuthorization>(payload).Granted ? "granted" : "denied";
+                break;
+            case MessageKind.ServerCommand:
+                ServerConfig config = BinarySerializer.Deserialize<ServerConfig>(payload);
+                text = config.Command + " " + config.Address;
+                break;
+            case MessageKind.DropSupervisorConnectionNotify:
+                text = "dropped";
+                break;
+            case MessageKind.KeepAlive:
+                return;
+        }
+        Console.WriteLine("-> supervisor " + supervisor.Name + ": " + kind + " " + text);
+    }
+
+    // Keep-alives of the supervisors that are not quiet.
+    private static void KeepSupervisorsAlive()
+    {
+        while (true)
+        {
+            Thread.Sleep(5000);
+            List<Device> current = new List<Device>();
+            lock (sync)
+                foreach (Session session in sessions)
+                    if (session.Device != null) current.Add(session.Device);
+            foreach (Device device in current)
+                foreach (Supervisor supervisor in device.Supervisors.ToArray())
+                    if (!supervisor.Quiet)
+                        try { Send(device.Session, MessageKind.KeepAlive, null, supervisor.Id); } catch (Exception) { }
+        }
     }
 
     private static int Main(string[] args)
@@ -71,6 +123,7 @@ internal static class StubServer
         Console.WriteLine("listening on 127.0.0.1:" + port);
         Thread pinger = new Thread(PingLoop) { IsBackground = true };
         pinger.Start();
+        new Thread(KeepSupervisorsAlive) { IsBackground = true }.Start();
         Thread prober = new Thread(() => AnswerProbes(port)) { IsBackground = true };
         prober.Start();
         Thread console = new Thread(ReadCommands) { IsBackground = true };
@@ -114,7 +167,11 @@ internal static class StubServer
                 if (headerBytes == null) break;
                 NativeBuffer header = RecordSerializer.ReadDescriptor(headerBytes);
                 byte[] payload = ReadExactly(session.Stream, header.Flags) ?? new byte[0];
-                Handle(session, header.Kind, payload);
+                Supervisor supervisor = session.Device == null ? null : session.Device.Supervisors.Find(x => BitConverter.ToString(x.Id) == BitConverter.ToString(header.TargetId));
+                if (supervisor != null)
+                    Relay(supervisor, header.Kind, payload);
+                else
+                    Handle(session, header.Kind, payload);
             }
         }
         catch (Exception exception)
@@ -147,11 +204,11 @@ internal static class StubServer
     }
 
     // Sends a record: payload serialized with the serializer that the device reads this kind with.
-    internal static void Send(Session session, MessageKind kind, byte[] payload)
+    internal static void Send(Session session, MessageKind kind, byte[] payload, byte[] source = null)
     {
         RecordEnvelope envelope = new RecordEnvelope();
         envelope.Payload = payload ?? new byte[0];
-        envelope.Header.Header = new byte[16];
+        envelope.Header.Header = source ?? new byte[16];
         envelope.Header.Footer = session.Device != null ? Pad(session.Device.Id) : new byte[16];
         envelope.Header.Kind = kind;
         envelope.Header.Length = envelope.Payload.Length;
@@ -504,6 +561,48 @@ internal static class StubServer
                 Send(device.Session, MessageKind.AnonymousMigrationGetSerialNumberRequest, BinarySerializer.Serialize(request, false));
                 break;
             }
+            case "supervisor":
+            {
+                // a supervisor logs in and asks the server to connect it to the device
+                Supervisor supervisor = new Supervisor();
+                supervisor.Id = RandomBytes(16);
+                supervisor.Name = argument;
+                device.Supervisors.Add(supervisor);
+                Attachment request = new Attachment();
+                request.Checksum = supervisor.Id;
+                request.Owner = supervisor.Name;
+                request.Description = "127.0.0.1";
+                request.Size = device.Supervisors.Count;
+                request.Location = ConnectionFlags.RemoteDesktop | ConnectionFlags.FileTransfer | ConnectionFlags.SerialAccess | ConnectionFlags.LanAccess;
+                Send(device.Session, MessageKind.Connect2, RecordSerializer.SerializeObject(request));
+                break;
+            }
+            case "session":
+            {
+                // session <name> on|off: the supervisor tells the device that its session is (no longer) active
+                ConnectionStatus status = new ConnectionStatus();
+                status.IsConnected = words[2] == "on";
+                status.IsAuthenticated = true;
+                status.Flags = (uint)(ConnectionFlags.RemoteDesktop | ConnectionFlags.SerialAccess);
+                Send(device.Session, MessageKind.ConnectReply, BinarySerializer.Serialize(status, false), Find(device, words[1]).Id);
+                break;
+            }
+            case "service":
+            {
+                // service <name> start|stop <address>: a device service that the supervisor starts or stops
+                ServerConfig config = new ServerConfig();
+                config.Command = words[2] == "start" ? CommandKind.Start : CommandKind.Stop;
+                config.Address = words.Length > 3 ? words[3] : string.Empty;
+                config.SerialPort = words.Length > 4 ? words[4] : string.Empty;
+                config.SerialBaudRate = 9600;
+                config.SerialDataBits = 8;
+                config.SerialStopBits = 1;
+                Send(device.Session, MessageKind.ServerCommand, BinarySerializer.Serialize(config, false), Find(device, words[1]).Id);
+                break;
+            }
+            case "quiet":
+                Find(device, argument).Quiet = true;
+                break;
             case "forget":
                 // the server loses the device: its next registration presents a blob that nobody here has
                 lock (sync)
@@ -515,6 +614,11 @@ internal static class StubServer
                 Console.WriteLine("unknown command: " + words[0]);
                 break;
         }
+    }
+
+    private static Supervisor Find(Device device, string name)
+    {
+        return device.Supervisors.Find(x => x.Name == name);
     }
 
     // The devices the server knows, kept in the state folder: hardware key, id, name, anonymous account, blob, domain.

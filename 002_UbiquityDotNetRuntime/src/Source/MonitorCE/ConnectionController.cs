@@ -119,9 +119,9 @@ sealed class ConnectionController
             }
             case ServerStartResult.PortInUse:
             {
-                NamedRef stop_message = new NamedRef();
-                stop_message.Target = CommandKind.PortInUse;
-                stop_message.Name = cc.GetSettings().Address;
+                ServerConfig stop_message = new ServerConfig();
+                stop_message.Command = CommandKind.PortInUse;
+                stop_message.Address = cc.GetSettings().Address;
                 m_service.SendNotification( MessageKind.ServerCommand, stop_message );
                 return;
             }
