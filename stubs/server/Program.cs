@@ -20,6 +20,7 @@ internal static class StubServer
     private static readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
     private static X509Certificate2 certificate;
     private static string stateFolder;
+    private static uint minimumVersion;
 
     internal sealed class Device
     {
@@ -355,6 +356,12 @@ internal static class StubServer
             Send(session, MessageKind.RegisterDeviceReply, RecordSerializer.SerializeObject(reply));
             return;
         }
+        if (request.Flags < minimumVersion)
+        {
+            reply.Reply = LoginResult.NewerClientRequired;
+            Send(session, MessageKind.RegisterDeviceReply, RecordSerializer.SerializeObject(reply));
+            return;
+        }
         string key = BitConverter.ToString(request.Salt);
         Device device;
         lock (sync)
@@ -465,6 +472,12 @@ internal static class StubServer
         {
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
+            if (words[0] == "minversion")
+            {
+                // devices whose version number is lower must update before they can register
+                minimumVersion = uint.Parse(words[1]);
+                continue;
+            }
             List<Device> current = new List<Device>();
             lock (sync)
                 foreach (Session session in sessions)

@@ -238,7 +238,7 @@ public sealed class TrustEditorForm : Form
             return false;
         }
 
-        ConfigFile _secureStorageHelper = new ConfigFile();
+        ConfigFile _secureStorageHelper = new ConfigFile(this.path);
         _secureStorageHelper.SetHasAccessWithoutLoginCreds(this.checkBoxAllowWithoutSecurity.Checked);
         if (securityPortsList.Count > 0)
         {
@@ -278,6 +278,8 @@ public sealed class TrustEditorForm : Form
             MessageBox.Show(SystemMessages.MSG_TRUSTSTORE_NOT_CONTAIN_MSMS_CREDENTIALS);
             return false;
         }
+        _secureStorageHelper.Save(this.path);
+        SupportClient.Instance.ApplyProtocolFlags(8u);
         return true;
     }
 
@@ -368,7 +370,7 @@ public sealed class TrustEditorForm : Form
         // 
         // labelUserName
         // 
-        this.labelUserName.Location = new System.Drawing.Point(123, 232);
+        this.labelUserName.Location = new System.Drawing.Point(13, 182);
         this.labelUserName.Name = "labelUserName";
         this.labelUserName.Size = new System.Drawing.Size(98, 18);
         this.labelUserName.Text = SystemMessages.USER_NAME;
@@ -382,7 +384,7 @@ public sealed class TrustEditorForm : Form
         // 
         // labelDomain
         // 
-        this.labelDomain.Location = new System.Drawing.Point(13, 182);
+        this.labelDomain.Location = new System.Drawing.Point(123, 232);
         this.labelDomain.Name = "labelDomain";
         this.labelDomain.Size = new System.Drawing.Size(122, 18);
         this.labelDomain.Text = SystemMessages.DOMAIN_NAME;

@@ -21,12 +21,13 @@ sealed class ServerNameDialog : System.Windows.Forms.Form
         string nav = tbNavPort.Text.ToUpper();
         SettingsStore.GetInstance().SetStringSetting( "CommDialog", nav );
         SettingsStore.GetInstance().Save();
-
+        this.DialogResult = DialogResult.OK;
         this.Close();        
     }
 
     private void bCancel_Click(object sender, System.EventArgs e)
     {
+        this.DialogResult = DialogResult.Cancel;
         this.Close();
     }
 

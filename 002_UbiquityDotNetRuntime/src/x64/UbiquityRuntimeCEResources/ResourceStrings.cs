@@ -118,10 +118,9 @@ internal sealed class ConfigFile
         for (int i = 0; i < credentials.Length; i++) values["Credential" + i] = credentials[i];
     }
 
-    // Keeps the hash of the trust store's security file; false when the store has none.
-    public bool SetExpectedHash(string storePath)
+    // Keeps the hash of the trust store's security file; false when there is none.
+    public bool SetExpectedHash(string file)
     {
-        string file = Path.Combine(storePath ?? string.Empty, RemoteHostRuntime.Resources.UbiCoreStrings.MSMS_SECURITY_FILE_NAME);
         if (!File.Exists(file))
         {
             return false;

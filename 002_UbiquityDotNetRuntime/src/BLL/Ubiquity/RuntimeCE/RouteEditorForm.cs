@@ -44,7 +44,7 @@ internal sealed class RouteEditorForm : Form
         foreach (object item in rangeListBox.Items)
         {
             RangeEntry entry = item as RangeEntry;
-            result.Add(entry.ToAddressRange());
+            if (entry != null) result.Add(entry.ToAddressRange());
         }
         return result;
     }

@@ -174,9 +174,16 @@ internal sealed class AddressFilter : IRouteChecker, IFlagChecker
         return !HasConflict(address, host, gateway);
     }
 
-    // An address conflicts when it lies in a network of this machine other than the gateway's.
+    // An address conflicts when it lies in a network of this machine other than the gateway's, or in one of the
+    // address ranges that the device reaches (the range editor's list).
     public bool HasConflict(IPAddress address, string netmask, IPAddress gateway)
     {
+        uint value = NetUtil.AddressToUInt32(address);
+        foreach (SettingsManager.SettingEntry range in SettingsManager.GetInstance().GetEntries())
+        {
+            if (value >= NetUtil.ParseAddress(range.Key) && value <= NetUtil.ParseAddress(range.Value))
+                return true;
+        }
         uint mask = NetUtil.ParseAddress(netmask);
         return NetUtil.IsReachable(address.ToString()) && (NetUtil.AddressToUInt32(address) & mask) != (NetUtil.AddressToUInt32(gateway) & mask);
     }

@@ -11,13 +11,16 @@ internal sealed class HostContext
 {
     public MainForm gog;
     public SupportClient Client;
+    public ShellController Shell;
 
-    public void Start()
+    public void Start(MainForm form)
     {
+        gog = form;
         Client = SupportClient.Instance;
         Client.Dispatcher = new TypedHandler(Dispatch);
         MessageHub.GetInstance().CommandLineReceived = HandleCommandLine;
         MessageHub.GetInstance().SetCaption(AppResources.CompanyAndRuntimeName);
+        Shell = new ShellController(gog, new ServerTransport(Client));
     }
 
     // Called from timer and network threads, some inside locks: queued to the form, never waited for.
@@ -26,6 +29,11 @@ internal sealed class HostContext
         if (kind == HostEvent.RegisterDeviceReply)
         {
             StartProbe();
+        }
+        // a server that needs a newer client: the update prompt
+        if (kind == HostEvent.NotifyErrorMessage && Convert.ToString(argument).StartsWith(StringResources.GetResourceString(-1190922509)))
+        {
+            Shell.ShowErrorDialogInThread(true);
         }
         MainForm form = gog;
         if (form != null && form.IsHandleCreated && !form.IsDisposed)
@@ -174,7 +182,7 @@ internal sealed class MainForm : Form
     protected override void OnLoad(EventArgs e)
     {
         base.OnLoad(e);
-        context.Start();
+        context.Start(this);
         RefreshView();
     }
 

@@ -25,7 +25,7 @@ public sealed class ConfirmDialog : Form
         _chooseCallback = chooseCallback;
         _dontShowAgain = dontShowAgain;
 
-        messageLabel.Text = dontShowAgain ? "UPDATE_RECOGNITION_AVAILABLE" : UbiquityStrings.STR_404_UpdateAvailable;
+        messageLabel.Text = dontShowAgain ? "A newer version is needed to connect. Connect again after the update?" : UbiquityStrings.STR_404_UpdateAvailable;
     }
 
     /// <summary>
@@ -93,19 +93,19 @@ public sealed class ConfirmDialog : Form
         _buttonCancel.Name = "buttonCancel";
         _buttonCancel.Size = new Size(70, 24);
         _buttonCancel.TabIndex = 8;
-        _buttonCancel.Text = "CANCEL";
+        _buttonCancel.Text = "Cancel";
         _buttonCancel.Click += delegate { ExecuteCallback(false); _finished = true; Close(); };
         // 
         // buttonOK
         // 
         _buttonOK.BackColor = Color.White;
-        _buttonOK.DialogResult = DialogResult.Cancel;
+        _buttonOK.DialogResult = DialogResult.OK;
         _buttonOK.ForeColor = Color.FromArgb(64, 64, 64);
         _buttonOK.Location = new Point(166, 76);
         _buttonOK.Name = "buttonOK";
         _buttonOK.Size = new Size(70, 24);
         _buttonOK.TabIndex = 7;
-        _buttonOK.Text = "buttonOK";
+        _buttonOK.Text = "OK";
         _buttonOK.Click += OnCloseClicked;
         // 
         // ConfirmDialog
@@ -119,7 +119,7 @@ public sealed class ConfirmDialog : Form
         MaximizeBox = false;
         MinimizeBox = false;
         Name = "LanguageUpdateForm";
-        Text = "UPDATE_UBIQUITY";
+        Text = "Update";
         TopMost = true;
         ResumeLayout(false);
     }
