@@ -3,6 +3,7 @@ using System.IO;
 using LocalizationResources;
 using Xunit;
 
+[Collection("program")]
 public class StartTests
 {
     private static Process Start(string home, string arguments)

@@ -16,7 +16,7 @@ public class TransportTests
         string dir = Path.Combine(Path.GetTempPath(), "ubiquity-tests-" + name);
         Directory.CreateDirectory(dir);
         string pem = Path.Combine(dir, "server.crt"), key = Path.Combine(dir, "server.key"), pfx = Path.Combine(dir, "server.pfx");
-        Run("req -x509 -newkey rsa:2048 -nodes -keyout " + key + " -out " + pem + " -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1");
+        Run("req -x509 -newkey rsa:2048 -nodes -keyout " + key + " -out " + pem + " -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1,DNS:localhost");
         Run("pkcs12 -export -out " + pfx + " -inkey " + key + " -in " + pem + " -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
         return new[] { File.ReadAllText(pem), pfx };
     }

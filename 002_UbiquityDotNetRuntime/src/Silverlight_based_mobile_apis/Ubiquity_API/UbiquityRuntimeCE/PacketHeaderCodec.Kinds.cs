@@ -22,7 +22,8 @@ internal static partial class PacketHeaderCodec
 
 internal partial class BufferedChannel
 {
-    // Hands received data to the worker thread, which raises DataReceived in order.
+    // Hands received data to the worker thread, which raises DataReceived in order, and receives on as the
+    // base class does.
     private void QueueReceived(byte[] data)
     {
         lock (receivedItems)
@@ -32,6 +33,10 @@ internal partial class BufferedChannel
         if (worker != null)
         {
             worker.signalEvent.Set();
+        }
+        if ((GetOptions() & ConnectionOptions2.ContinuousReceive) == ConnectionOptions2.ContinuousReceive)
+        {
+            BeginReceive();
         }
     }
 }
