@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -58,11 +60,10 @@ public class TransportTests
         }
     }
 
-    // The TLS stream of Runtime0 completes a real handshake against the trust store and carries data both ways.
-    [Fact]
-    public void ServerLinkCarriesRecordsOverTrustedTls()
+    // The TLS stream of Runtime0 completes a real handshake against the trust store and carries data both ways,
+    // directly or through the proxy that the settings give.
+    private static void ConnectAndExchange(string[] certificate, ProxyType proxyType, ushort proxyPort)
     {
-        string[] certificate = MakeCertificate("tls");
         TlsSocketStream.SetTargetHost("#UbiquityTrustStore\n" + certificate[0]);
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -71,7 +72,7 @@ public class TransportTests
         Thread server = new Thread(() => Serve(listener, new X509Certificate2(certificate[1], string.Empty), received));
         server.Start();
 
-        ConnectionManager manager = new ConnectionManager("127.0.0.1", string.Empty, ProxyType.None, string.Empty, 0, string.Empty, string.Empty,
+        ConnectionManager manager = new ConnectionManager("127.0.0.1", string.Empty, proxyType, "127.0.0.1", proxyPort, string.Empty, string.Empty,
             port, 0, ConnectionManager.ConnectionMode.None, ConnectionManager.ConnectionMode.None, "test");
         ManualResetEvent connected = new ManualResetEvent(false), answered = new ManualResetEvent(false);
         RecordEnvelope answer = new RecordEnvelope();
@@ -92,6 +93,76 @@ public class TransportTests
         manager.Dispose();
         server.Join();
         listener.Stop();
+    }
+
+    [Fact]
+    public void ServerLinkCarriesRecordsOverTrustedTls()
+    {
+        ConnectAndExchange(MakeCertificate("tls"), ProxyType.None, 0);
+    }
+
+    // A proxy for one connection: HTTP CONNECT or SOCKS5 (no login), then bytes both ways; notes the target.
+    private static void RunProxy(TcpListener proxy, bool socks, List<string> targets)
+    {
+        using (TcpClient client = proxy.AcceptTcpClient())
+        {
+            NetworkStream stream = client.GetStream();
+            string host;
+            int port;
+            if (socks)
+            {
+                byte[] b = new byte[300];
+                Read(stream, b, 2);
+                Read(stream, b, b[1]);
+                stream.Write(new byte[] { 5, 0 }, 0, 2);
+                Read(stream, b, 5);
+                int length = b[4];
+                Read(stream, b, length + 2);
+                host = Encoding.ASCII.GetString(b, 0, length);
+                port = b[length] << 8 | b[length + 1];
+                stream.Write(new byte[] { 5, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, 0, 10);
+            }
+            else
+            {
+                string request = string.Empty;
+                while (!request.EndsWith("\r\n\r\n")) request += (char)stream.ReadByte();
+                string[] target = request.Split(' ')[1].Split(':');
+                host = target[0];
+                port = int.Parse(target[1]);
+                byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                stream.Write(established, 0, established.Length);
+            }
+            lock (targets) targets.Add(host + ":" + port);
+            using (TcpClient server = new TcpClient(host, port))
+            {
+                Thread up = new Thread(() => { try { stream.CopyTo(server.GetStream()); } catch (Exception) { } });
+                up.Start();
+                try { server.GetStream().CopyTo(stream); } catch (Exception) { }
+            }
+        }
+    }
+
+    private static void Read(NetworkStream stream, byte[] buffer, int count)
+    {
+        for (int done = 0; done < count; ) done += stream.Read(buffer, done, count - done);
+    }
+
+    [Fact]
+    public void ServerLinkGoesThroughHttpAndSocks5Proxies()
+    {
+        string[] certificate = MakeCertificate("proxy");
+        foreach (ProxyType type in new[] { ProxyType.HTTP, ProxyType.SOCKS5 })
+        {
+            TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            List<string> targets = new List<string>();
+            Thread proxyThread = new Thread(() => RunProxy(proxy, type == ProxyType.SOCKS5, targets)) { IsBackground = true };
+            proxyThread.Start();
+            ConnectAndExchange(certificate, type, (ushort)((IPEndPoint)proxy.LocalEndpoint).Port);
+            Assert.Single(targets);
+            Assert.StartsWith("127.0.0.1:", targets[0]);
+            proxy.Stop();
+        }
     }
 
     // A certificate that the trust store does not hold ends the handshake with the error that the link reports.
