@@ -7,4 +7,5 @@ dotnet build stubs/server -nologo -v q
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472)
 x=""
 [ -n "$DISPLAY" ] || x="xvfb-run -a"
-MONO_IOMAP=all $x mono "$runner/xunit.console.exe" tests/UbiquityRuntimeCE.Tests/bin/Debug/net48/UbiquityRuntimeCE.Tests.dll -noshadow
+# the tests run with a home folder of their own: the settings they write do not touch this user's
+HOME=$(mktemp -d) MONO_IOMAP=all $x mono "$runner/xunit.console.exe" tests/UbiquityRuntimeCE.Tests/bin/Debug/net48/UbiquityRuntimeCE.Tests.dll -noshadow

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+// SupportClient's side of the user's requests: the server's replies as HandleServerMessage takes them from the
+// link (the requests themselves run against the server stand-in in LiveServerTests and from the main window).
+[Collection("program")]
+public class ClientMessageTests
+{
+    private static void Receive(SupportClient client, MessageKind kind, byte[] payload)
+    {
+        ProgressEventArgs args = new ProgressEventArgs();
+        args.Progress.Header.Kind = kind;
+        args.Progress.Header.Header = new byte[16];
+        args.Progress.Header.Footer = new byte[16];
+        args.Progress.Payload = payload;
+        client.HandleServerMessage(null, args);
+    }
+
+    [Fact]
+    public void NewPasswordAssistanceAndLogExportTakeTheServersReplies()
+    {
+        SupportClient client = SupportClient.Instance;
+        List<HostEvent> events = new List<HostEvent>();
+        client.Dispatcher = (kind, argument) => { lock (events) events.Add(kind); };
+
+        Credentials2 password = new Credentials2();
+        password.Login = "123456789";
+        password.Password = "newpass1";
+        Receive(client, MessageKind.AnonymousPasswordChangeReply, RecordSerializer.SerializeObject(password));
+        Assert.Equal("newpass1", client.AnonymousPassword);
+        Assert.Contains(HostEvent.AccountModeChanged, events);
+
+        CvWrapper opened = new CvWrapper();
+        Receive(client, MessageKind.DeviceOpenRequestAssistanceReply, BinarySerializer.Serialize(opened, false));
+        Assert.True(client.AssistanceRequested);
+        AccountRecord closed = new AccountRecord();
+        closed.Kind = new DateSpan(RecordSerializer.EpochStart, TimeSpan.Zero);
+        Receive(client, MessageKind.RequestAssistanceNotify, BinarySerializer.Serialize(closed, false));
+        Assert.False(client.AssistanceRequested);
+
+        string path = Path.Combine(Path.GetTempPath(), "ubiquity-export-" + Guid.NewGuid().ToString("N") + ".csv");
+        client.RequestConnectionLogs(path, DateTime.Today.AddDays(-7), DateTime.Today.AddDays(1));
+        MetaRecord record = new MetaRecord();
+        record.Title = "Kitchen";
+        record.Author = "123456789";
+        record.Summary = "Ubiquity";
+        record.Url = "192.0.2.2";
+        record.Start = new DateSpan(DateTime.Now, TimeSpan.Zero);
+        record.End = new DateSpan(DateTime.Now, TimeSpan.Zero);
+        RouteDescriptor route = new RouteDescriptor();
+        route.Target = new DateSpan(DateTime.Now, TimeSpan.Zero);
+        route.Flags = 1;
+        route.Tags = new List<string> { "supervisor alice" };
+        record.Tags = new List<RouteDescriptor> { route };
+        Bundle bundle = new Bundle();
+        bundle.Context = ExportStatus.Confirm;
+        bundle.Records = new List<MetaRecord> { record };
+        TimedMessage format = new TimedMessage();
+        format.Timeout = 1;
+        format.Message = "Session of {0}";
+        bundle.Entries = new List<TimedMessage> { format };
+        Receive(client, MessageKind.ConnectionLogsExportReply, BinarySerializer.Serialize(bundle, false));
+        string csv = File.ReadAllText(path);
+        Assert.Contains("Kitchen", csv);
+        Assert.Contains("Session of supervisor alice", csv);
+        Assert.Contains(HostEvent.ConnectionLogsExportReply, events);
+    }
+}
