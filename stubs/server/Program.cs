@@ -613,6 +613,15 @@ internal static class StubServer
                 Send(device.Session, MessageKind.ServerCommand, BinarySerializer.Serialize(config, false), Find(device, words[1]).Id);
                 break;
             }
+            case "permissions":
+            {
+                // permissions <name> <flags>: the supervisor's rights change (a right taken away ends its session)
+                PayloadRange rights = new PayloadRange();
+                rights.Payload = Find(device, words[1]).Id;
+                rights.Range = (ConnectionFlags)Enum.Parse(typeof(ConnectionFlags), words[2]);
+                Send(device.Session, MessageKind.UpdateUserPermissionsNotify, BinarySerializer.Serialize(rights, false));
+                break;
+            }
             case "quiet":
                 Find(device, argument).Quiet = true;
                 break;
