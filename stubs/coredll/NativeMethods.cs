@@ -152,57 +152,50 @@ internal abstract class NativeMethods : SampleSource
         }
     }
 
-    public static uint Process32First(IntPtr handle, ref ProcessEntryData entry)
+    // The row of a snapshot that a First (from the start) or Next call reads, or -1 at its end.
+    private static int Row(Snapshot snapshot, bool first)
     {
-        Snapshot snapshot = Get(handle);
-        if (snapshot == null) return 0;
-        snapshot.Position = 0;
-        return Process32Next(handle, ref entry);
+        if (snapshot == null) return -1;
+        if (first) snapshot.Position = 0;
+        return snapshot.Position < snapshot.Items.Count ? snapshot.Position++ : -1;
     }
 
-    public static uint Process32Next(IntPtr handle, ref ProcessEntryData entry)
+    public static uint Process32First(IntPtr handle, ref ProcessEntryData entry) { return Process32(handle, ref entry, true); }
+    public static uint Process32Next(IntPtr handle, ref ProcessEntryData entry) { return Process32(handle, ref entry, false); }
+
+    private static uint Process32(IntPtr handle, ref ProcessEntryData entry, bool first)
     {
         Snapshot snapshot = Get(handle);
-        if (snapshot == null || snapshot.Position >= snapshot.Items.Count) return 0;
-        entry.th32ProcessID = snapshot.Items[snapshot.Position][0];
-        entry.szExeFile = snapshot.Names[snapshot.Position];
-        snapshot.Position++;
+        int row = Row(snapshot, first);
+        if (row < 0) return 0;
+        entry.th32ProcessID = snapshot.Items[row][0];
+        entry.szExeFile = snapshot.Names[row];
         return 1;
     }
 
-    public static uint Thread32First(IntPtr handle, ref ThreadEntryData entry)
-    {
-        Snapshot snapshot = Get(handle);
-        if (snapshot == null) return 0;
-        snapshot.Position = 0;
-        return Thread32Next(handle, ref entry);
-    }
+    public static uint Thread32First(IntPtr handle, ref ThreadEntryData entry) { return Thread32(handle, ref entry, true); }
+    public static uint Thread32Next(IntPtr handle, ref ThreadEntryData entry) { return Thread32(handle, ref entry, false); }
 
-    public static uint Thread32Next(IntPtr handle, ref ThreadEntryData entry)
+    private static uint Thread32(IntPtr handle, ref ThreadEntryData entry, bool first)
     {
         Snapshot snapshot = Get(handle);
-        if (snapshot == null || snapshot.Position >= snapshot.Items.Count) return 0;
-        entry.th32ThreadID = snapshot.Items[snapshot.Position][0];
-        entry.th32OwnerProcessID = snapshot.Items[snapshot.Position][1];
-        snapshot.Position++;
+        int row = Row(snapshot, first);
+        if (row < 0) return 0;
+        entry.th32ThreadID = snapshot.Items[row][0];
+        entry.th32OwnerProcessID = snapshot.Items[row][1];
         return 1;
     }
 
-    public static int Heap32ListFirst(IntPtr handle, ref ThreadSnapshotInfo info)
-    {
-        Snapshot snapshot = Get(handle);
-        if (snapshot == null) return 0;
-        snapshot.Position = 0;
-        return Heap32ListNext(handle, ref info);
-    }
+    public static int Heap32ListFirst(IntPtr handle, ref ThreadSnapshotInfo info) { return Heap32List(handle, ref info, true); }
+    public static int Heap32ListNext(IntPtr handle, ref ThreadSnapshotInfo info) { return Heap32List(handle, ref info, false); }
 
-    public static int Heap32ListNext(IntPtr handle, ref ThreadSnapshotInfo info)
+    private static int Heap32List(IntPtr handle, ref ThreadSnapshotInfo info, bool first)
     {
         Snapshot snapshot = Get(handle);
-        if (snapshot == null || snapshot.Position >= snapshot.Items.Count) return 0;
-        info.th32ProcessID = snapshot.Items[snapshot.Position][0];
-        info.th32HeapID = snapshot.Items[snapshot.Position][1];
-        snapshot.Position++;
+        int row = Row(snapshot, first);
+        if (row < 0) return 0;
+        info.th32ProcessID = snapshot.Items[row][0];
+        info.th32HeapID = snapshot.Items[row][1];
         return 1;
     }
 
