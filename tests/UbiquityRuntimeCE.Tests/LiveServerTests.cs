@@ -44,6 +44,9 @@ public sealed class LiveServer : IDisposable
         program = Start(typeof(Program).Assembly.Location, string.Empty, ProgramLines, false);
         WaitFor(ServerLines, "listening", 0);
         WaitFor(ProgramLines, "Platform", 0);
+        // later starts find the program by its window, as Program.IsAlreadyRunning does
+        for (int waited = 0; waited < 300 && NativeMethods3.chc(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName) == IntPtr.Zero; waited++)
+            Thread.Sleep(100);
     }
 
     // Writes a key of the program's registry (Mono keeps it under $HOME/.mono/registry).
@@ -108,7 +111,8 @@ public sealed class LiveServer : IDisposable
         info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
         using (Process second = Process.Start(info))
         {
-            second.WaitForExit(60000);
+            if (!second.WaitForExit(60000)) second.Kill();
+            second.WaitForExit();
             return second.ExitCode;
         }
     }
