@@ -111,6 +111,7 @@ internal static class StubServer
                 Microsoft.Win32.Registry.SetValue(settings, "Server1RegKey", args[3]);
                 Microsoft.Win32.Registry.SetValue(settings, "Server2RegKey", args[3]);
                 Microsoft.Win32.Registry.SetValue(settings, "PortRegKey", args[4]);
+                Microsoft.Win32.Registry.SetValue(settings, "AutoConnectRegKey", "1");
             }
             return 0;
         }
