@@ -67,4 +67,24 @@ public class ClientMessageTests
         Assert.Contains("Session of supervisor alice", csv);
         Assert.Contains(HostEvent.ConnectionLogsExportReply, events);
     }
+
+    // The role that the server's registration info gives is kept for this hardware only; an altered record
+    // leaves the device unlicensed at the next check.
+    [Fact]
+    public void LicenceRoleIsKeptForThisHardwareAndAnAlteredRecordIsRefused()
+    {
+        SupportClient client = SupportClient.Instance;
+        client.Dispatcher = delegate { };
+        UserInfo info = new UserInfo();
+        info.Name = "alice";
+        info.Role = LicenseType.Basic;
+        Receive(client, MessageKind.DeviceRegistrationInfo, RecordSerializer.SerializeObject(info));
+        Assert.Equal(LicenseType.Basic, client.LicenseType);
+        Assert.Equal(LicenseType.Undefined, LicenseStore.Instance().Load(new byte[] { 1, 2, 3 }));
+
+        string file = Path.Combine(SettingsStore.GetInstance().GetDataDirectory(), "license.dat");
+        File.WriteAllLines(file, new[] { ((int)LicenseType.ProR).ToString(), File.ReadAllLines(file)[1] });
+        client.LicenseManager.Run();
+        Assert.Equal(LicenseType.Undefined, client.LicenseType);
+    }
 }
