@@ -36,6 +36,8 @@ public sealed class LiveServer : IDisposable
             "LogLevelRegKey", Path.Combine(Home, "logs"));
         Directory.CreateDirectory(Path.Combine(Home, "logs"));
         File.WriteAllText(Path.Combine(Home, "logs", "crash_20260101_000000.log"), "13.0.0\nSystem.Exception: earlier crash");
+        // an installer's log beside the program: setup_ and 17 characters, then the time it was written
+        File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "setup_UbiquityRuntimeCE20260101_000000.log"), "installed");
         Directory.CreateDirectory(Path.Combine(Home, ".config", "UbiquityRuntimeCE"));
         File.WriteAllText(Path.Combine(Home, ".config", "UbiquityRuntimeCE", "licenses.txt"), "SERIAL-0001\n");
         string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "../../../../.."));
@@ -148,7 +150,7 @@ public sealed class LiveServerTests : IClassFixture<LiveServer>
         this.live = live;
     }
 
-    // Connect fails over to server 2, registers, delivers the crash log of an earlier run, offers the licence
+    // Connect fails over to server 2, registers, delivers the crash log of an earlier run and the setup log, offers the licence
     // serials it keeps (refused), and disconnects.
     [Fact]
     public void ConnectsFailsOverRegistersAndDisconnects()
@@ -156,6 +158,7 @@ public sealed class LiveServerTests : IClassFixture<LiveServer>
         live.Connect();
         Assert.True(live.Count(live.ProgramLines, "127.0.0.2") > 0);
         live.WaitFor(live.ServerLines, "<- DeliverCrashLog", 0);
+        live.WaitFor(live.ServerLines, "<- DeliverSetupLog", 0);
         Assert.Empty(Directory.GetFiles(Path.Combine(live.Home, "logs"), "crash_*.log"));
         live.Command("account 7");
         live.WaitFor(live.ServerLines, "licence serials refused: SERIAL-0001", 0);
