@@ -115,7 +115,7 @@ internal sealed class ServiceManagerAccess
                 request.Complete(ControllerState.Completed, ServerStartResult.ServerAlreadyRunning, ServiceState.Running);
                 return true;
             }
-            if (parts.Length == 1 && Array.IndexOf(SerialPort.GetPortNames(), options.SerialPort) == -1)
+            if (parts.Length == 1 && Array.IndexOf(SerialPort.GetPortNames(), options.SerialPort) == -1 && !System.IO.File.Exists(options.SerialPort ?? string.Empty))
             {
                 request.Complete(ControllerState.Completed, ServerStartResult.CreateConnectionFailed, ServiceState.Stopped);
                 return true;
@@ -167,6 +167,13 @@ internal sealed class ServiceManagerAccess
                     TcpClient target = new TcpClient(parts[1], int.Parse(parts[2]));
                     Pump(client.GetStream(), target.GetStream());
                     Pump(target.GetStream(), client.GetStream());
+                }
+                else if (Array.IndexOf(SerialPort.GetPortNames(), bridge.Options.SerialPort) == -1)
+                {
+                    // no such serial port here: a terminal device file (one end of a socat pty pair) stands in for it
+                    System.IO.FileStream line = new System.IO.FileStream(bridge.Options.SerialPort, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite, 1);
+                    Pump(client.GetStream(), line);
+                    Pump(line, client.GetStream());
                 }
                 else
                 {
