@@ -18,15 +18,12 @@ internal sealed class ServerTransport : TransportBase
     public override void Reset() { client.RestartConnection(); }
     public override void Dispose() { }
 
-    public override void ScheduleSync(string firstId, DateTime startTime, DateTime stopTime, bool abortIfReportStillRunning)
-    {
-        client.RequestConnectionLogs(firstId, startTime, stopTime);
-    }
-
+    // What ShellController does not ask of its transport.
+    public override void ScheduleSync(string firstId, DateTime startTime, DateTime stopTime, bool abortIfReportStillRunning) { }
     public override void SendCommand(string command) { }
     public override void Flush() { }
     public override void ConfigureMode(bool abortPackageIfNoTags, bool dataOnlyPooled) { }
-    public override void Refresh() { client.ApplyProtocolFlags(1u); }
+    public override void Refresh() { }
 
     public override void Authenticate(bool dataOnlyPooled, string organization, string department, string location)
     {
