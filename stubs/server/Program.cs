@@ -81,17 +81,23 @@ internal static class StubServer
         Console.WriteLine("-> supervisor " + supervisor.Name + ": " + kind + " " + text);
     }
 
+    // The devices registered on the connections open now.
+    private static List<Device> ConnectedDevices()
+    {
+        List<Device> current = new List<Device>();
+        lock (sync)
+            foreach (Session session in sessions)
+                if (session.Device != null) current.Add(session.Device);
+        return current;
+    }
+
     // Keep-alives of the supervisors that are not quiet.
     private static void KeepSupervisorsAlive()
     {
         while (true)
         {
             Thread.Sleep(5000);
-            List<Device> current = new List<Device>();
-            lock (sync)
-                foreach (Session session in sessions)
-                    if (session.Device != null) current.Add(session.Device);
-            foreach (Device device in current)
+            foreach (Device device in ConnectedDevices())
                 foreach (Supervisor supervisor in device.Supervisors.ToArray())
                     if (!supervisor.Quiet)
                         try { Send(device.Session, MessageKind.KeepAlive, null, supervisor.Id); } catch (Exception) { }
@@ -479,11 +485,7 @@ internal static class StubServer
                 minimumVersion = uint.Parse(words[1]);
                 continue;
             }
-            List<Device> current = new List<Device>();
-            lock (sync)
-                foreach (Session session in sessions)
-                    if (session.Device != null) current.Add(session.Device);
-            foreach (Device device in current)
+            foreach (Device device in ConnectedDevices())
             {
                 try
                 {

@@ -61,15 +61,22 @@ public sealed class LiveServer : IDisposable
         File.WriteAllText(Path.Combine(folder, "values.xml"), xml + "</values>");
     }
 
-    private Process Start(string exe, string arguments, List<string> lines, bool stdout)
+    // A process under Mono with this test's home folder (registry and data folder).
+    private ProcessStartInfo Info(string exe, string arguments)
     {
         ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments);
         info.UseShellExecute = false;
+        info.EnvironmentVariables["HOME"] = Home;
+        info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
+        return info;
+    }
+
+    private Process Start(string exe, string arguments, List<string> lines, bool stdout)
+    {
+        ProcessStartInfo info = Info(exe, arguments);
         info.RedirectStandardInput = true;
         info.RedirectStandardOutput = true;
         info.RedirectStandardError = true;
-        info.EnvironmentVariables["HOME"] = Home;
-        info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
         Process process = Process.Start(info);
         DataReceivedEventHandler collect = (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
         if (stdout) process.OutputDataReceived += collect; else process.ErrorDataReceived += collect;
@@ -107,11 +114,7 @@ public sealed class LiveServer : IDisposable
     // A second start of the program: hands its command line to the running one and ends with its answer.
     public int SecondStart(string arguments)
     {
-        ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" " + arguments);
-        info.UseShellExecute = false;
-        info.EnvironmentVariables["HOME"] = Home;
-        info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
-        using (Process second = Process.Start(info))
+        using (Process second = Process.Start(Info(typeof(Program).Assembly.Location, arguments)))
         {
             if (!second.WaitForExit(60000)) second.Kill();
             second.WaitForExit();

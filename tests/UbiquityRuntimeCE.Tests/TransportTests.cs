@@ -40,12 +40,10 @@ public class TransportTests
         {
             stream.AuthenticateAsServer(certificate, false, System.Security.Authentication.SslProtocols.Tls12, false);
             byte[] header = new byte[RecordSerializer.HeaderSize];
-            int done = 0;
-            while (done < header.Length) done += stream.Read(header, done, header.Length - done);
+            Read(stream, header, header.Length);
             NativeBuffer descriptor = RecordSerializer.ReadDescriptor(header);
             byte[] payload = new byte[descriptor.Flags];
-            done = 0;
-            while (done < payload.Length) done += stream.Read(payload, done, payload.Length - done);
+            Read(stream, payload, payload.Length);
             received[0] = payload;
             RecordEnvelope reply = new RecordEnvelope();
             reply.Payload = payload;
@@ -142,7 +140,7 @@ public class TransportTests
         }
     }
 
-    private static void Read(NetworkStream stream, byte[] buffer, int count)
+    private static void Read(Stream stream, byte[] buffer, int count)
     {
         for (int done = 0; done < count; ) done += stream.Read(buffer, done, count - done);
     }
