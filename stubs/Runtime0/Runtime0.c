@@ -60,7 +60,7 @@ int SSLStreamSetTrustStore(const wchar16 *content)
     ERR_clear_error();
     BIO_free(bio);
     free(text);
-    return count;
+    return count ? OK : INVALID_CERTIFICATE;
 }
 
 typedef struct {

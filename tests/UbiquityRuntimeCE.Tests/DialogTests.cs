@@ -51,9 +51,10 @@ public class DialogTests
         Directory.CreateDirectory(store);
         string file = Path.Combine(store, "Security.conf");
         string certificate = TransportTests.MakeCertificate("trust")[0];
-        File.WriteAllText(file, "#UbiquityTrustStore\n" + certificate);
+        File.WriteAllText(file, "#UbiquityTrustStore\nDefaultHost=old\nDefaultPort=1\n" + certificate);
         using (TrustEditorForm editor = new TrustEditorForm(file, store))
         {
+            Field<ListBox>(editor, "listBoxPmap").Items.Clear(); // the user deletes every host
             Field<CheckBox>(editor, "checkBoxAllowWithoutSecurity").Checked = true;
             Field<TextBox>(editor, "textBoxName").Text = "technician";
             Assert.True((bool)typeof(TrustEditorForm).GetMethod("ConfigureEDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(editor, null));
@@ -61,6 +62,7 @@ public class DialogTests
         ConfigFile saved = new ConfigFile(file);
         Assert.Equal("technician", saved.GetDefaultUserName());
         Assert.True(saved.HasAccessWithoutLoginCreds());
+        Assert.Empty(saved.GetDefaultServerHost());
         Assert.Contains(certificate.Trim(), File.ReadAllText(file));
     }
 

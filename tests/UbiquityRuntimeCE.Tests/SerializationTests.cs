@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -40,5 +41,35 @@ public class SerializationTests
         FileChunk read = BinarySerializer.Deserialize<FileChunk>(BinarySerializer.Serialize(chunk, true));
         Assert.Equal(new byte[] { 1, 2, 3 }, read.DeviceID);
         Assert.Equal(new List<string> { "a", "b" }, read.Entries);
+
+        chunk.Entries = null; // a list that is not there goes as an empty one
+        Assert.Empty(BinarySerializer.Deserialize<FileChunk>(BinarySerializer.Serialize(chunk, false)).Entries);
+        byte[] packed = BinarySerializer.Serialize(chunk, true);
+        packed[packed.Length - 1] ^= 0xff; // the compressed part does not unpack
+        Assert.Throws<FormatException>(() => BinarySerializer.Deserialize<FileChunk>(packed));
+    }
+
+    // A length ends the record: nothing beyond it is read; a record cut short is refused.
+    [Fact]
+    public void RecordEndsAtItsLengthAndACutRecordIsRefused()
+    {
+        ServerConnectionInfo reply = new ServerConnectionInfo();
+        reply.DeviceName = "device";
+        byte[] payload = RecordSerializer.SerializeObject(reply);
+        Assert.Null(RecordSerializer.DeserializeUpTo<ServerConnectionInfo>(payload, 0).DeviceName);
+        byte[] cut = new byte[payload.Length - 1];
+        Array.Copy(payload, cut, cut.Length);
+        Assert.Throws<FormatException>(() => RecordSerializer.Deserialize<ServerConnectionInfo>(cut));
+    }
+
+    // A buffer over part of an array reads and writes its values from its own start.
+    [Fact]
+    public void ByteBufferValuesStayInItsPart()
+    {
+        byte[] data = new byte[8];
+        ByteBuffer2 buffer = new ByteBuffer2(data, 4);
+        buffer.WriteValue(typeof(int), 0, 5);
+        Assert.Equal(5, data[4]);
+        Assert.Equal(5, buffer.ReadValue(typeof(int), 0));
     }
 }

@@ -83,11 +83,11 @@ public class TransportTests
 
         Credentials2 sent = new Credentials2();
         sent.Login = "device";
-        sent.Password = "secret";
+        sent.Password = new string('s', 40000); // more than the 64 KiB of one send buffer
         Assert.True(manager.SendRequest(new byte[] { 1 }, null, MessageKind.AnonymousPasswordChangeRequest, sent, PatchOption.None));
         Assert.True(answered.WaitOne(15000));
         Assert.Equal(MessageKind.ServerDevicePing, answer.Header.Kind);
-        Assert.Equal("secret", BinarySerializer.Deserialize<Credentials2>(answer.Payload).Password);
+        Assert.Equal(sent.Password, BinarySerializer.Deserialize<Credentials2>(answer.Payload).Password);
         manager.Dispose();
         server.Join();
         listener.Stop();
@@ -169,7 +169,8 @@ public class TransportTests
     {
         string[] trusted = MakeCertificate("trusted");
         string[] other = MakeCertificate("other");
-        TlsSocketStream.SetTargetHost("#UbiquityTrustStore\n" + trusted[0]);
+        Assert.Equal(CertificateErrorCode.INVALID_CERTIFICATE, TlsSocketStream.SetTargetHost("#UbiquityTrustStore\n"));
+        Assert.Equal(CertificateErrorCode.OK, TlsSocketStream.SetTargetHost("#UbiquityTrustStore\n" + trusted[0]));
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -186,6 +187,40 @@ public class TransportTests
         Assert.True(connected.WaitOne(15000));
         Assert.Equal((int)CertificateErrorCode.SELF_SIGNED_CERTIFICATE, manager.SSLResult);
         manager.Dispose();
+        listener.Stop();
+    }
+
+    // A security file dropped for import replaces the one an earlier import left in the trust store.
+    [Fact]
+    public void ImportedSecurityFileReplacesTheStoresFile()
+    {
+        string store = Path.Combine(Path.GetTempPath(), "ubiquity-import-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(store);
+        Microsoft.Win32.Registry.SetValue(LocalizationResources.AppResources.TrustStoreRegistryKey, "Path", store);
+        File.WriteAllText(Path.Combine(store, "Security.conf"), "#UbiquityTrustStore\n" + MakeCertificate("old")[0]);
+        string dropped = Path.Combine(store, "dropped"), text = "#UbiquityTrustStore\n" + MakeCertificate("new")[0];
+        File.WriteAllText(dropped, text);
+        TrustStore.GetInstance().ImportFile(dropped);
+        Assert.Equal(text, File.ReadAllText(Path.Combine(store, "Security.conf")));
+        Assert.False(File.Exists(dropped));
+    }
+
+    // A line reader over a socket: a quiet peer gives no line, and the line it sends later is read whole.
+    [Fact]
+    public void LineSocketWaitsOutAQuietPeerAndReadsItsLaterLine()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using (TcpClient client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+        using (Socket peer = listener.AcceptSocket())
+        {
+            LineSocket lines = new LineSocket(client.Client);
+            System.Threading.Tasks.Task<string> quiet = System.Threading.Tasks.Task.Run(() => lines.ReadLine());
+            Assert.True(quiet.Wait(8000));
+            Assert.Null(quiet.Result);
+            peer.Send(Encoding.ASCII.GetBytes("ready\r\n"));
+            Assert.Equal("ready", lines.ReadLine());
+        }
         listener.Stop();
     }
 

@@ -141,7 +141,7 @@ internal sealed partial class HostResolver
 						return entry;
 					}
 				}
-				throw new HostResolver.HostResolveException(host);
+				return FirstResult(tasks) ?? throw new HostResolver.HostResolveException(host);
 			}
 			finally
 			{
@@ -420,10 +420,13 @@ internal sealed partial class ServerConnection : IDisposable
 				{
 					this.state = ConnectState.Connecting;
 				}
-				if (this.connection != null)
+				lock (this)
 				{
-					this.connection.Dispose();
-					this.connection = null;
+					if (this.connection != null)
+					{
+						this.connection.Dispose();
+						this.connection = null;
+					}
 				}
 				this.attempt++;
 				if (this.attempt == 3)
@@ -490,10 +493,16 @@ internal sealed partial class ServerConnection : IDisposable
 		}
 		catch
 		{
+			this.state = ConnectState.Failed;
 		}
 	}
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 	private void OnDataReceived(object sender, DataReceivedArgs e)
 	{
+		if (sender != this.connection)
+		{
+			return;
+		}
 		if (e.Length > this.expectedLength - this.bytesReceived)
 		{
 			Logger.Error(StringResources.GetResourceString(-1190932699));

@@ -52,7 +52,7 @@ internal sealed class DnsResolver2
             {
                 for (AdapterEnumerator adapter = new AdapterEnumerator(buffer, 0); adapter != null; adapter = adapter.GetNext())
                 {
-                    bool active = (adapter.GetIpAddressList().GetIpAddress().GetString() != "0.0.0.0" && adapter.GetIpAddressList().GetIpMask().GetString() != "0.0.0.0" && adapter.GetIpAddressList().GetIpAddress().GetString().IndexOf(".") == -1);
+                    bool active = (adapter.GetIpAddressList().GetIpAddress().GetString() != "0.0.0.0" && adapter.GetIpAddressList().GetIpMask().GetString() != "0.0.0.0" && adapter.GetIpAddressList().GetIpAddress().GetString().IndexOf(".") != -1);
                     if (active)
                     {
                         List<string> interfaceServers = GetInterfaceNameServers(adapter.GetAdapterName());
@@ -82,19 +82,19 @@ internal sealed class DnsResolver2
         List<string> servers = new List<string>();
         if (!string.IsNullOrEmpty(interfaceName))
         {
-            object dhcpFlag = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "DhcpServer", null);//Int32
-            if (dhcpFlag == null || (int)dhcpFlag == 1)
+            object dhcpFlag = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "EnableDHCP", null);//Int32
+            if (dhcpFlag == null || (int)dhcpFlag == 0)
             {
-                string[] staticAddresses = (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "IpAddress", null);
+                string[] staticAddresses = (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "DNS", null);
                 if (staticAddresses != null)
                 {
                     foreach (string address in staticAddresses)
                         servers.Add(address);
                 }
             }
-            if (dhcpFlag == null || (int)dhcpFlag == 0)
+            if (dhcpFlag == null || (int)dhcpFlag == 1)
             {
-                string[] dhcpAddresses = (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "DhcpIPAddress", null);
+                string[] dhcpAddresses = (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\Comm\Tcpip\Parms\TcpipInterfaces\" + interfaceName, "DhcpDNS", null);
                 if (dhcpAddresses != null)
                 {
                     foreach (string address in dhcpAddresses)

@@ -83,6 +83,7 @@ internal sealed class ServerProbe
             {
                 if (aborted)
                     return;
+                transactionId += 1;
                 responseReceived = false;
                 try { SendRequest(serverAddresses[0], candidatePorts[i], serverAddresses[0], candidatePorts[i]); }
                 catch { return; }
@@ -378,13 +379,13 @@ internal sealed class ServerProbe
             {
                 AddressFilter.Instance().IsAddressInPrimaryNetwork(endPoint.Address);
             }
-            socket.Connect(endPoint);
             socket.SendTo(packet, endPoint);
         }
         catch
         {
             if (!aborted)
                 Fail(4);
+            aborted = true;
         }
     }
     private void BeginReceive()//Set Recieve From On Main UDP Listening Socket
@@ -417,7 +418,10 @@ internal sealed class ServerProbe
                 for (index = 0; index < RecordSerializer.TertiaryBuffer.Length; index++)
                 {
                     if (receiveBuffer[index] != RecordSerializer.TertiaryBuffer[index])
+                    {
+                        BeginReceive();
                         return;
+                    }
                 }
                 ushort messageType = BitConverter.ToUInt16(receiveBuffer, RecordSerializer.TertiaryBuffer.Length);//header processing
                 if (messageType == 2)//Server Response to Request
@@ -427,7 +431,10 @@ internal sealed class ServerProbe
                     OnResponse(response);
                 }
             }
+            if (!responseReceived)
+                BeginReceive();
         }
+        catch (FormatException) { BeginReceive(); }
         catch (ObjectDisposedException) { }
         catch (NullReferenceException) { }
         catch (SocketException se)
@@ -469,6 +476,8 @@ internal sealed class ServerProbe
         if (statusHandler != null)
             statusHandler("Detecting");
         CloseSocket();
+        aborted = false;
+        socketFailed = false;
         socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         IPHostEntry hostEntry = DnsResolver.GetHostEntry(Dns.GetHostName());
         int count = 0;

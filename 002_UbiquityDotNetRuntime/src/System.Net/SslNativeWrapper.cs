@@ -6,9 +6,9 @@ using System.Runtime.InteropServices;
 /// </summary>
 internal struct SslNativeWrapper
 {
-    public static void SetTrustStore(string trustStoreFile)
+    public static CertificateErrorCode SetTrustStore(string trustStoreFile)
     {
-        NativeMethods.SSLStreamSetTrustStore(trustStoreFile);
+        return (CertificateErrorCode)NativeMethods.SSLStreamSetTrustStore(trustStoreFile);
     }
 
     public static IntPtr CreateStream()
@@ -37,14 +37,12 @@ internal struct SslNativeWrapper
         NativeMethods.HandshakeResultNative native = (NativeMethods.HandshakeResultNative)Marshal.PtrToStructure(resultPtr, typeof(NativeMethods.HandshakeResultNative));
         TlsSocketStream.ConnectionInfo info = new TlsSocketStream.ConnectionInfo();
         info.SetStatus((CertificateErrorCode)native.Status);
-        info.SetHost(native.ProtocolName);
-        info.SetProtocol(native.CipherName);
+        info.SetProtocol(native.ProtocolName);
+        info.SetCipher(native.CipherName);
         info.SetKeySize(native.CipherStrength);
-        info.SetCipher(native.HashName);
-        info.SetHash(native.HashStrength);
+        info.SetHash(native.HashName);
         info.SetKeyExchange(native.KeyExchangeName);
-        info.SetCertificate(native.KeyExchangeStrength);
-        info.SetIssuer(native.CertificateName);
+        info.SetCertificate(native.CertificateName);
         return info;
     }
 
@@ -85,7 +83,7 @@ internal struct SslNativeWrapper
         DataResult result = new DataResult();
         IntPtr dataPtr;
         uint dataLength;
-        NativeMethods.SSLStreamGetDecryptedData(context, out dataPtr, out dataLength);
+        result.Status = (CertificateErrorCode)NativeMethods.SSLStreamGetDecryptedData(context, out dataPtr, out dataLength);
         if (dataLength > 0)
             result.Data = CopyFromNative(dataPtr, (int)dataLength);
         return result;

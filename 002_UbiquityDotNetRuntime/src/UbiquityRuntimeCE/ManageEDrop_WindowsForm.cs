@@ -91,9 +91,10 @@ public sealed class TrustEditorForm : Form
             UpdateDefaultUserName(_secureStorageHelper);
             UpdateCredential(_secureStorageHelper);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            return;
+            MessageBox.Show(ex.Message);
+            this.btnRelease.Enabled = false;
         }
     }
 
@@ -250,6 +251,13 @@ public sealed class TrustEditorForm : Form
                 _secureStorageHelper.SetServerPorts(securityPortsList.GetRange(1, securityPortsList.Count() - 1).ToArray());
             }
         }
+        else
+        {
+            _secureStorageHelper.SetDefaultServerHost(String.Empty);
+            _secureStorageHelper.SetDefaultServerPort(String.Empty);
+            _secureStorageHelper.SetServerHosts(new String[0]);
+            _secureStorageHelper.SetServerPorts(new String[0]);
+        }
 
         if (String.IsNullOrEmpty(textBoxName.Text))
         {
@@ -308,7 +316,6 @@ public sealed class TrustEditorForm : Form
                 }
                 else
                 {
-                    MessageBox.Show(SystemMessages.MSG_PMAP_HOST_PORT_FORMAT_NOT_PROPER_CONFIG + data + SystemMessages.MSG_END_UBIQUITY);
                     return i;
                 }
             }

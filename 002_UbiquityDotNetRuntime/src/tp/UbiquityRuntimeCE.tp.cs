@@ -77,15 +77,15 @@ return (byte)data[offset+position];
 if(type.IsPrimitive)
 {
 	if(type.BaseType==typeof(int) || type==typeof(int))
-		return ReadInt32(offset+position);
+		return ReadInt32(position);
 	else if(type.BaseType==typeof(short) || type==typeof(short))
-		return ReadInt16(offset+position);
+		return ReadInt16(position);
 	else if(type.BaseType==typeof(uint) || type==typeof(uint))
-		return ReadUInt32(offset+position);
+		return ReadUInt32(position);
 	else if(type.BaseType==typeof(ushort) || type==typeof(ushort))
-		return ReadUInt16(offset+position);
+		return ReadUInt16(position);
 	else if(type.BaseType==typeof(byte) || type==typeof(byte))
-		return ReadByte(offset+position);
+		return ReadByte(position);
 }
 return null;
     }
@@ -94,33 +94,33 @@ if ( type.IsPrimitive )
 {
     if( type.BaseType  == typeof(int) ||  type == typeof(int) )
     {
-        WriteInt32(offset+position, (int) value);
+        WriteInt32(position, (int) value);
         return;
     }
     else if( type.BaseType  == typeof(short) ||  type == typeof(short) )
     {
-        WriteInt16(offset+position, (short) value);
+        WriteInt16(position, (short) value);
         return;
     }
     else if( type.BaseType  == typeof(uint) ||  type == typeof(uint) )
     {
-        WriteUInt32(offset+position, (uint) value);
+        WriteUInt32(position, (uint) value);
         return;
     }
     else if( type.BaseType  == typeof(ushort) ||  type == typeof(ushort) )
     {
-        WriteUInt16(offset+position, (ushort) value);
+        WriteUInt16(position, (ushort) value);
         return;
     }
     else if( type.BaseType  == typeof(byte) ||  type == typeof(byte) )
     {
-        WriteByte(offset+position, (byte) value);
+        WriteByte(position, (byte) value);
         return;
     }
 }
 else if (type==typeof(string))
 {
-    WriteString((string) value, offset+position, ((string)value).Length);
+    WriteString((string) value, position, ((string)value).Length);
 }
     }
     public byte[] GetBuffer() {
@@ -349,7 +349,7 @@ return (host & mask) + ((step == 0) ? 1 : step);
 		if(currentHosts[index] == wrapHosts[index])
 			currentHosts[index] = restartHosts[index];
     	}while(conflict && currentHosts[index]!=startHosts[index]);
-    	if(currentHosts[index] == startHosts[index])
+    	if(conflict)
     	{
    		 Logger.LogWarning(StringResources.GetResourceString(-1190925125)+ items.ItemValues[index] +StringResources.GetResourceString(-1190933157)+ items.ItemLabels[index]);
 				candidate = string.Empty;
@@ -365,6 +365,7 @@ internal sealed class TimeoutMessageWindow : Microsoft.WindowsCE.Forms.MessageWi
     private CommandLineHost host;
     private int elapsedSeconds;
     private int timeoutSeconds;
+    private System.Windows.Forms.Timer timer;
     public TimeoutMessageWindow(CommandLineHost commandLineHost) {
         elapsedSeconds = 0;
         timeoutSeconds = -1;
@@ -372,7 +373,10 @@ internal sealed class TimeoutMessageWindow : Microsoft.WindowsCE.Forms.MessageWi
     }
     public void StartTimer(int seconds) {
         timeoutSeconds = seconds;
-        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+        elapsedSeconds = 0;
+        if(timer!=null)
+            timer.Dispose();
+        timer = new System.Windows.Forms.Timer();
         timer.Interval = 1000;
         timer.Tick += new System.EventHandler(OnTimerTick);
         timer.Enabled = true;
@@ -380,7 +384,10 @@ internal sealed class TimeoutMessageWindow : Microsoft.WindowsCE.Forms.MessageWi
     private void OnTimerTick(object sender, System.EventArgs e) {
 elapsedSeconds++;
 if(elapsedSeconds==timeoutSeconds)
+{
+	timer.Enabled = false;
 	host.OnTimeout();
+}
     }
     public nint GetWindowHandle() {
         return (System.IntPtr)this.Hwnd;

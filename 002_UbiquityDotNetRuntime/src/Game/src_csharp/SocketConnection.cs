@@ -586,6 +586,9 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             return false;
         }
         this.sending = true;
+        if (count > this.sendBuffer.Length) {
+            this.sendBuffer = new byte[count];
+        }
         System.Buffer.BlockCopy(buffer, offset, this.sendBuffer, 0, count);
         this.sendOffset = 0;
         this.sendLength = count;
@@ -603,6 +606,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 Logger.bqq(this.ToString());
                 Logger.bqr(exception);
             }
+            this.sending = false;
             return false;
         }
         return true;

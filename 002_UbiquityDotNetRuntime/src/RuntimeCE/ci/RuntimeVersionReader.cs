@@ -83,7 +83,7 @@ internal static class RuntimeVersionReader
         {
             // Any exception while parsing the number is ignored and
             // "empty" version number is returned.
-            mvnVersion = new System.Version(0, 0, 1);
+            mvnVersion = cachedVersion = new System.Version(0, 0, 1);
         }
 
         return mvnVersion;

@@ -38,6 +38,7 @@ internal static class BinarySerializer
 			}
 			catch
 			{
+				WrapPayload(ref payload, false);
 			}
 		}
 		else
@@ -67,6 +68,10 @@ internal static class BinarySerializer
 			}
 			catch
 			{
+			}
+			if (payload == null)
+			{
+				throw new FormatException();
 			}
 		}
 		else
@@ -461,7 +466,7 @@ internal static class BinarySerializer
 		}
 		private static byte[] WriteValue(object value, Type type, bool root)
 		{
-			if (value==null && type!=typeof(String) && type!=typeof(byte[]))
+			if (value==null && type!=typeof(String) && type!=typeof(byte[]) && !IsGenericList(type))
 			{
 				return null;
 			}
@@ -511,7 +516,7 @@ internal static class BinarySerializer
 			}
 			else if (IsGenericList(type))
 			{
-				var list = (IList)value;
+				var list = (IList)value ?? (IList)Activator.CreateInstance(type);
 				var byteList = new System.Collections.Generic.List<Byte[]>();
 				foreach (var item in list)
 				{

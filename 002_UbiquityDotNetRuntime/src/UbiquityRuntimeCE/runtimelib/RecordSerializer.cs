@@ -116,13 +116,13 @@ internal static class RecordSerializer {
                 for (int fieldIndex = 0; fieldIndex < fields.Length; fieldIndex++) {
                     field = fields[fieldIndex];
                     fieldType = field.FieldType;
-                    if (position > data.Length - 1) {
+                    if (position > offset + length - 1) {
                         if (fieldType == typeof(System.DateTime)) {
                             field.SetValue(target, DefaultTimestamp);
                         }
                     } else if (fieldType == typeof(System.Collections.ArrayList)) {
                         int declaredCount = System.BitConverter.ToInt32(data, position + 1);
-                        if (declaredCount < 0 || declaredCount > data.Length - position - 5) {
+                        if (declaredCount < 0 || declaredCount > offset + length - position - 5) {
                             throw new System.FormatException();
                         }
                         itemCount = declaredCount;
@@ -154,7 +154,7 @@ internal static class RecordSerializer {
                         position += 2;
                     } else if (fieldType == typeof(string)) {
                         charCount = System.BitConverter.ToInt32(data, position + 1);
-                        if (charCount < 0 || charCount > (data.Length - position - 5) / 2) {
+                        if (charCount < 0 || charCount > (offset + length - position - 5) / 2) {
                             throw new System.FormatException();
                         }
                         text = charCount == 0 ? string.Empty : System.Text.Encoding.Unicode.GetString(data, position + 5, charCount * 2);
@@ -162,7 +162,7 @@ internal static class RecordSerializer {
                         position += 5 + charCount * 2;
                     } else if (fieldType == typeof(byte[])) {
                         byteCount = System.BitConverter.ToInt32(data, position + 1);
-                        if (byteCount < 0 || byteCount > data.Length - position - 5) {
+                        if (byteCount < 0 || byteCount > offset + length - position - 5) {
                             throw new System.FormatException();
                         }
                         bytes = null;
@@ -179,7 +179,8 @@ internal static class RecordSerializer {
                     }
                 }
             }
-        } catch {
+        } catch (System.Exception exception) {
+            throw new System.FormatException(exception.Message, exception);
         }
         result = (T)root;
         return result;

@@ -77,6 +77,7 @@ internal sealed class TrustStore
                     Directory.CreateDirectory(GetStorePath());
 
                 //File empty criteria satisfied just move to the ubi repository
+                File.Delete(serverSecureFileLocationPath);
                 File.Move(EDropPath, serverSecureFileLocationPath);
                 LoadStore();
             }
@@ -108,8 +109,11 @@ internal sealed class TrustStore
                 }
             }
             SetSecurityFileContent(securityFiles.ToString());
-            if (!string.IsNullOrEmpty(GetStoreText()))
-                TlsSocketStream.SetTargetHost(GetStoreText());
+            if (!string.IsNullOrEmpty(GetStoreText()) && TlsSocketStream.SetTargetHost(GetStoreText()) != CertificateErrorCode.OK)
+            {
+                Logger.logException("[Failed to load the Trust Store]");
+                return;
+            }
         }
         customRepositoryExists = true;
     }

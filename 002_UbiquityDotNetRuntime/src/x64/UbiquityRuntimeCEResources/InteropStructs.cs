@@ -9,10 +9,15 @@ internal sealed class StructConverter
     {
         int length = Marshal.SizeOf(typeof(T));
         IntPtr ptr = Marshal.AllocHGlobal(length);
-        Marshal.Copy(blob, 0, ptr, length);
-        T val = (T)Marshal.PtrToStructure(ptr, typeof(T));
-        Marshal.FreeHGlobal(ptr);
-        return val;
+        try
+        {
+            Marshal.Copy(blob, 0, ptr, length);
+            return (T)Marshal.PtrToStructure(ptr, typeof(T));
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(ptr);
+        }
     }
 
     // Converts a blob to a structure at a specific offset
@@ -20,10 +25,15 @@ internal sealed class StructConverter
     {
         int length = Marshal.SizeOf(typeof(T));
         IntPtr ptr = Marshal.AllocHGlobal(length);
-        Marshal.Copy(blob, offset, ptr, length);
-        T val = (T)Marshal.PtrToStructure(ptr, typeof(T));
-        Marshal.FreeHGlobal(ptr);
-        return val;
+        try
+        {
+            Marshal.Copy(blob, offset, ptr, length);
+            return (T)Marshal.PtrToStructure(ptr, typeof(T));
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(ptr);
+        }
     }
 
     // Converts a typed structure to a blob

@@ -2394,15 +2394,13 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
     public void AuthorizeSessionAccess(byte[] targetID, AccessAuthorization authorization)
     {
-        PeerSession conn = null;
+        PeerSession conn = FindSession(targetID);
 
-        if (!Sessions.ContainsKey(targetID))
+        if (conn == null)
         {
             Logger.LogError(StringResources.GetResourceString(-1190923091) + BitConverter.ToString(targetID) + StringResources.GetResourceString(-1190923073));
             return;
         }
-
-        conn = Sessions[targetID];
 
         if (authorization.Granted)
         {

@@ -202,6 +202,7 @@ internal partial class BufferedChannel : SocketConnection
         {
             this.StopWorker();
             pendingSends.Clear();
+            pendingBytes = 0;
             receivedItems.Clear();
             thresholdWarned = false;
             base.Disconnect();

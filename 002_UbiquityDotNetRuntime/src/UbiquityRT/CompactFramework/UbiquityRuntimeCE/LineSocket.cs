@@ -87,7 +87,6 @@ internal sealed class LineSocket
 	public string ReadLine()
 	{
 		int start = Environment.TickCount;
-		IAsyncResult asyncResult;
 		bool signaled;
 		do
 		{
@@ -104,8 +103,11 @@ internal sealed class LineSocket
 			{
 				return null;
 			}
-			asyncResult = this.socket.BeginReceive(this.buffer, 0, this.buffer.Length, SocketFlags.None, new AsyncCallback(this.OnReceive), null);
-			this.receivePending = true;
+			if (!this.receivePending)
+			{
+				this.receivePending = true;
+				this.socket.BeginReceive(this.buffer, 0, this.buffer.Length, SocketFlags.None, new AsyncCallback(this.OnReceive), null);
+			}
 			signaled = this.received.WaitOne(2500, false);
 			if (this.failed)
 			{
@@ -114,11 +116,6 @@ internal sealed class LineSocket
 			this.received.Reset();
 		}
 		while (signaled);
-		if (this.receivePending)
-		{
-			this.receivePending = false;
-			this.socket.EndReceive(asyncResult);
-		}
 		return null;
 	}
 }

@@ -55,36 +55,48 @@ internal struct NativeAesCipher
 		IntPtr nativeInput = NativeAesCipher.CopyInRange(input, inputOffset, inputLength);
 		int paddedLength = inputLength + (16 - inputLength % 16);
 		IntPtr nativeOutput = NativeAesCipher.Allocate(paddedLength);
-		bool success = NativeAesCipher.NativeAesMethods.Aes256CbcEncrypt(encryptor, nativeInput, 0, inputLength, nativeOutput, 0, out outputLength);
-		if (success)
+		try
 		{
-			if (paddedLength != outputLength)
+			bool success = NativeAesCipher.NativeAesMethods.Aes256CbcEncrypt(encryptor, nativeInput, 0, inputLength, nativeOutput, 0, out outputLength);
+			if (success)
 			{
-				throw new Exception(StringResources.GetResourceString(-1190932114));
+				if (paddedLength != outputLength)
+				{
+					throw new Exception(StringResources.GetResourceString(-1190932114));
+				}
+				NativeAesCipher.CopyOutAt(nativeOutput, ref output, outputOffset, outputLength);
 			}
-			NativeAesCipher.CopyOutAt(nativeOutput, ref output, outputOffset, outputLength);
+			return success;
 		}
-		NativeAesCipher.Free(nativeInput);
-		NativeAesCipher.Free(nativeOutput);
-		return success;
+		finally
+		{
+			NativeAesCipher.Free(nativeInput);
+			NativeAesCipher.Free(nativeOutput);
+		}
 	}
 
 	public static bool Decrypt(IntPtr encryptor, byte[] input, int inputOffset, int inputLength, ref byte[] output, int outputOffset, out int outputLength)
 	{
 		IntPtr nativeInput = NativeAesCipher.CopyInRange(input, inputOffset, inputLength);
 		IntPtr nativeOutput = NativeAesCipher.Allocate(inputLength);
-		bool success = NativeAesCipher.NativeAesMethods.Aes256CbcDecrypt(encryptor, nativeInput, 0, inputLength, nativeOutput, 0, out outputLength);
-		if (success)
+		try
 		{
-			if (outputLength > inputLength)
+			bool success = NativeAesCipher.NativeAesMethods.Aes256CbcDecrypt(encryptor, nativeInput, 0, inputLength, nativeOutput, 0, out outputLength);
+			if (success)
 			{
-				throw new Exception(StringResources.GetResourceString(-1190932149));
+				if (outputLength > inputLength)
+				{
+					throw new Exception(StringResources.GetResourceString(-1190932149));
+				}
+				NativeAesCipher.CopyOutAt(nativeOutput, ref output, outputOffset, outputLength);
 			}
-			NativeAesCipher.CopyOutAt(nativeOutput, ref output, outputOffset, outputLength);
+			return success;
 		}
-		NativeAesCipher.Free(nativeInput);
-		NativeAesCipher.Free(nativeOutput);
-		return success;
+		finally
+		{
+			NativeAesCipher.Free(nativeInput);
+			NativeAesCipher.Free(nativeOutput);
+		}
 	}
 
 	private static IntPtr Allocate(int size)

@@ -44,6 +44,7 @@ internal sealed class ShellController : IDisposable
 			AssistanceDialog dialog = new AssistanceDialog(this.messageReceived);
 			this.CenterOnScreen(dialog);
 			dialog.ShowDialog();
+			dialog.Dispose();
 		});
 		thread.Start();
 	}
@@ -145,6 +146,7 @@ internal sealed class ShellController : IDisposable
 			ConfirmDialog dialog = new ConfirmDialog(this.Recoverable, this.Owner.flagChanged);
 			this.Owner.CenterOnScreen(dialog);
 			dialog.ShowDialog();
+			dialog.Dispose();
 		}
 	}
 }

@@ -73,11 +73,11 @@ internal sealed partial class TlsSocketStream : IDisposable
     socketBuffer = new byte[65536];
   }
 
-  public static void SetTargetHost(string trustStore)
+  public static CertificateErrorCode SetTargetHost(string trustStore)
   {
     lock (nativeLock)
     {
-      SslNativeWrapper.SetTrustStore(trustStore);
+      return SslNativeWrapper.SetTrustStore(trustStore);
     }
   }
 
