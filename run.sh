@@ -20,7 +20,7 @@ server=$!
 trap 'kill $server 2>/dev/null; pkill -P $$ tail' EXIT
 export MONO_IOMAP=all
 if [ -n "$DISPLAY" ]; then
-  mono 002_UbiquityDotNetRuntime/bin/Debug/net48/UbiquityRuntimeCE.exe "$@"
+  mono UbiquityRuntimeCE/bin/Debug/net48/UbiquityRuntimeCE.exe "$@"
 else
-  xvfb-run -a mono 002_UbiquityDotNetRuntime/bin/Debug/net48/UbiquityRuntimeCE.exe "$@"
+  xvfb-run -a mono UbiquityRuntimeCE/bin/Debug/net48/UbiquityRuntimeCE.exe "$@"
 fi

@@ -8,7 +8,7 @@ public class StringResourcesTests
     [Fact]
     public void EveryTableIdReadsItsText()
     {
-        string table = Path.Combine(TestPaths.Source, "Silverlight_based_mobile_apis/Ubiquity_CE_API/UbiquityWSDLRegenerationUtilityCE/StringTable.txt");
+        string table = Path.Combine(TestPaths.Source, "StringTable.txt");
         int count = 0;
         foreach (string line in File.ReadAllLines(table))
         {
@@ -33,11 +33,11 @@ internal static class TestPaths
         get
         {
             string dir = Path.GetDirectoryName(typeof(TestPaths).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(dir, "002_UbiquityDotNetRuntime")))
+            while (!Directory.Exists(Path.Combine(dir, "UbiquityRuntimeCE")))
             {
                 dir = Path.GetDirectoryName(dir);
             }
-            return Path.Combine(dir, "002_UbiquityDotNetRuntime", "src");
+            return Path.Combine(dir, "UbiquityRuntimeCE");
         }
     }
 }
