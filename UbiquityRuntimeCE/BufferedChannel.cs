@@ -117,7 +117,7 @@ internal partial class BufferedChannel : SocketConnection
                     {
                         if (!thresholdWarned)
                         {
-                            Logger.Warn(StringResources.GetResourceString(-1190932040));
+                            Logger.LogWarning(StringResources.GetResourceString(-1190932040));
                             thresholdWarned = true;
                         }
 

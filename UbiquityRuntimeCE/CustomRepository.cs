@@ -83,7 +83,7 @@ internal sealed class TrustStore
             }
             catch (Exception ex)
             {
-                Logger.logException("[Failed to Move the Security.conf from E:DROP to Trust Store].Reason =" + ex.Message);
+                Logger.LogError("[Failed to Move the Security.conf from E:DROP to Trust Store].Reason =" + ex.Message);
             }
         }
     }
@@ -111,7 +111,7 @@ internal sealed class TrustStore
             SetSecurityFileContent(securityFiles.ToString());
             if (!string.IsNullOrEmpty(GetStoreText()) && TlsSocketStream.SetTargetHost(GetStoreText()) != CertificateErrorCode.OK)
             {
-                Logger.logException("[Failed to load the Trust Store]");
+                Logger.LogError("[Failed to load the Trust Store]");
                 return;
             }
         }

@@ -16,7 +16,7 @@ internal sealed class DnsResolver2
 
         if (servers.Count == 0)
         {
-            Logger.Error("DNS Not Available Using Default");
+            Logger.LogError("DNS Not Available Using Default");
             throw new Exception("DNS Not Defined");
         }
         if (AddressFilter.Instance().IsUbiquityRouter())
@@ -26,10 +26,10 @@ internal sealed class DnsResolver2
         string query = "DNS Query:" + hostName + " Servers:";
         foreach (string ip in servers)
             query += ((servers[0] == ip) ? string.Empty : ",") + ip;
-        Logger.Debug(query);
+        Logger.LogInfo(query);
         HostResolver resolver = new HostResolver(servers);
         IPHostEntry entry = resolver.ResolveHost(hostName);
-        Logger.Debug("DNS Result:" + entry.AddressList[0].ToString());
+        Logger.LogInfo("DNS Result:" + entry.AddressList[0].ToString());
         return entry;
     }
 
@@ -68,7 +68,7 @@ internal sealed class DnsResolver2
         }
         catch (Exception ex)
         {
-            Logger.Error("DNS Registry Parse Failed:" + ex.Message);
+            Logger.LogError("DNS Registry Parse Failed:" + ex.Message);
         }
         finally
         {

@@ -409,7 +409,7 @@ internal sealed partial class ServerConnection : IDisposable
 		{
 			if (NetUtil.GetTickCount() - this.startTime > 50000)
 			{
-				Logger.Info(StringResources.GetResourceString(-1190932902));
+				Logger.LogInfo(StringResources.GetResourceString(-1190932902));
 				this.state = ConnectState.Completed;
 				this.resultCallback(false, null, null, false, null);
 				return;
@@ -433,14 +433,14 @@ internal sealed partial class ServerConnection : IDisposable
 				{
 					if (this.serverIndex < this.serverAddresses.Length - 1)
 					{
-						Logger.Warning(StringResources.GetResourceString(-1190932936) + this.currentServer + StringResources.GetResourceString(-1190932985));
+						Logger.LogWarning(StringResources.GetResourceString(-1190932936) + this.currentServer + StringResources.GetResourceString(-1190932985));
 						this.serverIndex++;
 						this.attempt = 0;
 						this.ConnectCurrent();
 					}
 					else
 					{
-						Logger.Error(StringResources.GetResourceString(-1190932902));
+						Logger.LogError(StringResources.GetResourceString(-1190932902));
 						this.state = ConnectState.Completed;
 						this.resultCallback(false, null, null, false, null);
 						return;
@@ -448,7 +448,7 @@ internal sealed partial class ServerConnection : IDisposable
 				}
 				else
 				{
-					Logger.Info(StringResources.GetResourceString(-1190932936) + this.currentServer + StringResources.GetResourceString(-1190932752) + (this.attempt + 1) + StringResources.GetResourceString(-1190932821));
+					Logger.LogInfo(StringResources.GetResourceString(-1190932936) + this.currentServer + StringResources.GetResourceString(-1190932752) + (this.attempt + 1) + StringResources.GetResourceString(-1190932821));
 					this.ConnectCurrent();
 				}
 			}
@@ -467,7 +467,7 @@ internal sealed partial class ServerConnection : IDisposable
 			if (this.useUdp)
 			{
 				this.connection = new SocketConnection(StringResources.GetResourceString(-1190932829) + this.currentServer + StringResources.GetResourceString(-1190929111) + ServerProbe.GetFoundPort(), TransportKind.UDP, ConnectionOptions2.NoDelay | ConnectionOptions2.VerboseLogs);
-				Logger.Info(StringResources.GetResourceString(-1190932856) + server + StringResources.GetResourceString(-1190929111) + ServerProbe.GetFoundPort());
+				Logger.LogInfo(StringResources.GetResourceString(-1190932856) + server + StringResources.GetResourceString(-1190929111) + ServerProbe.GetFoundPort());
 				this.connection.AddDataReceived(new ServerMessageHandler(this.OnDataReceived));
 				this.connection.ConnectToHost(this.currentServer, ServerProbe.GetFoundPort());
 				this.SendRequest();
@@ -487,7 +487,7 @@ internal sealed partial class ServerConnection : IDisposable
 				this.connection = new SocketConnection(StringResources.GetResourceString(-1190932634) + this.currentServer + StringResources.GetResourceString(-1190929111) + ConnectionManager.ActivePort, transport, options);
 				this.connection.AddConnected(new EventHandler(this.OnConnected));
 				this.connection.AddDataReceived(new ServerMessageHandler(this.OnDataReceived));
-				Logger.Info(StringResources.GetResourceString(-1190932657) + server + StringResources.GetResourceString(-1190929111) + ConnectionManager.ActivePort);
+				Logger.LogInfo(StringResources.GetResourceString(-1190932657) + server + StringResources.GetResourceString(-1190929111) + ConnectionManager.ActivePort);
 				this.connection.ConnectViaProxy(this.currentServer, ConnectionManager.ActivePort, SocketConnection.DefaultProxyType);
 			}
 		}
@@ -505,7 +505,7 @@ internal sealed partial class ServerConnection : IDisposable
 		}
 		if (e.Length > this.expectedLength - this.bytesReceived)
 		{
-			Logger.Error(StringResources.GetResourceString(-1190932699));
+			Logger.LogError(StringResources.GetResourceString(-1190932699));
 			this.state = ConnectState.Failed;
 			return;
 		}
@@ -519,14 +519,14 @@ internal sealed partial class ServerConnection : IDisposable
 			{
 				if (this.probeOnly && header.Id == 100 && this.encrypted && header.Kind == PacketHeaderCodec.PacketKind.ProbeReply)
 				{
-					Logger.Info(StringResources.GetResourceString(-1190932503));
+					Logger.LogInfo(StringResources.GetResourceString(-1190932503));
 					this.state = ConnectState.Completed;
 					this.resultCallback(true, this.serverAddresses[this.serverIndex], null, this.useUdp, null);
 					return;
 				}
 				if (header.Id == 100 && this.encrypted && (header.Kind == PacketHeaderCodec.PacketKind.SecureHelloReply || header.Kind == PacketHeaderCodec.PacketKind.SecureHelloReplyWithAddress) || !this.encrypted && header.Kind == PacketHeaderCodec.PacketKind.PlainHelloReply)
 				{
-					Logger.Info(StringResources.GetResourceString(-1190932503));
+					Logger.LogInfo(StringResources.GetResourceString(-1190932503));
 					if (header.Kind == PacketHeaderCodec.PacketKind.SecureHelloReplyWithAddress)
 					{
 						byte[] address = new byte[4];
@@ -538,7 +538,7 @@ internal sealed partial class ServerConnection : IDisposable
 					this.connection = null;
 					return;
 				}
-				Logger.Error(StringResources.GetResourceString(-1190932516));
+				Logger.LogError(StringResources.GetResourceString(-1190932516));
 				this.state = ConnectState.Failed;
 				return;
 			}
@@ -557,7 +557,7 @@ internal sealed partial class ServerConnection : IDisposable
 	{
 		try
 		{
-			Logger.Info(StringResources.GetResourceString(-1190932604));
+			Logger.LogInfo(StringResources.GetResourceString(-1190932604));
 			if (this.probeOnly)
 			{
 				PacketHeaderCodec.PacketHeader probe = new PacketHeaderCodec.PacketHeader();

@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 
-// The program's log file. bqi sets it up (version, name, level or folder); the other names of the tree
-// (LogInfo, Info, Debug, LogError, Error, ...) point at the same few members.
+// The program's log file. Initialize sets it up (version, name, level or folder).
 internal static class Logger
 {
     private static readonly object syncRoot = new object();
@@ -10,7 +9,7 @@ internal static class Logger
     private static string version = string.Empty;
     public static string LogDirectory = Path.Combine(Path.GetTempPath(), "UbiquityRuntimeCE");
 
-    public static void bqi(string appVersion, string name, string levelOrFolder)
+    public static void Initialize(string appVersion, string name, string levelOrFolder)
     {
         lock (syncRoot)
         {
@@ -22,7 +21,7 @@ internal static class Logger
             Directory.CreateDirectory(LogDirectory);
             logFile = Path.Combine(LogDirectory, name + ".log");
         }
-        bqo(name + " " + version);
+        LogInfo(name + " " + version);
     }
 
     private static void Write(string level, string text)
@@ -46,30 +45,19 @@ internal static class Logger
         Console.Error.WriteLine(line);
     }
 
-    public static void bqo(string text) { Write("INFO", text); }
-    public static void bqp(string text) { Write("WARN", text); }
-    public static void bqq(string text) { Write("ERROR", text); }
-    public static void bqr(Exception exception) { Write("ERROR", exception.ToString()); }
+    public static void LogInfo(string text) { Write("INFO", text); }
+    public static void LogWarning(string text) { Write("WARN", text); }
+    public static void LogError(string text) { Write("ERROR", text); }
+    public static void LogException(Exception exception) { Write("ERROR", exception.ToString()); }
 
     // An exception that ends the program: logged, and kept as a crash log that the next start delivers.
-    public static void bqt(Exception exception)
+    public static void LogCrash(Exception exception)
     {
-        bqr(exception);
+        LogException(exception);
         lock (syncRoot)
         {
             Directory.CreateDirectory(LogDirectory);
             File.WriteAllText(Path.Combine(LogDirectory, "crash_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".log"), version + Environment.NewLine + exception);
         }
     }
-
-    public static void LogInfo(string text) { bqo(text); }
-    public static void Info(string text) { bqo(text); }
-    public static void Debug(string text) { bqo(text); }
-    public static void LogWarning(string text) { bqp(text); }
-    public static void Warn(string text) { bqp(text); }
-    public static void Warning(string text) { bqp(text); }
-    public static void LogError(string text) { bqq(text); }
-    public static void Error(string text) { bqq(text); }
-    public static void logException(string text) { bqq(text); }
-    public static void LogException(Exception exception) { bqr(exception); }
 }

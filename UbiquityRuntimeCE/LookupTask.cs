@@ -70,7 +70,7 @@ internal sealed class LookupTask
         }
         catch (Exception exception)
         {
-            Logger.Debug("DNS query failed: " + exception.Message);
+            Logger.LogInfo("DNS query failed: " + exception.Message);
         }
         done = true;
         LookupCallback callback = completed;

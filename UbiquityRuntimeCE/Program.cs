@@ -34,13 +34,13 @@ internal static class Program
 			return CommandLineHost.bfg().bfl();
 		}
 		string text = SettingsStore.GetInstance().GetStringSetting(StringResources.GetResourceString(-1190939637), StringResources.GetResourceString(-1190928755));
-		Logger.bqi(SettingsStore.GetInstance().GetVersion(), StringResources.GetResourceString(-1190939624), text);
+		Logger.Initialize(SettingsStore.GetInstance().GetVersion(), StringResources.GetResourceString(-1190939624), text);
 		Version version = Assembly.GetExecutingAssembly().GetName().Version;
 		string versionText = string.Format(StringResources.GetResourceString(-1190939410), version.Major, version.Minor, version.Build);
-		Logger.bqo(StringResources.GetResourceString(-1190939400) + versionText + StringResources.GetResourceString(-1190939447));
+		Logger.LogInfo(StringResources.GetResourceString(-1190939400) + versionText + StringResources.GetResourceString(-1190939447));
 		if (!NativeMethods3.cge())
 		{
-			Logger.bqp(StringResources.GetResourceString(-1190939426));
+			Logger.LogWarning(StringResources.GetResourceString(-1190939426));
 		}
 		if (Program.CheckPrerequisites())
 		{
@@ -59,13 +59,13 @@ internal static class Program
 		object value = Registry.GetValue(AppResources.QPlatformRegistryKey, StringResources.GetResourceString(-1190928702), null);
 		if (value == null)
 		{
-			Logger.bqq(StringResources.GetResourceString(-1190939496) + AppResources.QPlatformRegistryKey + StringResources.GetResourceString(-1190939296));
+			Logger.LogError(StringResources.GetResourceString(-1190939496) + AppResources.QPlatformRegistryKey + StringResources.GetResourceString(-1190939296));
 			return false;
 		}
 		object value2 = Registry.GetValue(AppResources.TrustStoreRegistryKey, StringResources.GetResourceString(-1190928702), null);
 		if (value2 == null || !File.Exists(Path.Combine((string)value2, StringResources.GetResourceString(-1190939315))))
 		{
-			Logger.bqq(StringResources.GetResourceString(-1190939297));
+			Logger.LogError(StringResources.GetResourceString(-1190939297));
 			return false;
 		}
 		return true;
@@ -83,7 +83,7 @@ internal static class Program
 		if (e.ExceptionObject is Exception)
 		{
 			Exception exception = e.ExceptionObject as Exception;
-			Logger.bqt(exception);
+			Logger.LogCrash(exception);
 		}
 		int delay = (SupportClient.Platform == PlatformKind.UbiquityRouter) ? 1000 : 10000;
 		if (Interlocked.CompareExchange(ref Program.restartScheduled, 1, 0) == 1)

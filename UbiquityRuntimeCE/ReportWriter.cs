@@ -16,7 +16,7 @@ internal static class ReportWriter
 		}
 		catch (Exception ex)
 		{
-			Logger.bqq(ex.Message);
+			Logger.LogError(ex.Message);
 		}
 		try
 		{
@@ -85,7 +85,7 @@ internal static class ReportWriter
 		}
 		catch (Exception ex)
 		{
-			Logger.bqq(ex.Message);
+			Logger.LogError(ex.Message);
 			return false;
 		}
 		return true;

@@ -78,7 +78,7 @@ internal sealed class ServerProbe
         lock (syncRoot)
         {
             foundPortCount = 0;
-            Logger.Debug("Determine PCP Server Support ...");
+            Logger.LogInfo("Determine PCP Server Support ...");
             for (int i = 0; i < candidatePorts.Length; i++)
             {
                 if (aborted)
@@ -109,7 +109,7 @@ internal sealed class ServerProbe
             string PcpServers = "PCP Servers Enabled:";
             for (int i = 0; i < foundPortCount; i++)
                 PcpServers += foundPorts[i] + ((i == foundPortCount - 1) ? string.Empty : ",");
-            Logger.Debug(PcpServers);
+            Logger.LogInfo(PcpServers);
         }
         if (aborted) return;
         ProbeMapping();
@@ -341,7 +341,7 @@ internal sealed class ServerProbe
     {
         if (aborted)
             return;
-        Logger.Error("No PCP message found, error = " + errorCode);
+        Logger.LogError("No PCP message found, error = " + errorCode);
         EntryDescriptor entry = new EntryDescriptor();
         entry.Mode = ResultCode.INVALIDSvr;
         Report(entry, false);
@@ -374,7 +374,7 @@ internal sealed class ServerProbe
             Array.Copy(RecordSerializer.TertiaryBuffer, packet, RecordSerializer.TertiaryBuffer.Length);
             Array.Copy(messageType, 0, packet, RecordSerializer.TertiaryBuffer.Length, messageType.Length);
             Array.Copy(payload, 0, packet, RecordSerializer.TertiaryBuffer.Length + messageType.Length, payload.Length);
-            Logger.Debug("Connect to Remote Host: PCP Request " + serverAddress + ":" + serverPort + " " + targetAddress + ":" + targetPort);
+            Logger.LogInfo("Connect to Remote Host: PCP Request " + serverAddress + ":" + serverPort + " " + targetAddress + ":" + targetPort);
             if (AddressFilter.Instance().IsUbiquityRouter())
             {
                 AddressFilter.Instance().IsAddressInPrimaryNetwork(endPoint.Address);
@@ -426,7 +426,7 @@ internal sealed class ServerProbe
                 ushort messageType = BitConverter.ToUInt16(receiveBuffer, RecordSerializer.TertiaryBuffer.Length);//header processing
                 if (messageType == 2)//Server Response to Request
                 {
-                    Logger.Debug("Processing Received PCP Message");
+                    Logger.LogInfo("Processing Received PCP Message");
                     ProcessInfo response = RecordSerializer.DeserializeRange<ProcessInfo>(receiveBuffer, RecordSerializer.TertiaryBuffer.Length + 2, received - RecordSerializer.TertiaryBuffer.Length - 2);
                     OnResponse(response);
                 }
@@ -441,7 +441,7 @@ internal sealed class ServerProbe
         {
             socketFailed = true;
             if (!aborted)
-                Logger.Error("PCP Event Exception:" + se.Message);
+                Logger.LogError("PCP Event Exception:" + se.Message);
         }
     }
     private void CloseSocket()

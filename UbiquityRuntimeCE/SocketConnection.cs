@@ -274,9 +274,9 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         }
         catch (System.Exception exception) {
             if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                Logger.bqq(StringResources.GetResourceString(-1190933260));
-                Logger.bqq(this.ToString());
-                Logger.bqr(exception);
+                Logger.LogError(StringResources.GetResourceString(-1190933260));
+                Logger.LogError(this.ToString());
+                Logger.LogException(exception);
             }
             localPort = 0;
         }
@@ -325,9 +325,9 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 }
                 catch (System.Exception exception) {
                     if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                        Logger.bqq(StringResources.GetResourceString(-1190933337) + address + StringResources.GetResourceString(-1190929111) + port);
-                        Logger.bqq(this.ToString());
-                        Logger.bqr(exception);
+                        Logger.LogError(StringResources.GetResourceString(-1190933337) + address + StringResources.GetResourceString(-1190929111) + port);
+                        Logger.LogError(this.ToString());
+                        Logger.LogException(exception);
                     }
                 }
                 if (!retry) {
@@ -362,7 +362,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
 
     public virtual void ConnectWithSettings(string host, int port, ProxyType proxyType, string proxyHost, int proxyPort, string proxyUser, string proxyPassword) {
         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-            Logger.bqo(StringResources.GetResourceString(-1190933361) + this.ToString());
+            Logger.LogInfo(StringResources.GetResourceString(-1190933361) + this.ToString());
         }
         this.host = host;
         this.port = port;
@@ -383,17 +383,17 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 remoteEP = new IPEndPoint(IPAddress.Parse(host), port);
             }
             else {
-                Logger.bqo(StringResources.GetResourceString(-1190933348) + host);
+                Logger.LogInfo(StringResources.GetResourceString(-1190933348) + host);
                 IPHostEntry hostEntry = null;
                 try {
                     hostEntry = DnsResolver.crk(host);
                 }
                 catch (System.Exception exception) {
-                    Logger.bqq(StringResources.GetResourceString(-1190933137) + exception.Message);
+                    Logger.LogError(StringResources.GetResourceString(-1190933137) + exception.Message);
                     this.Close();
                     return;
                 }
-                Logger.bqo(StringResources.GetResourceString(-1190933135) + hostEntry.AddressList[0].ToString());
+                Logger.LogInfo(StringResources.GetResourceString(-1190933135) + hostEntry.AddressList[0].ToString());
                 remoteEP = new IPEndPoint(hostEntry.AddressList[0], port);
             }
             if (AddressFilter.Instance().IsUbiquityRouter()) {
@@ -489,7 +489,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         try {
             this.GetStream().EndRequest(result);
             if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                Logger.bqo(StringResources.GetResourceString(-1190933165) + this.GetStream().GetSessionInfo().ToString() + StringResources.GetResourceString(-1190930903) + this.GetStream().IsSendFinished());
+                Logger.LogInfo(StringResources.GetResourceString(-1190933165) + this.GetStream().GetSessionInfo().ToString() + StringResources.GetResourceString(-1190930903) + this.GetStream().IsSendFinished());
             }
             if ((this.options & ConnectionOptions2.SSLSessionCaching) > ConnectionOptions2.None) {
                 this.GetStream().Dispose();
@@ -499,7 +499,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             this.OnConnected();
         }
         catch (System.Exception exception) {
-            Logger.bqq(StringResources.GetResourceString(-1190933216));
+            Logger.LogError(StringResources.GetResourceString(-1190933216));
             this.HandleError(exception);
         }
     }
@@ -528,7 +528,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                         }
                         this.SetStream(new TlsSocketStream(this.GetSocket(), false));
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                            Logger.bqo(StringResources.GetResourceString(-1190933221));
+                            Logger.LogInfo(StringResources.GetResourceString(-1190933221));
                         }
                         this.GetStream().BeginRequest(this.host, new AsyncCallback(this.HandshakeCallback), null);
                     }
@@ -539,9 +539,9 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
         }
         catch (System.Exception exception) {
-            Logger.bqq(StringResources.GetResourceString(-1190932993) + this.ToString());
+            Logger.LogError(StringResources.GetResourceString(-1190932993) + this.ToString());
             if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                Logger.bqr(exception);
+                Logger.LogException(exception);
             }
             this.Close();
         }
@@ -563,8 +563,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         catch (System.Exception exception) {
             if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
                 string description = this.ToString();
-                Logger.bqq(description);
-                Logger.bqr(exception);
+                Logger.LogError(description);
+                Logger.LogException(exception);
             }
         }
         return true;
@@ -603,8 +603,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         }
         catch (System.Exception exception) {
             if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                Logger.bqq(this.ToString());
-                Logger.bqr(exception);
+                Logger.LogError(this.ToString());
+                Logger.LogException(exception);
             }
             this.sending = false;
             return false;
@@ -620,8 +620,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
 
     private void HandleError(System.Exception exception) {
         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-            Logger.bqq(this.ToString());
-            Logger.bqr(exception);
+            Logger.LogError(this.ToString());
+            Logger.LogException(exception);
         }
         this.Close();
     }
@@ -639,8 +639,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     }
                     catch (System.Exception exception) {
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                            Logger.bqq(this.ToString());
-                            Logger.bqr(exception);
+                            Logger.LogError(this.ToString());
+                            Logger.LogException(exception);
                         }
                     }
                     return;
@@ -655,8 +655,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     }
                     catch (System.Exception exception) {
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                            Logger.bqq(this.ToString());
-                            Logger.bqr(exception);
+                            Logger.LogError(this.ToString());
+                            Logger.LogException(exception);
                         }
                         return;
                     }
@@ -718,8 +718,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
             catch (System.Exception exception) {
                 if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                    Logger.bqq(this.ToString());
-                    Logger.bqr(exception);
+                    Logger.LogError(this.ToString());
+                    Logger.LogException(exception);
                 }
                 bound = false;
             }
@@ -745,8 +745,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
             catch (System.Exception exception) {
                 if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                    Logger.bqq(this.ToString());
-                    Logger.bqr(exception);
+                    Logger.LogError(this.ToString());
+                    Logger.LogException(exception);
                 }
             }
             return;
@@ -807,7 +807,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     dataLength = decrypted.Length;
                 }
                 catch (System.Exception exception) {
-                    Logger.bqr(exception);
+                    Logger.LogException(exception);
                     decoded = false;
                 }
             }
@@ -837,7 +837,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
         }
         catch (System.Exception exception) {
-            Logger.bqr(exception);
+            Logger.LogException(exception);
         }
     }
 
@@ -861,8 +861,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     }
                     catch (System.Exception exception) {
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                            Logger.bqq(this.ToString());
-                            Logger.bqr(exception);
+                            Logger.LogError(this.ToString());
+                            Logger.LogException(exception);
                         }
                     }
                     return;
@@ -876,8 +876,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     }
                     catch (System.Exception exception) {
                         if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-                            Logger.bqq(this.ToString());
-                            Logger.bqr(exception);
+                            Logger.LogError(this.ToString());
+                            Logger.LogException(exception);
                         }
                     }
                     return;
@@ -913,8 +913,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
 
     public virtual void Disconnect() {
         if (this.GetSocket() != null && (this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
-            Logger.bqo(StringResources.GetResourceString(-1190933037));
-            Logger.bqo(this.ToString());
+            Logger.LogInfo(StringResources.GetResourceString(-1190933037));
+            Logger.LogInfo(this.ToString());
         }
         this.handshakeCompleted = false;
         this.receiving = false;
