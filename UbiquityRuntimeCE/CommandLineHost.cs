@@ -82,18 +82,18 @@ internal sealed class CommandLineHost
     private Control invoker;
     private int exitCode = -1;
 
-    public static CommandLineHost bfg()
+    public static CommandLineHost GetInstance()
     {
         if (instance == null) instance = new CommandLineHost();
         return instance;
     }
 
-    public void bfh(string[] args)
+    public void SendCommandLine(string[] args)
     {
         window = new TimeoutMessageWindow(this);
         invoker = new Control();
         invoker.CreateControl();
-        IntPtr target = NativeMethods3.chc(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName);
+        IntPtr target = NativeMethods3.FindWindow(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName);
         Directory.CreateDirectory(SettingsStore.GetInstance().GetDataDirectory());
         File.WriteAllLines(MessageHub.CommandLineFile(window.GetWindowHandle()), args);
         Message message = Message.Create(target, (int)MessageHub.GetInstance().GetRefreshMessageId(), new IntPtr((int)ControlMessageType.CommandLine), window.GetWindowHandle());
@@ -101,7 +101,7 @@ internal sealed class CommandLineHost
     }
 
     // Waits for the running instance's answer; -1 when none came in time.
-    public int bfl()
+    public int WaitForExitCode()
     {
         window.StartTimer(TimeoutSeconds);
         Application.Run();

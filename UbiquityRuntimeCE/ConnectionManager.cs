@@ -325,7 +325,7 @@ internal sealed class ConnectionManager : INotifyPropertyChanged, IDisposable
         envelope.Header.Flags = envelope.Payload.Length;
         lock (current.SendLock)
         {
-            return current.Send2(RecordSerializer.SerializeEnvelope(envelope));
+            return current.Send(RecordSerializer.SerializeEnvelope(envelope));
         }
     }
 

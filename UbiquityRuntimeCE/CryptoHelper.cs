@@ -1,10 +1,10 @@
 using System.Security.Cryptography;
 using System.Text;
 
-// Key helpers of KeyDerivation: gpp derives a key from a passphrase, gpq wipes a range of key material.
+// Key helpers of KeyDerivation: a key derived from a passphrase, and a range of key material wiped.
 internal static class CryptoHelper
 {
-    public static void gpp(string passphrase, ref byte[] key)
+    public static void DeriveKey(string passphrase, ref byte[] key)
     {
         using (Rfc2898DeriveBytes derive = new Rfc2898DeriveBytes(Encoding.UTF8.GetBytes(passphrase), Encoding.UTF8.GetBytes("UbiquityRuntimeCE"), 1000))
         {
@@ -12,7 +12,7 @@ internal static class CryptoHelper
         }
     }
 
-    public static void gpq(ref byte[] data, int offset, int count)
+    public static void WipeRange(ref byte[] data, int offset, int count)
     {
         for (int i = offset; i < offset + count && i < data.Length; i++)
         {

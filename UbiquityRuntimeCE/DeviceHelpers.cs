@@ -77,7 +77,7 @@ internal static class NetUtil
     }
 
     // The first line of an exported CSV file: tells spreadsheet programs its separator.
-    public static string err()
+    public static string GetSeparatorLine()
     {
         return "sep=" + CultureInfo.CurrentCulture.TextInfo.ListSeparator;
     }
@@ -86,18 +86,13 @@ internal static class NetUtil
 internal static class DnsResolver
 {
     // Through the device's DNS servers where it has them configured, else through the system resolver.
-    public static IPHostEntry crk(string host)
+    public static IPHostEntry GetHostEntry(string host)
     {
         if (DnsResolver2.GetDnsServerAddresses().Count != 0)
         {
             return new DnsResolver2().ResolveHost(host);
         }
         return Dns.GetHostEntry(host);
-    }
-
-    public static IPHostEntry GetHostEntry(string host)
-    {
-        return crk(host);
     }
 }
 

@@ -567,7 +567,7 @@ internal sealed partial class ServerConnection : IDisposable
 				probe.Kind = PacketHeaderCodec.PacketKind.ProbeRequest;
 				byte[] probeBytes = PacketHeaderCodec.Serialize(probe);
 				this.expectedLength = 40;
-				this.connection.Send2(probeBytes);
+				this.connection.Send(probeBytes);
 			}
 			else
 			{
@@ -597,7 +597,7 @@ internal sealed partial class ServerConnection : IDisposable
 				byte[] packet = new byte[headerBytes.Length + this.payload.Length];
 				System.Buffer.BlockCopy(headerBytes, 0, packet, 0, headerBytes.Length);
 				System.Buffer.BlockCopy(this.payload, 0, packet, headerBytes.Length, this.payload.Length);
-				this.connection.Send2(packet);
+				this.connection.Send(packet);
 			}
 			this.connection.BeginReceive();
 		}

@@ -12,7 +12,7 @@ internal static class HttpConnectTunnel
         Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         try
         {
-            socket.Connect(DnsResolver.crk(proxyHost).AddressList[0], proxyPort);
+            socket.Connect(DnsResolver.GetHostEntry(proxyHost).AddressList[0], proxyPort);
             string target = host + ":" + port;
             string request = "CONNECT " + target + " HTTP/1.1\r\nHost: " + target + "\r\n";
             if (!string.IsNullOrEmpty(userName))

@@ -9,18 +9,18 @@ using LocalizationResources;
 // answers the command lines that later starts forward, and disposes it at exit.
 internal sealed class HostContext
 {
-    public MainForm gog;
+    public MainForm Form;
     public SupportClient Client;
     public ShellController Shell;
 
     public void Start(MainForm form)
     {
-        gog = form;
+        Form = form;
         Client = SupportClient.Instance;
         Client.Dispatcher = new TypedHandler(Dispatch);
         MessageHub.GetInstance().CommandLineReceived = HandleCommandLine;
         MessageHub.GetInstance().SetCaption(AppResources.CompanyAndRuntimeName);
-        Shell = new ShellController(gog, new ServerTransport(Client));
+        Shell = new ShellController(Form, new ServerTransport(Client));
     }
 
     // Called from timer and network threads, some inside locks: queued to the form, never waited for.
@@ -35,7 +35,7 @@ internal sealed class HostContext
         {
             Shell.ShowErrorDialogInThread(true);
         }
-        MainForm form = gog;
+        MainForm form = Form;
         if (form != null && form.IsHandleCreated && !form.IsDisposed)
         {
             form.BeginInvoke(new TypedHandler(form.OnHostEvent), kind, argument);
@@ -49,7 +49,7 @@ internal sealed class HostContext
         probe.AddResponseHandler(delegate(EntryDescriptor entry, bool success)
         {
             Logger.LogInfo("Server probe: " + entry.Mode + " " + entry.Title + ":" + entry.Index);
-            MainForm form = gog;
+            MainForm form = Form;
             if (form != null && form.IsHandleCreated)
                 form.BeginInvoke(new MethodInvoker(delegate { form.resultLabel.Text = "Server probe: " + entry.Mode; }));
         });
@@ -268,7 +268,7 @@ internal sealed class MainForm : Form
         }
         using (AssistanceDialog dialog = new AssistanceDialog(delegate (object sender, MessageEventArgs e)
         {
-            client.SendAssistanceMessage(e.ajh(), e.ajj(), e.ajl());
+            client.SendAssistanceMessage(e.GetOrganization(), e.GetDepartment(), e.GetLocation());
         }))
         {
             dialog.ShowDialog(this);

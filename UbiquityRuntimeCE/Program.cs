@@ -21,7 +21,7 @@ internal static class Program
 
 	private static bool IsAlreadyRunning()
 	{
-		return NativeMethods3.chc(IntPtr.Zero, AppResources.CompanyAndRuntimeName) != IntPtr.Zero;
+		return NativeMethods3.FindWindow(IntPtr.Zero, AppResources.CompanyAndRuntimeName) != IntPtr.Zero;
 	}
 
 	[MTAThread]
@@ -30,15 +30,15 @@ internal static class Program
 		AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(Program.OnUnhandledException);
 		if (Program.IsAlreadyRunning())
 		{
-			CommandLineHost.bfg().bfh(args);
-			return CommandLineHost.bfg().bfl();
+			CommandLineHost.GetInstance().SendCommandLine(args);
+			return CommandLineHost.GetInstance().WaitForExitCode();
 		}
 		string text = SettingsStore.GetInstance().GetStringSetting(StringResources.GetResourceString(-1190939637), StringResources.GetResourceString(-1190928755));
 		Logger.Initialize(SettingsStore.GetInstance().GetVersion(), StringResources.GetResourceString(-1190939624), text);
 		Version version = Assembly.GetExecutingAssembly().GetName().Version;
 		string versionText = string.Format(StringResources.GetResourceString(-1190939410), version.Major, version.Minor, version.Build);
 		Logger.LogInfo(StringResources.GetResourceString(-1190939400) + versionText + StringResources.GetResourceString(-1190939447));
-		if (!NativeMethods3.cge())
+		if (!NativeMethods3.IsSystemTimeValid())
 		{
 			Logger.LogWarning(StringResources.GetResourceString(-1190939426));
 		}
@@ -48,7 +48,7 @@ internal static class Program
 			Program.LoadSettings();
 			HostContext hostContext = new HostContext();
 			MainForm mainForm = new MainForm(hostContext);
-			hostContext.gog = mainForm;
+			hostContext.Form = mainForm;
 			Application.Run(mainForm);
 		}
 		return 0;

@@ -23,7 +23,7 @@ internal static class ReportWriter
 			StreamWriter writer = File.AppendText(path);
 			using (writer)
 			{
-				writer.WriteLine(NetUtil.err());
+				writer.WriteLine(NetUtil.GetSeparatorLine());
 				string separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
 				string header = string.Concat(new string[]
 				{

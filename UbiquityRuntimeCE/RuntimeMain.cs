@@ -1128,14 +1128,14 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
     public void SendIpAddresses()
     {
-        ServerInfo2 cup = default(ServerInfo2);
+        ServerInfo2 addresses = default(ServerInfo2);
 
-        cup.Name = PrivateIP;
-        cup.Version = PrivateBridgeIP;
-        cup.Port = 0;
+        addresses.Name = PrivateIP;
+        addresses.Version = PrivateBridgeIP;
+        addresses.Port = 0;
 
-        BroadcastToSessions(MessageKind.UpdateIPV2, cup);
-        SendServerMessage(MessageKind.UpdateIPV2, cup);
+        BroadcastToSessions(MessageKind.UpdateIPV2, addresses);
+        SendServerMessage(MessageKind.UpdateIPV2, addresses);
     }
 
     void CheckSessions()

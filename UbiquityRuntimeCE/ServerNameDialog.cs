@@ -62,7 +62,7 @@ sealed class ServerNameDialog : System.Windows.Forms.Form
         this.bOK = new System.Windows.Forms.Button();
         this.bCancel = new System.Windows.Forms.Button();
         this.tbNavPort = new System.Windows.Forms.TextBox();
-        this.lbs = new System.Windows.Forms.Label();
+        this.lbNavPort = new System.Windows.Forms.Label();
         this.SuspendLayout();
         // 
         // bOK
@@ -90,12 +90,12 @@ sealed class ServerNameDialog : System.Windows.Forms.Form
         this.tbNavPort.Size = new System.Drawing.Size( 356, 23 );
         this.tbNavPort.TabIndex = 2;
         // 
-        // lbs
+        // lbNavPort
         // 
-        this.lbs.Location = new System.Drawing.Point( 10, 11 );
-        this.lbs.Name = "lbs";
-        this.lbs.Size = new System.Drawing.Size( 359, 32 );
-        this.lbs.Text = "Calrilin Navigation is listening for client connections on port:";
+        this.lbNavPort.Location = new System.Drawing.Point( 10, 11 );
+        this.lbNavPort.Name = "lbNavPort";
+        this.lbNavPort.Size = new System.Drawing.Size( 359, 32 );
+        this.lbNavPort.Text = "Calrilin Navigation is listening for client connections on port:";
         // 
         // ServerNameDialog
         // 
@@ -103,7 +103,7 @@ sealed class ServerNameDialog : System.Windows.Forms.Form
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
         this.ClientSize = new System.Drawing.Size( 381, 178 );
         this.ControlBox = false;
-        this.Controls.Add( this.lbs );
+        this.Controls.Add( this.lbNavPort );
         this.Controls.Add( this.tbNavPort );
         this.Controls.Add( this.bCancel );
         this.Controls.Add( this.bOK );
@@ -119,6 +119,6 @@ sealed class ServerNameDialog : System.Windows.Forms.Form
     private System.Windows.Forms.Button bOK;
     private System.Windows.Forms.Button bCancel;
     private System.Windows.Forms.TextBox tbNavPort;
-    private System.Windows.Forms.Label lbs;
+    private System.Windows.Forms.Label lbNavPort;
 	#endregion
 }

@@ -62,7 +62,7 @@ internal sealed class ShellController : IDisposable
 	private void OnMessageReceived(object sender, MessageEventArgs e)
 	{
 		TransportBase target = this.GetTransport();
-		target.Authenticate(true, e.ajh(), e.ajj(), e.ajl());
+		target.Authenticate(true, e.GetOrganization(), e.GetDepartment(), e.GetLocation());
 	}
 
 	private void CenterOnScreen(Form dialog)

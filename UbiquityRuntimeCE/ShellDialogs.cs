@@ -18,7 +18,7 @@ public sealed class FlagChangedArgs : EventArgs
     }
 }
 
-// The three texts of an assistance request: organization (ajh), department (ajj), location (ajl).
+// The three texts of an assistance request: organization, department and location.
 internal sealed class MessageEventArgs : EventArgs
 {
     private readonly string organization;
@@ -32,9 +32,9 @@ internal sealed class MessageEventArgs : EventArgs
         this.location = location;
     }
 
-    public string ajh() { return organization; }
-    public string ajj() { return department; }
-    public string ajl() { return location; }
+    public string GetOrganization() { return organization; }
+    public string GetDepartment() { return department; }
+    public string GetLocation() { return location; }
 }
 
 // Asks for the organization, department and location of an assistance request; OK hands them on.

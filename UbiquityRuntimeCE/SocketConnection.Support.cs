@@ -27,16 +27,16 @@ internal enum ProxyType : int
 // A connection that relays a peer's data (SocketConnection, the secure channels).
 internal interface IRelayClient
 {
-    bool Send2(byte[] buffer);
+    bool Send(byte[] buffer);
     void Disconnect();
 }
 
 internal sealed class ClientAcceptedEventArgs : EventArgs
 {
-    public Socket bev;
+    public Socket AcceptedSocket;
 }
 
-// AES-256-CBC over the Runtime0 cipher for the datagrams of an encrypted connection: cap encrypts, caq decrypts.
+// AES-256-CBC over the Runtime0 cipher for the datagrams of an encrypted connection.
 internal sealed class StreamCipher : IDisposable
 {
     private IntPtr encryptor;
@@ -56,7 +56,7 @@ internal sealed class StreamCipher : IDisposable
         NativeAesCipher.SetIv(encryptor, iv, 0, iv.Length);
     }
 
-    public byte[] cap(byte[] buffer, int offset, int count)
+    public byte[] Encrypt(byte[] buffer, int offset, int count)
     {
         lock (this)
         {
@@ -71,12 +71,7 @@ internal sealed class StreamCipher : IDisposable
         }
     }
 
-    public byte[] Encrypt(byte[] buffer, int offset, int count)
-    {
-        return cap(buffer, offset, count);
-    }
-
-    public byte[] caq(byte[] buffer, int offset, int count)
+    public byte[] Decrypt(byte[] buffer, int offset, int count)
     {
         lock (this)
         {
@@ -124,9 +119,9 @@ internal sealed class ServerConnector
 // SOCKS5 (RFC 1928, user/password RFC 1929) connect through the proxy on the given socket.
 internal static class Socks5Client
 {
-    public static void exa(Socket socket, string proxyHost, int proxyPort, string host, ushort port, string user, string password)
+    public static void Connect(Socket socket, string proxyHost, int proxyPort, string host, ushort port, string user, string password)
     {
-        socket.Connect(DnsResolver.crk(proxyHost).AddressList[0], proxyPort);
+        socket.Connect(DnsResolver.GetHostEntry(proxyHost).AddressList[0], proxyPort);
         bool withLogin = !string.IsNullOrEmpty(user);
         socket.Send(withLogin ? new byte[] { 5, 2, 0, 2 } : new byte[] { 5, 1, 0 });
         byte[] reply = Receive(socket, 2);

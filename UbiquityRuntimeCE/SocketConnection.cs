@@ -386,7 +386,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 Logger.LogInfo(StringResources.GetResourceString(-1190933348) + host);
                 IPHostEntry hostEntry = null;
                 try {
-                    hostEntry = DnsResolver.crk(host);
+                    hostEntry = DnsResolver.GetHostEntry(host);
                 }
                 catch (System.Exception exception) {
                     Logger.LogError(StringResources.GetResourceString(-1190933137) + exception.Message);
@@ -445,7 +445,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 if (AddressFilter.Instance().IsUbiquityRouter()) {
                     AddressFilter.Instance().IsInPrimaryNetwork(this.proxyHost);
                 }
-                Socks5Client.exa(this.GetSocket(), proxyHost, proxyPort, host, (ushort)port, proxyUser, proxyPassword);
+                Socks5Client.Connect(this.GetSocket(), proxyHost, proxyPort, host, (ushort)port, proxyUser, proxyPassword);
             }
             if ((this.options & ConnectionOptions2.NoDelay) == ConnectionOptions2.NoDelay) {
                 this.GetSocket().SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, true);
@@ -456,8 +456,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
             else {
                 ManualAsyncResult manualResult = new ManualAsyncResult();
-                manualResult.cuz(this.GetSocket());
-                manualResult.cvb(true);
+                manualResult.SetAsyncState(this.GetSocket());
+                manualResult.SetCompletedSynchronously(true);
                 this.connectResult = manualResult;
                 this.FinishConnect(manualResult);
             }
@@ -553,7 +553,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         }
         try {
             if (this.IsEncrypted) {
-                byte[] encrypted = this.Cipher.cap(buffer, offset, count);
+                byte[] encrypted = this.Cipher.Encrypt(buffer, offset, count);
                 this.GetSocket().SendTo(encrypted, 0, encrypted.Length, SocketFlags.None, endPoint);
             }
             else {
@@ -570,7 +570,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         return true;
     }
 
-    public virtual bool Send2(byte[] buffer) {
+    public virtual bool Send(byte[] buffer) {
         return this.SendBytes(buffer, 0, buffer.Length);
     }
 
@@ -760,7 +760,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 Socket acceptedSocket = this.GetSocket().EndAccept(result);
                 if (this.accepted != null) {
                     ClientAcceptedEventArgs args = new ClientAcceptedEventArgs();
-                    args.bev = acceptedSocket;
+                    args.AcceptedSocket = acceptedSocket;
                     this.accepted(this, args);
                 }
                 this.acceptResult = this.GetSocket().BeginAccept(new AsyncCallback(this.AcceptCallback), this.GetSocket());
@@ -801,7 +801,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             if (this.IsEncrypted) {
                 byte[] decrypted = null;
                 try {
-                    decrypted = this.Cipher.caq(buffer, offset, count);
+                    decrypted = this.Cipher.Decrypt(buffer, offset, count);
                     data = decrypted;
                     dataOffset = 0;
                     dataLength = decrypted.Length;

@@ -39,7 +39,7 @@ internal sealed class ConfigurationException : Exception
     }
 }
 
-// IAsyncResult that the stream completes by hand: cuz sets the state, cvb "completed synchronously", cvc "completed".
+// IAsyncResult that the stream completes by hand.
 internal sealed class ManualAsyncResult : IAsyncResult
 {
     private object state;
@@ -47,9 +47,9 @@ internal sealed class ManualAsyncResult : IAsyncResult
     private bool completed;
     private ManualResetEvent waitHandle = new ManualResetEvent(true);
 
-    public void cuz(object value) { state = value; }
-    public void cvb(bool value) { completedSynchronously = value; }
-    public void cvc(bool value) { completed = value; }
+    public void SetAsyncState(object value) { state = value; }
+    public void SetCompletedSynchronously(bool value) { completedSynchronously = value; }
+    public void SetCompleted(bool value) { completed = value; }
 
     public object AsyncState { get { return state; } }
     public WaitHandle AsyncWaitHandle { get { return waitHandle; } }

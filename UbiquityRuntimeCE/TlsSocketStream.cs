@@ -122,8 +122,8 @@ internal sealed partial class TlsSocketStream : IDisposable
     handshakeState.operation = operation;
     SendHandshakeData(result.Data);
     ManualAsyncResult asyncResult = new ManualAsyncResult();
-    asyncResult.cuz(state);
-    asyncResult.cvb(false);
+    asyncResult.SetAsyncState(state);
+    asyncResult.SetCompletedSynchronously(false);
     return asyncResult;
   }
 
@@ -194,9 +194,9 @@ internal sealed partial class TlsSocketStream : IDisposable
     readState.status = ReceiveState.ReceiveStatus.Pending;
     BeginReceive(true);
     ManualAsyncResult asyncResult = new ManualAsyncResult();
-    asyncResult.cuz(state);
-    asyncResult.cvb(false);
-    asyncResult.cvc(false);
+    asyncResult.SetAsyncState(state);
+    asyncResult.SetCompletedSynchronously(false);
+    asyncResult.SetCompleted(false);
     return asyncResult;
   }
 
@@ -257,9 +257,9 @@ internal sealed partial class TlsSocketStream : IDisposable
     writeState.status = WriteState.WriteStatus.Pending;
     SendWriteData(result.Data, 0);
     ManualAsyncResult asyncResult = new ManualAsyncResult();
-    asyncResult.cuz(state);
-    asyncResult.cvb(false);
-    asyncResult.cvc(false);
+    asyncResult.SetAsyncState(state);
+    asyncResult.SetCompletedSynchronously(false);
+    asyncResult.SetCompleted(false);
     return asyncResult;
   }
 
@@ -744,9 +744,9 @@ internal sealed partial class TlsSocketStream : IDisposable
   {
     handshakeState.status = SendState.SendStatus.HandshakeCompleted;
     ManualAsyncResult asyncResult = new ManualAsyncResult();
-    asyncResult.cuz(handshakeState.operation.state);
-    asyncResult.cvb(completedSynchronously);
-    asyncResult.cvc(isCompleted);
+    asyncResult.SetAsyncState(handshakeState.operation.state);
+    asyncResult.SetCompletedSynchronously(completedSynchronously);
+    asyncResult.SetCompleted(isCompleted);
     handshakeState.operation.callback.Invoke(asyncResult);
     return asyncResult;
   }
@@ -755,9 +755,9 @@ internal sealed partial class TlsSocketStream : IDisposable
   {
     readState.status = ReceiveState.ReceiveStatus.Completed;
     ManualAsyncResult asyncResult = new ManualAsyncResult();
-    asyncResult.cuz(readState.operation.state);
-    asyncResult.cvb(completedSynchronously);
-    asyncResult.cvc(isCompleted);
+    asyncResult.SetAsyncState(readState.operation.state);
+    asyncResult.SetCompletedSynchronously(completedSynchronously);
+    asyncResult.SetCompleted(isCompleted);
     readState.operation.callback.Invoke(asyncResult);
     return asyncResult;
   }
@@ -766,9 +766,9 @@ internal sealed partial class TlsSocketStream : IDisposable
   {
     writeState.status = WriteState.WriteStatus.Completed;
     ManualAsyncResult asyncResult = new ManualAsyncResult();
-    asyncResult.cuz(writeState.operation.state);
-    asyncResult.cvb(completedSynchronously);
-    asyncResult.cvc(isCompleted);
+    asyncResult.SetAsyncState(writeState.operation.state);
+    asyncResult.SetCompletedSynchronously(completedSynchronously);
+    asyncResult.SetCompleted(isCompleted);
     writeState.operation.callback.Invoke(asyncResult);
     return asyncResult;
   }

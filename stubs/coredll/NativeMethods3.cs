@@ -15,13 +15,13 @@ internal static class NativeMethods3
     private static uint clearedBits;
 
     // FindWindow: the window of this machine with that caption (see the MessageWindow stand-in).
-    public static IntPtr chc(IntPtr className, string caption)
+    public static IntPtr FindWindow(IntPtr className, string caption)
     {
         return Microsoft.WindowsCE.Forms.MessageWindow.FindWindow(caption);
     }
 
     // Whether the device's system time is valid (set since boot).
-    public static bool cge()
+    public static bool IsSystemTimeValid()
     {
         return DateTime.Now.Year >= 2000;
     }

@@ -231,10 +231,10 @@ public class TransportTests
         using (StreamCipher cipher = new StreamCipher(new byte[32], new byte[16]))
         {
             byte[] data = System.Text.Encoding.ASCII.GetBytes("supervisor data");
-            byte[] encrypted = cipher.cap(data, 0, data.Length);
+            byte[] encrypted = cipher.Encrypt(data, 0, data.Length);
             Assert.Equal(16, encrypted.Length);
             Assert.NotEqual(data, encrypted);
-            Assert.Equal(data, cipher.caq(encrypted, 0, encrypted.Length));
+            Assert.Equal(data, cipher.Decrypt(encrypted, 0, encrypted.Length));
         }
     }
 }
