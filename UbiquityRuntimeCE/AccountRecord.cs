@@ -1,9 +1,10 @@
+using System;
 [Marker]
 internal struct AccountRecord {
     [FieldOrder(0)]
     public byte[] Blob;
     [FieldOrder(1)]
-    public DateSpan Kind;
+    public DateTimeOffset Kind;
     [FieldOrder(2)]
     public string Title;
     [FieldOrder(3)]

@@ -200,9 +200,9 @@ internal static class BinarySerializer
 				position+=sizeof(long);
 			}
 		}
-		private static void ReadDateSpan(byte[] buffer, ref int position, int limit, out DateSpan value)
+		private static void ReadDateTimeOffset(byte[] buffer, ref int position, int limit, out DateTimeOffset value)
 		{
-			value=new DateSpan();
+			value=new DateTimeOffset();
 			if (position<limit)
 			{
 				position++;
@@ -210,7 +210,7 @@ internal static class BinarySerializer
 				position+=sizeof(long);
 				long ticksTS = BitConverter.ToInt64(buffer, position);
 				position+=sizeof(long);
-				value=new DateSpan(new DateTime(ticksDT), new TimeSpan(ticksTS));
+				value=new DateTimeOffset(new DateTime(ticksDT), new TimeSpan(ticksTS));
 			}
 		}
 		private static void ReadUInt32(byte[] buffer, ref int position, int limit, out uint value)
@@ -271,10 +271,10 @@ internal static class BinarySerializer
 				ReadDateTime(buffer, ref position, limit, out result);
 				return result;
 			}
-			else if (type==typeof(DateSpan))
+			else if (type==typeof(DateTimeOffset))
 			{
-				DateSpan result=new DateSpan();
-				ReadDateSpan(buffer, ref position, limit, out result);
+				DateTimeOffset result=new DateTimeOffset();
+				ReadDateTimeOffset(buffer, ref position, limit, out result);
 				return result;
 			}
 			else if (type==typeof(Int64))
@@ -441,10 +441,10 @@ internal static class BinarySerializer
 			System.Buffer.BlockCopy(data, 0, newArray, 1, data.Length);
 			return newArray;
 		}
-		private static byte[] WriteDateSpan(DateSpan value)
+		private static byte[] WriteDateTimeOffset(DateTimeOffset value)
 		{
-			var data = BitConverter.GetBytes((ulong)value.StartTime.Ticks);
-			var data2 = BitConverter.GetBytes((ulong)value.Duration.Ticks);
+			var data = BitConverter.GetBytes((ulong)value.DateTime.Ticks);
+			var data2 = BitConverter.GetBytes((ulong)value.Offset.Ticks);
 			var newArray = new byte[1+data.Length+data2.Length];
 			newArray[0]=12;
 			System.Buffer.BlockCopy(data, 0, newArray, 1, data.Length);
@@ -498,9 +498,9 @@ internal static class BinarySerializer
 			{
 				return WriteDateTime((DateTime)value);
 			}
-			else if (type==typeof(DateSpan))
+			else if (type==typeof(DateTimeOffset))
 			{
-				return WriteDateSpan((DateSpan)value);
+				return WriteDateTimeOffset((DateTimeOffset)value);
 			}
 			else if (type==typeof(Int64))
 			{

@@ -67,17 +67,17 @@ internal struct DocumentRecord
 	[FieldOrder(30)]
 	public string Category;
 	[FieldOrder(31)]
-	public DateSpan Start;
+	public DateTimeOffset Start;
 	[FieldOrder(32)]
-	public DateSpan End;
+	public DateTimeOffset End;
 	[FieldOrder(33)]
 	public bool IsHidden;
 	[FieldOrder(34)]
 	public ContactInfo Layer;
 	[FieldOrder(35)]
-	public DateSpan Min;
+	public DateTimeOffset Min;
 	[FieldOrder(36)]
-	public DateSpan Max;
+	public DateTimeOffset Max;
 	[FieldOrder(37)]
 	public string Label;
 	[FieldOrder(38)]
@@ -103,7 +103,7 @@ internal struct DocumentRecord
 	[FieldOrder(48)]
 	public DateTime ExpiresAt;
 	[FieldOrder(49)]
-	public DateSpan Anchor;
+	public DateTimeOffset Anchor;
 	[FieldOrder(50)]
 	public string Url;
 	[FieldOrder(51)]

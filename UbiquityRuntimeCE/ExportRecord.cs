@@ -1,3 +1,4 @@
+using System;
 [Marker]
 internal struct ExportRecord
 	{
@@ -6,9 +7,9 @@ internal struct ExportRecord
 	[FieldOrder(1)]
 	public byte[] Data;
 	[FieldOrder(2)]
-	public DateSpan Start;
+	public DateTimeOffset Start;
 	[FieldOrder(3)]
-	public DateSpan End;
+	public DateTimeOffset End;
 	[FieldOrder(4)]
 	public string Name;
 	[FieldOrder(5)]

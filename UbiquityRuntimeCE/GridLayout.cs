@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 [Marker]
@@ -13,7 +14,7 @@ internal struct GridLayout {
     [FieldOrder(4)]
     public GridMode Mode;
     [FieldOrder(5)]
-    public DateSpan Kind;
+    public DateTimeOffset Kind;
     [FieldOrder(6)]
     public int Priority;
     [FieldOrder(7)]

@@ -145,23 +145,6 @@ internal enum ue : int { None = 0 }
 internal enum vl : int { None = 0 }
 internal enum wj : int { None = 0 }
 
-// A point in time with the UTC offset it was taken in.
-internal struct DateSpan
-{
-    public DateTime StartTime;
-    public TimeSpan Duration;
-
-    public DateSpan(DateTime time, TimeSpan offset)
-    {
-        StartTime = time;
-        Duration = offset;
-    }
-
-    public DateTime Timestamp { get { return StartTime; } }
-    public DateTime dcg { get { return StartTime; } }
-    public TimeSpan dch { get { return Duration; } }
-}
-
 // Frame of one message: header (length, kind, source and target ids) and payload.
 internal struct RecordEnvelope
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 [Marker]
@@ -12,9 +13,9 @@ internal struct MetaRecord
 	[FieldOrder(3)]
 	public string Url;
 	[FieldOrder(4)]
-	public DateSpan Start;
+	public DateTimeOffset Start;
 	[FieldOrder(5)]
-	public DateSpan End;
+	public DateTimeOffset End;
 	[FieldOrder(6)]
 	public List<RouteDescriptor> Tags;
 	}

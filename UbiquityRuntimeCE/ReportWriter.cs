@@ -55,10 +55,10 @@ internal static class ReportWriter
 							format = messages.Find((TimedMessage message) => message.Timeout == route.Flags).Message;
 						}
 						string text = string.Format(format, route.Tags.ToArray());
-						DateTime start = record.Start.dcg.Subtract(record.Start.dch);
-						DateTime end = record.End.dcg.Subtract(record.End.dch);
-						start = start.Add(route.Target.dch);
-						end = end.Add(route.Target.dch);
+						DateTime start = record.Start.DateTime.Subtract(record.Start.Offset);
+						DateTime end = record.End.DateTime.Subtract(record.End.Offset);
+						start = start.Add(route.Target.Offset);
+						end = end.Add(route.Target.Offset);
 						string line = string.Concat(new string[]
 						{
 							record.Title,
@@ -75,7 +75,7 @@ internal static class ReportWriter
 							separator,
 							text,
 							separator,
-							route.Target.dcg.ToString(StringResources.GetResourceString(-1190924386))
+							route.Target.DateTime.ToString(StringResources.GetResourceString(-1190924386))
 						});
 						writer.WriteLine(line);
 					}

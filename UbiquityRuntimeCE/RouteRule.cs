@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 [Marker]
@@ -5,7 +6,7 @@ internal struct RouteRule {
     [FieldOrder(0)]
     public RemoteCommandKind Source;
     [FieldOrder(1)]
-    public DateSpan Target;
+    public DateTimeOffset Target;
     [FieldOrder(2)]
     public int Flags;
     [FieldOrder(3)]

@@ -1557,7 +1557,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 AccountRecord notify = BinarySerializer.Deserialize<AccountRecord>(envelope.Payload);
 
-                AssistanceRequested = notify.Kind.Timestamp != RecordSerializer.EpochStart;
+                AssistanceRequested = notify.Kind.DateTime != RecordSerializer.EpochStart;
 
                 Dispatcher(HostEvent.RequestAssistanceNotifyToDevice, notify);
                 return;

@@ -244,10 +244,10 @@ internal static class StubServer
         record.Summary = "Ubiquity";
         record.Url = device.Addresses;
         TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(start);
-        record.Start = new DateSpan(start, offset);
-        record.End = new DateSpan(end, offset);
+        record.Start = new DateTimeOffset(start, offset);
+        record.End = new DateTimeOffset(end, offset);
         RouteDescriptor route = new RouteDescriptor();
-        route.Target = new DateSpan(start, offset);
+        route.Target = new DateTimeOffset(start, offset);
         route.Flags = 1;
         route.Tags = new List<string> { action };
         record.Tags = new List<RouteDescriptor> { route };
@@ -313,7 +313,7 @@ internal static class StubServer
                 reply.Records = new List<MetaRecord>();
                 foreach (MetaRecord record in session.Device.Log)
                 {
-                    if (record.Start.StartTime >= range.Start && record.Start.StartTime < range.End) reply.Records.Add(record);
+                    if (record.Start.DateTime >= range.Start && record.Start.DateTime < range.End) reply.Records.Add(record);
                 }
                 reply.Context = reply.Records.Count == 0 ? ExportStatus.Warning : ExportStatus.Confirm;
                 TimedMessage format = new TimedMessage();
@@ -564,7 +564,7 @@ internal static class StubServer
                 // a supervisor took or closed the request: the device's request is no longer open
                 device.AssistanceRequested = false;
                 AccountRecord notify = new AccountRecord();
-                notify.Kind.StartTime = RecordSerializer.EpochStart;
+                notify.Kind = new DateTimeOffset(RecordSerializer.EpochStart, TimeSpan.Zero);
                 Send(device.Session, MessageKind.RequestAssistanceNotify, BinarySerializer.Serialize(notify, false));
                 AddLog(device, "Assistance request closed by the server", DateTime.Now, DateTime.Now);
                 break;

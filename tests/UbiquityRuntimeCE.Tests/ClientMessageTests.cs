@@ -36,7 +36,7 @@ public class ClientMessageTests
         Receive(client, MessageKind.DeviceOpenRequestAssistanceReply, BinarySerializer.Serialize(opened, false));
         Assert.True(client.AssistanceRequested);
         AccountRecord closed = new AccountRecord();
-        closed.Kind = new DateSpan(RecordSerializer.EpochStart, TimeSpan.Zero);
+        closed.Kind = new DateTimeOffset(RecordSerializer.EpochStart, TimeSpan.Zero);
         Receive(client, MessageKind.RequestAssistanceNotify, BinarySerializer.Serialize(closed, false));
         Assert.False(client.AssistanceRequested);
 
@@ -47,10 +47,10 @@ public class ClientMessageTests
         record.Author = "123456789";
         record.Summary = "Ubiquity";
         record.Url = "192.0.2.2";
-        record.Start = new DateSpan(DateTime.Now, TimeSpan.Zero);
-        record.End = new DateSpan(DateTime.Now, TimeSpan.Zero);
+        record.Start = DateTimeOffset.Now;
+        record.End = DateTimeOffset.Now;
         RouteDescriptor route = new RouteDescriptor();
-        route.Target = new DateSpan(DateTime.Now, TimeSpan.Zero);
+        route.Target = DateTimeOffset.Now;
         route.Flags = 1;
         route.Tags = new List<string> { "supervisor alice" };
         record.Tags = new List<RouteDescriptor> { route };
