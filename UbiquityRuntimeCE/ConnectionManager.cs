@@ -242,7 +242,7 @@ internal sealed class ConnectionManager : INotifyPropertyChanged, IDisposable
         DataHandler handler = error;
         if (handler != null)
         {
-            DataEventArgs2 args = new DataEventArgs2();
+            DataEventArgs args = new DataEventArgs();
             args.Message = message;
             handler(this, args);
         }

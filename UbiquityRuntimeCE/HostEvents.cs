@@ -35,9 +35,9 @@ internal sealed class StateChangedEventArgs : EventArgs
 
 internal delegate void StateChangedHandler(object sender, StateChangedEventArgs e);
 
-internal sealed class DataEventArgs2 : EventArgs
+internal sealed class DataEventArgs : EventArgs
 {
     public string Message;
 }
 
-internal delegate void DataHandler(object sender, DataEventArgs2 e);
+internal delegate void DataHandler(object sender, DataEventArgs e);

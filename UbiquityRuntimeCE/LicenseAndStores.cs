@@ -78,16 +78,16 @@ internal sealed class LocalStore
     private static readonly LocalStore instance = new LocalStore();
     public static LocalStore Instance() { return instance; }
 
-    private static string FileOf(PendingState2 state)
+    private static string FileOf(PendingState state)
     {
-        string name = state == PendingState2.Pending ? "blob.pending" : state == PendingState2.Migrating ? "blob.migrating" : "blob.dat";
+        string name = state == PendingState.Pending ? "blob.pending" : state == PendingState.Migrating ? "blob.migrating" : "blob.dat";
         return Path.Combine(SettingsStore.GetInstance().GetDataDirectory(), name);
     }
 
     // The newest version: migrating, then pending, then the accepted one.
-    public byte[] ReadData(out PendingState2 state)
+    public byte[] ReadData(out PendingState state)
     {
-        foreach (PendingState2 candidate in new PendingState2[] { PendingState2.Migrating, PendingState2.Pending, PendingState2.None })
+        foreach (PendingState candidate in new PendingState[] { PendingState.Migrating, PendingState.Pending, PendingState.None })
         {
             if (File.Exists(FileOf(candidate)))
             {
@@ -95,41 +95,41 @@ internal sealed class LocalStore
                 return File.ReadAllBytes(FileOf(candidate));
             }
         }
-        state = PendingState2.None;
+        state = PendingState.None;
         return null;
     }
 
     public void WriteData(byte[] data)
     {
         Directory.CreateDirectory(SettingsStore.GetInstance().GetDataDirectory());
-        File.WriteAllBytes(FileOf(PendingState2.None), data);
+        File.WriteAllBytes(FileOf(PendingState.None), data);
     }
 
     public bool HasStoredData()
     {
-        PendingState2 state;
+        PendingState state;
         return ReadData(out state) != null;
     }
 
     public void DeleteData()
     {
-        foreach (PendingState2 state in new PendingState2[] { PendingState2.Migrating, PendingState2.Pending, PendingState2.None })
+        foreach (PendingState state in new PendingState[] { PendingState.Migrating, PendingState.Pending, PendingState.None })
         {
             File.Delete(FileOf(state));
         }
     }
 
-    public void RemoveVersion(PendingState2 state)
+    public void RemoveVersion(PendingState state)
     {
         File.Delete(FileOf(state));
     }
 
     // The accepted pending or migrating version becomes the device's blob.
-    public void ApplyPending(PendingState2 state)
+    public void ApplyPending(PendingState state)
     {
-        if (state != PendingState2.None && File.Exists(FileOf(state)))
+        if (state != PendingState.None && File.Exists(FileOf(state)))
         {
-            File.Copy(FileOf(state), FileOf(PendingState2.None), true);
+            File.Copy(FileOf(state), FileOf(PendingState.None), true);
             File.Delete(FileOf(state));
         }
     }

@@ -285,10 +285,10 @@ internal struct SessionState3
 
 internal enum SessionHandle : int { Idle = 0, Active = 1, Stalled = 2 }
 internal enum ConnectionState2 : int { None = 0, Pending = 1, Connected = 2, Closed = 3 }
-internal enum PendingState2 : int { None = 0, Pending = 1, Migrating = 2 }
+internal enum PendingState : int { None = 0, Pending = 1, Migrating = 2 }
 internal enum HostState : int { OnDemand = 0, Always = 1, DigitalInput = 2, Never = 3 }
 internal enum RouterLedState : int { Unknown = 0, Disconnected = 1, Connecting = 2, Anonymous = 3, Registered = 4, NotRegistered = 5, AccountConflict = 6 }
-internal enum BusCommand2 : int { Startup = 1, Poll = 2, ConnectionState = 3, SessionsActive = 4 }
+internal enum BusCommand : int { Startup = 1, Poll = 2, ConnectionState = 3, SessionsActive = 4 }
 
 // The handlers of a transport (TransportBase): its results and its cached messages.
 internal delegate void ResultHandler(object sender, ProgressEventArgs e);

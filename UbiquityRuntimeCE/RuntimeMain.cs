@@ -55,7 +55,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     DeviceInfo _deviceInfo;
     bool _supportWingmanAssistance;
     Hashtable _packetHandlers;
-    PendingState2 _pendingState;
+    PendingState _pendingState;
     object _sessionLock = new object();
     int _baseInterval = 10000;
     string _exportPath = string.Empty;
@@ -430,7 +430,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         if (Platform == PlatformKind.UbiquityRouter)
         {
-            MessageHub.GetInstance().SendMouseMessage(BusCommand2.Startup, MessageHub.GetInstance().Hwnd());
+            MessageHub.GetInstance().SendMouseMessage(BusCommand.Startup, MessageHub.GetInstance().Hwnd());
         }
 
         if (IsRouterOrLinuxDevice)
@@ -787,7 +787,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             if (now - _lastPollTick > 3000)
             {
                 _lastPollTick = now;
-                MessageHub.GetInstance().PostMouseMessage(BusCommand2.Poll, IntPtr.Zero);
+                MessageHub.GetInstance().PostMouseMessage(BusCommand.Poll, IntPtr.Zero);
             }
 
             Thread.Sleep(250);
@@ -993,7 +993,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                     if (!accountError || state == RouterLedState.Disconnected)
                     {
                         _ledState = state;
-                        MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState, (IntPtr)(int)state);
+                        MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)state);
                     }
                 }
             }
@@ -1128,7 +1128,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
     public void SendIpAddresses()
     {
-        ServerInfo2 addresses = default(ServerInfo2);
+        ServerInfo addresses = default(ServerInfo);
 
         addresses.Name = PrivateIP;
         addresses.Version = PrivateBridgeIP;
@@ -1302,7 +1302,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             if (IsRouterOrLinuxDevice)
             {
-                MessageHub.GetInstance().SendMouseMessage(BusCommand2.SessionsActive, new IntPtr(1));
+                MessageHub.GetInstance().SendMouseMessage(BusCommand.SessionsActive, new IntPtr(1));
             }
         }
         else
@@ -1311,7 +1311,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             if (IsRouterOrLinuxDevice)
             {
-                MessageHub.GetInstance().SendMouseMessage(BusCommand2.SessionsActive, IntPtr.Zero);
+                MessageHub.GetInstance().SendMouseMessage(BusCommand.SessionsActive, IntPtr.Zero);
             }
         }
 
@@ -1657,11 +1657,11 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 LocalStore.Instance().DeleteData();
                 DisconnectFromServer();
-                MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
+                MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
             }
             else
             {
-                MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState, (IntPtr)(int)RouterLedState.Anonymous);
+                MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.Anonymous);
             }
         }
         else
@@ -1688,7 +1688,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 SendServerMessage(MessageKind.RegisterMultiLicenseSNRequest, chunk);
             }
 
-            MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState, (IntPtr)(int)RouterLedState.Registered);
+            MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.Registered);
         }
 
         if (_sessionChanged != null)
@@ -1737,7 +1737,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 LocalStore.Instance().DeleteData();
                 DisconnectFromServer();
-                MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
+                MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
             }
 
             if (_sessionChanged != null)
@@ -1775,7 +1775,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             case LoginResult.DeviceRegistrationErrorBlobAndServerMismatch:
             case LoginResult.ExistingHWIDAndDifferentDomainID:
             case LoginResult.BlobDecodeException:
-                if (_pendingState != PendingState2.None)
+                if (_pendingState != PendingState.None)
                 {
                     LocalStore.Instance().RemoveVersion(_pendingState);
                 }
@@ -1789,7 +1789,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                     LocalStore.Instance().DeleteData();
                     DisconnectFromServer();
                     _ledState = RouterLedState.NotRegistered;
-                    MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState,
+                    MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState,
                         arg.Reply == LoginResult.ExistingHWIDAndDifferentDomainID ? (IntPtr)(int)RouterLedState.AccountConflict : (IntPtr)(int)RouterLedState.NotRegistered);
                 }
                 break;
@@ -1805,7 +1805,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         }
     }
 
-    void HandleServerError(object sender, DataEventArgs2 args)
+    void HandleServerError(object sender, DataEventArgs args)
     {
         Dispatcher(HostEvent.NotifyErrorMessage, args.Message);
     }
@@ -1864,7 +1864,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
                 SettingsStore.GetInstance().Save();
 
-                LocalStore.Instance().RemoveVersion(PendingState2.None);
+                LocalStore.Instance().RemoveVersion(PendingState.None);
 
                 SaveSetupLogs(chanConfig.Tags);
 
@@ -1932,7 +1932,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 if (!LocalStore.Instance().HasStoredData())
                 {
                     Logger.LogInfo(StringResources.GetResourceString(-1190922444));
-                    MessageHub.GetInstance().SendMouseMessage(BusCommand2.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
+                    MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
                     return;
                 }
             }
@@ -2027,7 +2027,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         header.Colors = (int)_pendingState;
 
-        if (_pendingState == PendingState2.Migrating)
+        if (_pendingState == PendingState.Migrating)
         {
             header.Comment = SettingsStore.GetInstance().GetStringSetting(StringResources.GetResourceString(-1190922292), string.Empty);
         }
@@ -2227,7 +2227,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     {
         ServerConn.OnServerValidated(sender);
 
-        if (_pendingState == PendingState2.Pending || _pendingState == PendingState2.Migrating)
+        if (_pendingState == PendingState.Pending || _pendingState == PendingState.Migrating)
         {
             LocalStore.Instance().ApplyPending(_pendingState);
         }

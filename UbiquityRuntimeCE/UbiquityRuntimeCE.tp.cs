@@ -1,12 +1,12 @@
 [System.Reflection.DefaultMemberAttribute("Item")]
-internal class ByteBuffer2 {
+internal class ByteBuffer {
     protected byte[] data;
     protected int offset;
-    public ByteBuffer2(int size) {
+    public ByteBuffer(int size) {
         data = new byte[size];
         offset = 0;
     }
-    public ByteBuffer2(byte[] buffer, int startOffset) {
+    public ByteBuffer(byte[] buffer, int startOffset) {
         data = buffer;
         offset = startOffset;
     }

@@ -267,7 +267,7 @@ internal static class StubServer
                 break;
             case MessageKind.UpdateIPV2:
             {
-                ServerInfo2 info = BinarySerializer.Deserialize<ServerInfo2>(payload);
+                ServerInfo info = BinarySerializer.Deserialize<ServerInfo>(payload);
                 if (session.Device != null) session.Device.Addresses = info.Name;
                 Console.WriteLine("   addresses " + info.Name + " bridge " + info.Version);
                 break;

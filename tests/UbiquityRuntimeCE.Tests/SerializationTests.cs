@@ -67,7 +67,7 @@ public class SerializationTests
     public void ByteBufferValuesStayInItsPart()
     {
         byte[] data = new byte[8];
-        ByteBuffer2 buffer = new ByteBuffer2(data, 4);
+        ByteBuffer buffer = new ByteBuffer(data, 4);
         buffer.WriteValue(typeof(int), 0, 5);
         Assert.Equal(5, data[4]);
         Assert.Equal(5, buffer.ReadValue(typeof(int), 0));

@@ -1,5 +1,5 @@
 [Marker]
-internal struct IntRange2 {
+internal struct IntRange {
     [FieldOrder(0)]
     public int Minimum;
     [FieldOrder(1)]

@@ -1,5 +1,5 @@
 [Marker]
-internal struct Revision2
+internal struct Revision
 	{
 	[FieldOrder(0)]
 	public int Value;

@@ -1,5 +1,5 @@
 [Marker]
-internal struct ServerInfo2
+internal struct ServerInfo
     {
     [FieldOrder(0)]
     public string Name;

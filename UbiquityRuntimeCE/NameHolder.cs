@@ -1,5 +1,5 @@
 [Marker]
-internal struct NameHolder2 {
+internal struct NameHolder {
     [FieldOrder(0)]
     public string Name;
 }
