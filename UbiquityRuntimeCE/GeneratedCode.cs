@@ -345,7 +345,7 @@ internal sealed partial class ServerConnection : IDisposable
 	private byte[] key;
 	private byte[] iv;
 	private ConnectState state;
-	private StatusChangedHandler resultCallback;
+	private ConnectResultHandler resultCallback;
 	private bool probeOnly;
 	private byte[] payload;
 	private int attempt;
@@ -365,12 +365,12 @@ internal sealed partial class ServerConnection : IDisposable
 		this.requestAddress = requestAddress;
 	}
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-	public void AddResultCallback(StatusChangedHandler handler)
+	public void AddResultCallback(ConnectResultHandler handler)
 	{
 		this.resultCallback += handler;
 	}
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-	public void RemoveResultCallback(StatusChangedHandler handler)
+	public void RemoveResultCallback(ConnectResultHandler handler)
 	{
 		this.resultCallback -= handler;
 	}

@@ -62,7 +62,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     MessageRouter _messageRouter;
     string _serverText;
     StateChangedHandler _sessionChanged;
-    StatusChangedHandler2 _statsChanged;
+    StatusChangedHandler _statsChanged;
     ProgressHandler _messageReceived;
     ErrorCode _systemFamily;
     object _flagsLock = new object();
@@ -476,7 +476,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         }
     }
 
-    public void AddStatsHandler(StatusChangedHandler2 handler)
+    public void AddStatsHandler(StatusChangedHandler handler)
     {
         lock (this)
         {
@@ -484,7 +484,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         }
     }
 
-    public void RemoveStatsHandler(StatusChangedHandler2 handler)
+    public void RemoveStatsHandler(StatusChangedHandler handler)
     {
         lock (this)
         {

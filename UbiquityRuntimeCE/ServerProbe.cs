@@ -9,8 +9,8 @@ using System.Threading;
 internal sealed class ServerProbe
 {
     #region Private Vars
-    private StateChangedHandler2 responseHandler;
-    private MessageHandler2 statusHandler;
+    private ProbeResponseHandler responseHandler;
+    private MessageHandler statusHandler;
     private Socket socket;
     private Thread workerThread;
     private byte[] receiveBuffer;
@@ -39,25 +39,25 @@ internal sealed class ServerProbe
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void AddResponseHandler(StateChangedHandler2 handler)
+    public void AddResponseHandler(ProbeResponseHandler handler)
     {
         responseHandler += handler;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void RemoveResponseHandler(StateChangedHandler2 handler)
+    public void RemoveResponseHandler(ProbeResponseHandler handler)
     {
         responseHandler -= handler;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void AddStatusHandler(MessageHandler2 handler)
+    public void AddStatusHandler(MessageHandler handler)
     {
         statusHandler += handler;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void RemoveStatusHandler(MessageHandler2 handler)
+    public void RemoveStatusHandler(MessageHandler handler)
     {
         statusHandler -= handler;
     }

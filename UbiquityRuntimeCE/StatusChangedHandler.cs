@@ -1,1 +1,1 @@
-internal delegate void StatusChangedHandler(bool all_serverTagsEmpty,string message,SocketConnection cmdType,bool dataOnly,string tagToFilterOn);
+internal delegate void StatusChangedHandler(object sender, StatusChangedArgs e);

@@ -1,0 +1,1 @@
+internal delegate void ConnectResultHandler(bool success,string server,SocketConnection connection,bool useUdp,string reportedAddress);

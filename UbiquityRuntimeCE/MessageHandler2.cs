@@ -1,1 +1,0 @@
-internal delegate void MessageHandler2(string message);

@@ -1,0 +1,1 @@
+internal delegate void ProbeResponseHandler(EntryDescriptor entry, bool success);

@@ -1,1 +1,0 @@
-internal delegate void StateChangedHandler2(EntryDescriptor clsSync, bool debugMessageActive);

@@ -1,1 +1,0 @@
-internal delegate void StatusChangedHandler2(object sender, StatusChangedArgs e);
