@@ -15,19 +15,19 @@ internal partial class BufferedChannel : SocketConnection
     private Queue<object> receivedItems;
     private WorkerState worker;
     private EventHandler writeCompleted;
-    public BufferedChannel(string name, TransportKind kind, ConnectionOptions2 options)
+    public BufferedChannel(string name, TransportKind kind, SocketOptions options)
         : base(name, kind, options)
     {
         pendingSends = new Queue<byte[]>();
         receivedItems = new Queue<object>();
     }
-    public BufferedChannel(string name, Socket socket, bool isIncoming, TransportKind kind, ConnectionOptions2 options)
+    public BufferedChannel(string name, Socket socket, bool isIncoming, TransportKind kind, SocketOptions options)
         : base(name, socket, isIncoming, kind, options)
     {
         pendingSends = new Queue<byte[]>();
         receivedItems = new Queue<object>();
     }
-    public BufferedChannel(string name, SocketConnection connection, bool isIncoming, TransportKind kind, ConnectionOptions2 options)
+    public BufferedChannel(string name, SocketConnection connection, bool isIncoming, TransportKind kind, SocketOptions options)
         : base(name, connection, isIncoming, kind, options)
     {
         pendingSends = new Queue<byte[]>();
@@ -113,7 +113,7 @@ internal partial class BufferedChannel : SocketConnection
                 Monitor.Enter(queue);
                 try
                 {
-                    if ((GetOptions() & ConnectionOptions2.DiscardPackectsOnThresholdReached) == ConnectionOptions2.DiscardPackectsOnThresholdReached && (pendingBytes > 500000))
+                    if ((GetOptions() & SocketOptions.DiscardPackectsOnThresholdReached) == SocketOptions.DiscardPackectsOnThresholdReached && (pendingBytes > 500000))
                     {
                         if (!thresholdWarned)
                         {

@@ -160,7 +160,7 @@ internal sealed class ConnectionManager : INotifyPropertyChanged, IDisposable
             CurrentSlot = slot == 0 ? ConnectionMode.Primary : ConnectionMode.Secondary;
             ActivePort = port;
             pending = new byte[0];
-            next = new BufferedChannel(host, TransportKind.SSL, ConnectionOptions2.ContinuousReceive | ConnectionOptions2.NoDelay);
+            next = new BufferedChannel(host, TransportKind.SSL, SocketOptions.ContinuousReceive | SocketOptions.NoDelay);
             connection = next;
         }
         next.AddConnected(OnConnected);

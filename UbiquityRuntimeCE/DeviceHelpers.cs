@@ -88,9 +88,9 @@ internal static class DnsResolver
     // Through the device's DNS servers where it has them configured, else through the system resolver.
     public static IPHostEntry GetHostEntry(string host)
     {
-        if (DnsResolver2.GetDnsServerAddresses().Count != 0)
+        if (RegistryDnsResolver.GetDnsServerAddresses().Count != 0)
         {
-            return new DnsResolver2().ResolveHost(host);
+            return new RegistryDnsResolver().ResolveHost(host);
         }
         return Dns.GetHostEntry(host);
     }

@@ -466,7 +466,7 @@ internal sealed partial class ServerConnection : IDisposable
 		{
 			if (this.useUdp)
 			{
-				this.connection = new SocketConnection(StringResources.GetResourceString(-1190932829) + this.currentServer + StringResources.GetResourceString(-1190929111) + ServerProbe.GetFoundPort(), TransportKind.UDP, ConnectionOptions2.NoDelay | ConnectionOptions2.VerboseLogs);
+				this.connection = new SocketConnection(StringResources.GetResourceString(-1190932829) + this.currentServer + StringResources.GetResourceString(-1190929111) + ServerProbe.GetFoundPort(), TransportKind.UDP, SocketOptions.NoDelay | SocketOptions.VerboseLogs);
 				Logger.LogInfo(StringResources.GetResourceString(-1190932856) + server + StringResources.GetResourceString(-1190929111) + ServerProbe.GetFoundPort());
 				this.connection.AddDataReceived(new ServerMessageHandler(this.OnDataReceived));
 				this.connection.ConnectToHost(this.currentServer, ServerProbe.GetFoundPort());
@@ -475,7 +475,7 @@ internal sealed partial class ServerConnection : IDisposable
 			else
 			{
 				TransportKind transport = TransportKind.SSL;
-				ConnectionOptions2 options = ConnectionOptions2.NoDelay | ConnectionOptions2.VerboseLogs;
+				SocketOptions options = SocketOptions.NoDelay | SocketOptions.VerboseLogs;
 				if (ConnectionManager.CurrentSlot == ConnectionManager.ConnectionMode.Ssl)
 				{
 					transport = TransportKind.SSL;

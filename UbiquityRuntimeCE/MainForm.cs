@@ -127,7 +127,7 @@ internal sealed class MainForm : Form
         MainMenuStrip = menu;
 
         Label title = new Label();
-        title.Text = Program.RuntimeDisplayName + " " + VersionInfo2.VersionString;
+        title.Text = Program.RuntimeDisplayName + " " + RuntimeVersion.VersionString;
         title.Font = new Font(Font, FontStyle.Bold);
         Place(title, 10, 34, 440);
         Place(statusLabel, 10, 59, 440);

@@ -177,7 +177,7 @@ internal struct Identity
 }
 
 [Marker]
-internal struct Credentials2
+internal struct AnonymousCredentials
 {
     [FieldOrder(0)] public string Login;
     [FieldOrder(1)] public string Password;
@@ -274,7 +274,7 @@ internal struct ServerConnectionInfo
 }
 
 // State of the supervisor sessions as the form shows it.
-internal struct SessionState3
+internal struct SupervisorSessionState
 {
     public SessionHandle State;
     public int Sequence;
@@ -284,7 +284,7 @@ internal struct SessionState3
 }
 
 internal enum SessionHandle : int { Idle = 0, Active = 1, Stalled = 2 }
-internal enum ConnectionState2 : int { None = 0, Pending = 1, Connected = 2, Closed = 3 }
+internal enum PeerSessionState : int { None = 0, Pending = 1, Connected = 2, Closed = 3 }
 internal enum PendingState : int { None = 0, Pending = 1, Migrating = 2 }
 internal enum HostState : int { OnDemand = 0, Always = 1, DigitalInput = 2, Never = 3 }
 internal enum RouterLedState : int { Unknown = 0, Disconnected = 1, Connecting = 2, Anonymous = 3, Registered = 4, NotRegistered = 5, AccountConflict = 6 }

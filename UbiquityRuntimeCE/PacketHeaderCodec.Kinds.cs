@@ -34,7 +34,7 @@ internal partial class BufferedChannel
         {
             worker.signalEvent.Set();
         }
-        if ((GetOptions() & ConnectionOptions2.ContinuousReceive) == ConnectionOptions2.ContinuousReceive)
+        if ((GetOptions() & SocketOptions.ContinuousReceive) == SocketOptions.ContinuousReceive)
         {
             BeginReceive();
         }

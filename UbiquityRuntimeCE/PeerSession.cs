@@ -19,7 +19,7 @@ internal sealed class PeerSession : IDisposable
     private readonly byte[] deviceId;
     private readonly int serverInstance;
     private ConnectionFlags flags;
-    private ConnectionState2 state = ConnectionState2.Pending;
+    private PeerSessionState state = PeerSessionState.Pending;
     private string endpoint = string.Empty;
     private string sessionName = string.Empty;
     private int lastHeard = Environment.TickCount;
@@ -43,8 +43,8 @@ internal sealed class PeerSession : IDisposable
     public void SetSessionName(string value) { sessionName = value ?? string.Empty; }
     public ConnectionFlags GetFlags() { return flags; }
     public void SetFlags(ConnectionFlags value) { flags = value; }
-    public ConnectionState2 GetState() { return state; }
-    public void SetState(ConnectionState2 value) { state = value; }
+    public PeerSessionState GetState() { return state; }
+    public void SetState(PeerSessionState value) { state = value; }
     public bool IsDisposed() { return disposed; }
 
     // A right that the old flags gave and the new ones take away.
@@ -88,7 +88,7 @@ internal sealed class PeerSession : IDisposable
             case MessageKind.KeepAlive:
                 return true;
             case MessageKind.ServerCommand:
-                if (state == ConnectionState2.Connected)
+                if (state == PeerSessionState.Connected)
                 {
                     controller.HandleCommand(BinarySerializer.Deserialize<ServerConfig>(envelope.Payload));
                 }

@@ -830,7 +830,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 ConnectionFlags = status.Flags;
                 session.Relay.IsActive = status.IsConnected;
 
-                SessionState3 state = default(SessionState3);
+                SupervisorSessionState state = default(SupervisorSessionState);
                 state.State = SessionState;
                 state.Sequence = SequenceNumber;
                 state.Flags = status.Flags;
@@ -885,7 +885,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 SessionState = SessionHandle.Idle;
 
-                SessionState3 state = default(SessionState3);
+                SupervisorSessionState state = default(SupervisorSessionState);
                 state.State = SessionState;
                 state.Sequence = SequenceNumber;
                 state.Flags = 0u;
@@ -923,7 +923,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                     {
                         SessionState = SessionHandle.Stalled;
 
-                        SessionState3 state = default(SessionState3);
+                        SupervisorSessionState state = default(SupervisorSessionState);
                         state.State = SessionHandle.Stalled;
                         Dispatcher(HostEvent.SessionStateChanged, state);
                     }
@@ -949,7 +949,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 {
                     SessionState = SessionHandle.Active;
 
-                    SessionState3 state = default(SessionState3);
+                    SupervisorSessionState state = default(SupervisorSessionState);
                     state.State = SessionState;
                     state.Flags = ConnectionFlags;
                     state.Sequence = SequenceNumber;
@@ -1407,10 +1407,10 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 reply.Reserved = 0;
                 reply.ProtocolFlags = MyProtocolFlags;
                 reply.ProtocolVersion = 1026u;
-                reply.Version = VersionInfo2.VersionNumber;
+                reply.Version = RuntimeVersion.VersionNumber;
                 reply.ServerInstance = request.Size;
 
-                conn.SetState(ConnectionState2.Connected);
+                conn.SetState(PeerSessionState.Connected);
                 conn.SendNotification(MessageKind.ConnectReply, reply);
                 NotifySessionsChanged();
                 return;
@@ -1443,7 +1443,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             case MessageKind.AnonymousPasswordChangeReply:
             {
-                Credentials2 reply = RecordSerializer.Deserialize<Credentials2>(envelope.Payload);
+                AnonymousCredentials reply = RecordSerializer.Deserialize<AnonymousCredentials>(envelope.Payload);
 
                 AnonymousID = reply.Login;
                 AnonymousPassword = reply.Password;
@@ -2014,7 +2014,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     {
         ImageHeader header = default(ImageHeader);
 
-        header.Flags = VersionInfo2.VersionNumber;
+        header.Flags = RuntimeVersion.VersionNumber;
         header.Magic = 1026u;
         header.Salt = HWID;
 
@@ -2404,7 +2404,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         if (authorization.Granted)
         {
-            conn.SetState(ConnectionState2.Connected);
+            conn.SetState(PeerSessionState.Connected);
         }
 
         conn.SendNotification(MessageKind.RuntimeAccessAuthorization, authorization);

@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 
 [Flags]
-internal enum ConnectionOptions2 : int
+internal enum SocketOptions : int
 {
     None = 0,
     NoDelay = 1,

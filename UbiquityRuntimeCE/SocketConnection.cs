@@ -32,7 +32,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     private System.EventHandler disconnected;
     private DataReceivedHandler accepted;
     private TransportKind transportKind;
-    private ConnectionOptions2 options;
+    private SocketOptions options;
     private int pendingStreamWrite;
     private Socket socket;
     private bool handshakeCompleted = false;
@@ -52,11 +52,11 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     private bool active = false;
     private string name;
     private object tag = null;
-    public SocketConnection(string name, Socket socket, bool active, TransportKind kind, ConnectionOptions2 options) {
+    public SocketConnection(string name, Socket socket, bool active, TransportKind kind, SocketOptions options) {
         this.Initialize(name, socket, active, kind, options);
     }
 
-    public SocketConnection(string name, SocketConnection source, bool active, TransportKind kind, ConnectionOptions2 options) {
+    public SocketConnection(string name, SocketConnection source, bool active, TransportKind kind, SocketOptions options) {
         this.Initialize(name, source.GetSocket(), active, kind, options);
         if (kind == TransportKind.SSL) {
             this.SetStream(source.GetStream());
@@ -66,7 +66,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         source.SetStream(null);
     }
 
-    public SocketConnection(string name, TransportKind kind, ConnectionOptions2 options) {
+    public SocketConnection(string name, TransportKind kind, SocketOptions options) {
         this.SetName(name);
         this.transportKind = kind;
         this.options = options;
@@ -154,11 +154,11 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         return this.transportKind;
     }
 
-    public ConnectionOptions2 GetOptions() {
+    public SocketOptions GetOptions() {
         return this.options;
     }
 
-    public void SetOptions(ConnectionOptions2 options) {
+    public void SetOptions(SocketOptions options) {
         this.options = options;
     }
 
@@ -273,7 +273,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
         }
         catch (System.Exception exception) {
-            if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+            if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                 Logger.LogError(StringResources.GetResourceString(-1190933260));
                 Logger.LogError(this.ToString());
                 Logger.LogException(exception);
@@ -291,7 +291,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         this.tag = tag;
     }
 
-    private void Initialize(string name, Socket socket, bool active, TransportKind kind, ConnectionOptions2 options) {
+    private void Initialize(string name, Socket socket, bool active, TransportKind kind, SocketOptions options) {
         this.SetName(name);
         this.SetSocket(socket);
         this.options = options;
@@ -299,7 +299,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         this.receiveBuffer = new byte[SocketConnection.BufferSize];
         this.sendBuffer = new byte[SocketConnection.BufferSize];
         this.SetActive(active);
-        if ((this.options & ConnectionOptions2.NoDelay) == ConnectionOptions2.NoDelay) {
+        if ((this.options & SocketOptions.NoDelay) == SocketOptions.NoDelay) {
             this.GetSocket().SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, true);
         }
         this.SetStream(null);
@@ -324,7 +324,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     return bindPort;
                 }
                 catch (System.Exception exception) {
-                    if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                    if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                         Logger.LogError(StringResources.GetResourceString(-1190933337) + address + StringResources.GetResourceString(-1190929111) + port);
                         Logger.LogError(this.ToString());
                         Logger.LogException(exception);
@@ -361,7 +361,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     }
 
     public virtual void ConnectWithSettings(string host, int port, ProxyType proxyType, string proxyHost, int proxyPort, string proxyUser, string proxyPassword) {
-        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
             Logger.LogInfo(StringResources.GetResourceString(-1190933361) + this.ToString());
         }
         this.host = host;
@@ -447,7 +447,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 }
                 Socks5Client.Connect(this.GetSocket(), proxyHost, proxyPort, host, (ushort)port, proxyUser, proxyPassword);
             }
-            if ((this.options & ConnectionOptions2.NoDelay) == ConnectionOptions2.NoDelay) {
+            if ((this.options & SocketOptions.NoDelay) == SocketOptions.NoDelay) {
                 this.GetSocket().SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, true);
             }
             this.GetSocket().SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, true);
@@ -480,7 +480,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         if (this.connected != null) {
             this.connected(this, EventArgs.Empty);
         }
-        if ((this.options & ConnectionOptions2.ContinuousReceive) == ConnectionOptions2.ContinuousReceive) {
+        if ((this.options & SocketOptions.ContinuousReceive) == SocketOptions.ContinuousReceive) {
             this.BeginReceive();
         }
     }
@@ -488,10 +488,10 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     private void HandshakeCallback(IAsyncResult result) {
         try {
             this.GetStream().EndRequest(result);
-            if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+            if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                 Logger.LogInfo(StringResources.GetResourceString(-1190933165) + this.GetStream().GetSessionInfo().ToString() + StringResources.GetResourceString(-1190930903) + this.GetStream().IsSendFinished());
             }
-            if ((this.options & ConnectionOptions2.SSLSessionCaching) > ConnectionOptions2.None) {
+            if ((this.options & SocketOptions.SSLSessionCaching) > SocketOptions.None) {
                 this.GetStream().Dispose();
                 this.SetStream(null);
             }
@@ -515,8 +515,8 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                     if (connectingSocket != this.GetSocket()) {
                         return;
                     }
-                    if (this.transportKind == TransportKind.SSL || (this.options & ConnectionOptions2.SSLSessionCaching) > ConnectionOptions2.None) {
-                        if ((this.options & ConnectionOptions2.SSLFakeBytes) == ConnectionOptions2.SSLFakeBytes) {
+                    if (this.transportKind == TransportKind.SSL || (this.options & SocketOptions.SSLSessionCaching) > SocketOptions.None) {
+                        if ((this.options & SocketOptions.SSLFakeBytes) == SocketOptions.SSLFakeBytes) {
                             byte[] fakeBytes = new byte[128];
                             new Random().NextBytes(fakeBytes);
                             this.GetSocket().Send(SocketConnection.fakeHandshakeHeader, SocketFlags.None);
@@ -527,7 +527,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                             return;
                         }
                         this.SetStream(new TlsSocketStream(this.GetSocket(), false));
-                        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                             Logger.LogInfo(StringResources.GetResourceString(-1190933221));
                         }
                         this.GetStream().BeginRequest(this.host, new AsyncCallback(this.HandshakeCallback), null);
@@ -540,7 +540,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         }
         catch (System.Exception exception) {
             Logger.LogError(StringResources.GetResourceString(-1190932993) + this.ToString());
-            if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+            if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                 Logger.LogException(exception);
             }
             this.Close();
@@ -561,7 +561,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
         }
         catch (System.Exception exception) {
-            if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+            if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                 string description = this.ToString();
                 Logger.LogError(description);
                 Logger.LogException(exception);
@@ -602,7 +602,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
             }
         }
         catch (System.Exception exception) {
-            if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+            if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                 Logger.LogError(this.ToString());
                 Logger.LogException(exception);
             }
@@ -619,7 +619,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     }
 
     private void HandleError(System.Exception exception) {
-        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
             Logger.LogError(this.ToString());
             Logger.LogException(exception);
         }
@@ -638,7 +638,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                         sendingSocket.EndSend(result);
                     }
                     catch (System.Exception exception) {
-                        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                             Logger.LogError(this.ToString());
                             Logger.LogException(exception);
                         }
@@ -654,7 +654,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                         return;
                     }
                     catch (System.Exception exception) {
-                        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                             Logger.LogError(this.ToString());
                             Logger.LogException(exception);
                         }
@@ -717,7 +717,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 this.GetSocket().Listen(1000);
             }
             catch (System.Exception exception) {
-                if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                     Logger.LogError(this.ToString());
                     Logger.LogException(exception);
                 }
@@ -744,7 +744,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 listeningSocket.EndAccept(result);
             }
             catch (System.Exception exception) {
-                if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                     Logger.LogError(this.ToString());
                     Logger.LogException(exception);
                 }
@@ -821,7 +821,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                 this.RaiseDataReceived(data, dataOffset, dataLength);
             }
         }
-        if ((this.options & ConnectionOptions2.ContinuousReceive) == ConnectionOptions2.ContinuousReceive) {
+        if ((this.options & SocketOptions.ContinuousReceive) == SocketOptions.ContinuousReceive) {
             this.BeginReceive();
         }
     }
@@ -860,7 +860,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                         }
                     }
                     catch (System.Exception exception) {
-                        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                             Logger.LogError(this.ToString());
                             Logger.LogException(exception);
                         }
@@ -875,7 +875,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
                         receivingStream.EndReadData(result);
                     }
                     catch (System.Exception exception) {
-                        if ((this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+                        if ((this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
                             Logger.LogError(this.ToString());
                             Logger.LogException(exception);
                         }
@@ -912,7 +912,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
     }
 
     public virtual void Disconnect() {
-        if (this.GetSocket() != null && (this.GetOptions() & ConnectionOptions2.VerboseLogs) == ConnectionOptions2.VerboseLogs) {
+        if (this.GetSocket() != null && (this.GetOptions() & SocketOptions.VerboseLogs) == SocketOptions.VerboseLogs) {
             Logger.LogInfo(StringResources.GetResourceString(-1190933037));
             Logger.LogInfo(this.ToString());
         }

@@ -205,7 +205,7 @@ return false;
 					details.IncludeRules = ReadRules(entry.GetIncludeList());
 					details.Location = NetUtil.ToLocation(entry.GetLocation());
 					details.ExcludeRules=ReadRules(entry.GetExcludeList());
-					details.Tags=DnsResolver2.GetInterfaceNameServers(entry.GetAdapterName());
+					details.Tags=RegistryDnsResolver.GetInterfaceNameServers(entry.GetAdapterName());
 					adapters.Add(details);
 				}
 			}

@@ -282,7 +282,7 @@ internal static class StubServer
             case MessageKind.AnonymousPasswordChangeRequest:
             {
                 session.Device.AnonymousPassword = Random("abcdefghkmnpqrstuvwxyz23456789", 8);
-                Credentials2 reply = new Credentials2();
+                AnonymousCredentials reply = new AnonymousCredentials();
                 reply.Login = session.Device.AnonymousId;
                 reply.Password = session.Device.AnonymousPassword;
                 Send(session, MessageKind.AnonymousPasswordChangeReply, RecordSerializer.SerializeObject(reply));

@@ -25,7 +25,7 @@ public class ClientMessageTests
         List<HostEvent> events = new List<HostEvent>();
         client.Dispatcher = (kind, argument) => { lock (events) events.Add(kind); };
 
-        Credentials2 password = new Credentials2();
+        AnonymousCredentials password = new AnonymousCredentials();
         password.Login = "123456789";
         password.Password = "newpass1";
         Receive(client, MessageKind.AnonymousPasswordChangeReply, RecordSerializer.SerializeObject(password));

@@ -81,13 +81,13 @@ public class TransportTests
         Assert.Equal(0, manager.SSLResult);
         Assert.Equal(global::ConnectionState.Connected, manager.ConnectionStatus);
 
-        Credentials2 sent = new Credentials2();
+        AnonymousCredentials sent = new AnonymousCredentials();
         sent.Login = "device";
         sent.Password = new string('s', 40000); // more than the 64 KiB of one send buffer
         Assert.True(manager.SendRequest(new byte[] { 1 }, null, MessageKind.AnonymousPasswordChangeRequest, sent, PatchOption.None));
         Assert.True(answered.WaitOne(15000));
         Assert.Equal(MessageKind.ServerDevicePing, answer.Header.Kind);
-        Assert.Equal(sent.Password, BinarySerializer.Deserialize<Credentials2>(answer.Payload).Password);
+        Assert.Equal(sent.Password, BinarySerializer.Deserialize<AnonymousCredentials>(answer.Payload).Password);
         manager.Dispose();
         server.Join();
         listener.Stop();

@@ -1,7 +1,7 @@
 using System.Reflection;
 using System;
 
-internal static class VersionInfo2
+internal static class RuntimeVersion
 {
     private static readonly Version assemblyVersion = GetAssemblyVersion();
 

@@ -4,7 +4,7 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Text;
 
-internal sealed class DnsResolver2
+internal sealed class RegistryDnsResolver
 {
     #region Private Vars
     #endregion
