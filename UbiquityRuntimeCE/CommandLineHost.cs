@@ -93,7 +93,7 @@ internal sealed class CommandLineHost
         window = new TimeoutMessageWindow(this);
         invoker = new Control();
         invoker.CreateControl();
-        IntPtr target = NativeMethods3.FindWindow(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName);
+        IntPtr target = NativeMethods.FindWindow(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName);
         Directory.CreateDirectory(SettingsStore.GetInstance().GetDataDirectory());
         File.WriteAllLines(MessageHub.CommandLineFile(window.GetWindowHandle()), args);
         Message message = Message.Create(target, (int)MessageHub.GetInstance().GetRefreshMessageId(), new IntPtr((int)ControlMessageType.CommandLine), window.GetWindowHandle());

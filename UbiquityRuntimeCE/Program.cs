@@ -21,7 +21,7 @@ internal static class Program
 
 	private static bool IsAlreadyRunning()
 	{
-		return NativeMethods3.FindWindow(IntPtr.Zero, AppResources.CompanyAndRuntimeName) != IntPtr.Zero;
+		return NativeMethods.FindWindow(IntPtr.Zero, AppResources.CompanyAndRuntimeName) != IntPtr.Zero;
 	}
 
 	[MTAThread]
@@ -38,7 +38,7 @@ internal static class Program
 		Version version = Assembly.GetExecutingAssembly().GetName().Version;
 		string versionText = string.Format(StringResources.GetResourceString(-1190939410), version.Major, version.Minor, version.Build);
 		Logger.LogInfo(StringResources.GetResourceString(-1190939400) + versionText + StringResources.GetResourceString(-1190939447));
-		if (!NativeMethods3.IsSystemTimeValid())
+		if (!NativeMethods.IsSystemTimeValid())
 		{
 			Logger.LogWarning(StringResources.GetResourceString(-1190939426));
 		}

@@ -43,11 +43,11 @@ internal sealed class RegistryDnsResolver
         try
         {
             int bufferSize = 0; int status;
-            status = NativeMethods3.GetAdaptersInfo(IntPtr.Zero, ref bufferSize);
+            status = NativeMethods.GetAdaptersInfo(IntPtr.Zero, ref bufferSize);
             if (status != 111 && status != 0)
                 throw new SystemException();
-            buffer = NativeMethods3.LocalAlloc(64, bufferSize);
-            status = NativeMethods3.GetAdaptersInfo(buffer, ref bufferSize);
+            buffer = NativeMethods.LocalAlloc(64, bufferSize);
+            status = NativeMethods.GetAdaptersInfo(buffer, ref bufferSize);
             if (status == 0)
             {
                 for (AdapterEnumerator adapter = new AdapterEnumerator(buffer, 0); adapter != null; adapter = adapter.GetNext())
@@ -73,7 +73,7 @@ internal sealed class RegistryDnsResolver
         finally
         {
             if (buffer != IntPtr.Zero)
-                NativeMethods3.LocalFree(buffer);
+                NativeMethods.LocalFree(buffer);
         }
         return servers;
     }

@@ -162,7 +162,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         {
             if (_oemID == -1)
             {
-                _oemID = NativeMethods3.GetOemId();
+                _oemID = NativeMethods.GetOemId();
             }
 
             return _oemID;
@@ -449,7 +449,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     {
         if (AddressFilter.Instance().IsUbiquityRouter())
         {
-            if (NativeMethods3.EnableUSBWireless())
+            if (NativeMethods.EnableUSBWireless())
             {
                 Logger.LogInfo(StringResources.GetResourceString(-1190923934));
                 return;
@@ -599,9 +599,9 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             Platform == PlatformKind.HMI40 ||
             Platform == PlatformKind.LBM40)
         {
-            NativeMethods3.IClearRegBit(0x80000001u);
+            NativeMethods.IClearRegBit(0x80000001u);
 
-            NativeMethods3.IClearRegBit(0x80000002u);
+            NativeMethods.IClearRegBit(0x80000002u);
         }
     }
 
@@ -654,7 +654,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     {
         IntPtr machineIdentifier = Marshal.AllocHGlobal(100);
 
-        int bytesReturned = NativeMethods3.GetPlatformIdentifier(machineIdentifier, 100);
+        int bytesReturned = NativeMethods.GetPlatformIdentifier(machineIdentifier, 100);
 
         // Physical Address retrieval request failed for some reason
         if (bytesReturned == 0)
@@ -778,7 +778,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     {
         if (AppConfig.GetInstance().GetPendingJobs().Count != 0 || LicenseValidator.CollectUniqueNames().Count != 0)
         {
-            NativeMethods3.Sleep(50);
+            NativeMethods.Sleep(50);
         }
 
         while (_exitPolling == false)
@@ -1051,7 +1051,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         TimerPool.AddRecurringDelayed(delegate
         {
-            if (!AddressFilter.Instance().IsUbiquityRouter() && NativeMethods3.PrepareNetworkDriver())
+            if (!AddressFilter.Instance().IsUbiquityRouter() && NativeMethods.PrepareNetworkDriver())
             {
                 Logger.LogInfo(StringResources.GetResourceString(-1190923108));
             }
@@ -1069,7 +1069,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         Scheduler.TimerHandle probeTimer = TimerPool.AddOneShot(delegate
         {
-            if (!AddressFilter.Instance().IsUbiquityRouter() && NativeMethods3.PrepareNetworkDriver())
+            if (!AddressFilter.Instance().IsUbiquityRouter() && NativeMethods.PrepareNetworkDriver())
             {
                 if (_connectTimer != null)
                 {
@@ -2056,7 +2056,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         header.DpiX = _connectRequested ? 0 : 1;
         header.DpiY = (int)TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalMinutes;
         header.Creator = serverText;
-        header.Revision = (int)NativeMethods3.GetResetCount();
+        header.Revision = (int)NativeMethods.GetResetCount();
 
         if (IsRouterOrLinuxDevice)
         {

@@ -173,7 +173,7 @@ return false;
     public static bool TryApplyFilters(System.Collections.Generic.List<byte[]> filters) {
             try
             {
-                return NativeMethods3.SetPacketFilters(filters);
+                return NativeMethods.SetPacketFilters(filters);
             }
             catch
             {
@@ -187,11 +187,11 @@ return false;
 		try
 		{
 			bufferSize=0;
-			int result=NativeMethods3.GetAdaptersInfo((System.IntPtr)System.IntPtr.Zero, ref bufferSize);
+			int result=NativeMethods.GetAdaptersInfo((System.IntPtr)System.IntPtr.Zero, ref bufferSize);
 			if(result != 111 && result != 0)
 				throw new System.SystemException();
-			buffer=NativeMethods3.LocalAlloc(64, bufferSize);
-			result=NativeMethods3.GetAdaptersInfo((System.IntPtr)buffer, ref bufferSize);
+			buffer=NativeMethods.LocalAlloc(64, bufferSize);
+			result=NativeMethods.GetAdaptersInfo((System.IntPtr)buffer, ref bufferSize);
 			if(result==0)
 			{
 				
@@ -218,7 +218,7 @@ return false;
 		finally
 		{
 			if(buffer != (System.IntPtr)System.IntPtr.Zero)
-				NativeMethods3.LocalFree(buffer);
+				NativeMethods.LocalFree(buffer);
 		}
 		return adapters;
 	}

@@ -32,7 +32,7 @@ internal sealed class FileEntry3
     public string Name;
 }
 
-internal abstract class NativeMethods : SampleSource
+internal abstract partial class NativeMethods : SampleSource
 {
     public struct ProcessEntryData
     {

@@ -47,7 +47,7 @@ public sealed class LiveServer : IDisposable
         WaitFor(ServerLines, "listening", 0);
         WaitFor(ProgramLines, "Platform", 0);
         // later starts find the program by its window, as Program.IsAlreadyRunning does
-        for (int waited = 0; waited < 300 && NativeMethods3.FindWindow(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName) == IntPtr.Zero; waited++)
+        for (int waited = 0; waited < 300 && NativeMethods.FindWindow(IntPtr.Zero, LocalizationResources.AppResources.CompanyAndRuntimeName) == IntPtr.Zero; waited++)
             Thread.Sleep(100);
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Windows CE OS calls of NativeMethods3 (coredll, iphlpapi and the device's own driver
+// Stand-in for the Windows CE OS calls of NativeMethods (coredll, iphlpapi and the device's own driver
 // calls): window lookup, IP helper adapter list, OEM and platform ids, reset count, register bits, USB
 // wireless and the packet filter. It answers from this machine where it has the thing asked for.
 using System;
@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
-internal static class NativeMethods3
+internal partial class NativeMethods
 {
     private static readonly List<byte[]> packetFilters = new List<byte[]>();
     private static uint clearedBits;
@@ -110,7 +110,7 @@ internal static class NativeMethods3
 }
 
 // Stand-in for the coredll memory calls of NativeResourceHandle.
-internal static class NativeMethods2
+internal partial class NativeMethods
 {
     public struct MemoryInfo
     {
