@@ -31,10 +31,10 @@ internal sealed class MessageHub : MessageWindow
 
     public void SetCaption(string caption) { Text = caption; }
 
-    public void SendMouseMessage(BusCommand command, IntPtr value) { PostMouseMessage(command, value); }
+    public void SendBusCommand(BusCommand command, IntPtr value) { PostBusCommand(command, value); }
 
     // Posts a command to the router's bus window, where one runs.
-    public void PostMouseMessage(BusCommand command, IntPtr value)
+    public void PostBusCommand(BusCommand command, IntPtr value)
     {
         IntPtr bus = FindWindow(BusCaption);
         if (bus != IntPtr.Zero)

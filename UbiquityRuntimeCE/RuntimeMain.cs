@@ -430,7 +430,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         if (Platform == PlatformKind.UbiquityRouter)
         {
-            MessageHub.GetInstance().SendMouseMessage(BusCommand.Startup, MessageHub.GetInstance().Hwnd());
+            MessageHub.GetInstance().SendBusCommand(BusCommand.Startup, MessageHub.GetInstance().Hwnd());
         }
 
         if (IsRouterOrLinuxDevice)
@@ -787,7 +787,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             if (now - _lastPollTick > 3000)
             {
                 _lastPollTick = now;
-                MessageHub.GetInstance().PostMouseMessage(BusCommand.Poll, IntPtr.Zero);
+                MessageHub.GetInstance().PostBusCommand(BusCommand.Poll, IntPtr.Zero);
             }
 
             Thread.Sleep(250);
@@ -993,7 +993,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                     if (!accountError || state == RouterLedState.Disconnected)
                     {
                         _ledState = state;
-                        MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)state);
+                        MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState, (IntPtr)(int)state);
                     }
                 }
             }
@@ -1302,7 +1302,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             if (IsRouterOrLinuxDevice)
             {
-                MessageHub.GetInstance().SendMouseMessage(BusCommand.SessionsActive, new IntPtr(1));
+                MessageHub.GetInstance().SendBusCommand(BusCommand.SessionsActive, new IntPtr(1));
             }
         }
         else
@@ -1311,7 +1311,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             if (IsRouterOrLinuxDevice)
             {
-                MessageHub.GetInstance().SendMouseMessage(BusCommand.SessionsActive, IntPtr.Zero);
+                MessageHub.GetInstance().SendBusCommand(BusCommand.SessionsActive, IntPtr.Zero);
             }
         }
 
@@ -1657,11 +1657,11 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 LocalStore.Instance().DeleteData();
                 DisconnectFromServer();
-                MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
+                MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
             }
             else
             {
-                MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.Anonymous);
+                MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.Anonymous);
             }
         }
         else
@@ -1688,7 +1688,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 SendServerMessage(MessageKind.RegisterMultiLicenseSNRequest, chunk);
             }
 
-            MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.Registered);
+            MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.Registered);
         }
 
         if (_sessionChanged != null)
@@ -1737,7 +1737,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 LocalStore.Instance().DeleteData();
                 DisconnectFromServer();
-                MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
+                MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
             }
 
             if (_sessionChanged != null)
@@ -1789,7 +1789,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                     LocalStore.Instance().DeleteData();
                     DisconnectFromServer();
                     _ledState = RouterLedState.NotRegistered;
-                    MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState,
+                    MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState,
                         arg.Reply == LoginResult.ExistingHWIDAndDifferentDomainID ? (IntPtr)(int)RouterLedState.AccountConflict : (IntPtr)(int)RouterLedState.NotRegistered);
                 }
                 break;
@@ -1932,7 +1932,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 if (!LocalStore.Instance().HasStoredData())
                 {
                     Logger.LogInfo(StringResources.GetResourceString(-1190922444));
-                    MessageHub.GetInstance().SendMouseMessage(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
+                    MessageHub.GetInstance().SendBusCommand(BusCommand.ConnectionState, (IntPtr)(int)RouterLedState.NotRegistered);
                     return;
                 }
             }
