@@ -247,7 +247,7 @@ internal sealed class DeviceInfo
     }
 
     // A computer that is not one of the device families has no family, licence code, board or chassis.
-    public ErrorCode GetSystemFamily() { return ErrorCode.Unknown; }
+    public SystemFamily GetSystemFamily() { return SystemFamily.Unknown; }
     public LicenseCode GetLicenseCode() { return LicenseCode.None; }
     public BoardType GetBoardType() { return BoardType.None; }
     public ChassisType GetChassisType() { return ChassisType.None; }

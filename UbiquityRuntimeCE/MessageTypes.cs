@@ -61,7 +61,7 @@ internal enum LicenseCode : int
 }
 
 // System family of the device image (read from the device information block).
-internal enum ErrorCode : int
+internal enum SystemFamily : int
 {
     Unknown = 0, EnglishUS = 1, ChineseTaiwan = 2, Router = 10, RouterV2 = 11, RouterV3 = 12, RouterV4 = 13, UbiquityRouter = 14,
     HMI50 = 20, Rt50_WebPanel = 21, HMI55 = 22, WP55 = 23, HMI60 = 24, HMI80 = 25, HMI100 = 26, WP100 = 27, CMEEPanel = 28, DT20 = 29,

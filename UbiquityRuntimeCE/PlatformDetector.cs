@@ -1,50 +1,50 @@
 internal static class PlatformDetector
 {
-	public static PlatformKind DetectPlatform(ErrorCode code)
+	public static PlatformKind DetectPlatform(SystemFamily family)
 	{
 		PlatformKind result = PlatformKind.GenericPlatform;
-		switch (code)
+		switch (family)
 		{
-		case ErrorCode.Router:
-		case ErrorCode.RouterV2:
-		case ErrorCode.RouterV3:
-		case ErrorCode.RouterV4:
+		case SystemFamily.Router:
+		case SystemFamily.RouterV2:
+		case SystemFamily.RouterV3:
+		case SystemFamily.RouterV4:
 			result = PlatformKind.UbiquityRouter;
 			break;
 		default:
-			if (code == ErrorCode.HMI50)
+			if (family == SystemFamily.HMI50)
 			{
 				result = PlatformKind.HMI50;
 			}
-			else if (code == ErrorCode.Rt50_WebPanel)
+			else if (family == SystemFamily.Rt50_WebPanel)
 			{
 				result = PlatformKind.RT50_WebPanel;
 			}
-			else if (code == ErrorCode.HMI55)
+			else if (family == SystemFamily.HMI55)
 			{
 				result = PlatformKind.HMI55;
 			}
-			else if (code == ErrorCode.WP55)
+			else if (family == SystemFamily.WP55)
 			{
 				result = PlatformKind.WP55;
 			}
-			else if (code == ErrorCode.HMI60)
+			else if (family == SystemFamily.HMI60)
 			{
 				result = PlatformKind.HMI60;
 			}
-			else if (code == ErrorCode.HMI80)
+			else if (family == SystemFamily.HMI80)
 			{
 				result = PlatformKind.HMI80;
 			}
-			else if (code == ErrorCode.HMI100)
+			else if (family == SystemFamily.HMI100)
 			{
 				result = PlatformKind.HMI100;
 			}
-			else if (code == ErrorCode.WP100)
+			else if (family == SystemFamily.WP100)
 			{
 				result = PlatformKind.WP100;
 			}
-			else if (code == ErrorCode.CMEEPanel)
+			else if (family == SystemFamily.CMEEPanel)
 			{
 				result = PlatformKind.CMEE_1756;
 			}

@@ -64,7 +64,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
     StateChangedHandler _sessionChanged;
     StatusChangedHandler _statsChanged;
     ProgressHandler _messageReceived;
-    ErrorCode _systemFamily;
+    SystemFamily _systemFamily;
     object _flagsLock = new object();
     RouterLedState _ledState = RouterLedState.Unknown;
     int _lastPollTick;
@@ -327,7 +327,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         set;
     }
 
-    public ErrorCode SystemFamily
+    public SystemFamily SystemFamily
     {
         get { return _systemFamily; }
         set { _systemFamily = value; }
@@ -423,7 +423,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
         _packetHandlers = new Hashtable((object)new ByteArrayComparer() as IEqualityComparer);
 
         if (Platform == PlatformKind.LBM40 ||
-            SystemFamily == ErrorCode.DT20)
+            SystemFamily == SystemFamily.DT20)
         {
             _connectionWatcher = new ConnectionWatcher(this, ServerConn);
         }
@@ -612,7 +612,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
     byte[] ComputeHWID()
     {
-        if (SystemFamily == ErrorCode.UbiquityRouter)
+        if (SystemFamily == SystemFamily.UbiquityRouter)
         {
             byte[] hwID = RetPhysicalMacAddress();
 

@@ -6,7 +6,7 @@ using Microsoft.Win32;
 
 internal sealed partial class FilterDriverInstaller
 {
-	private ErrorCode errorCode;
+	private SystemFamily systemFamily;
 
 	private bool enabled;
 
@@ -17,15 +17,15 @@ internal sealed partial class FilterDriverInstaller
 	[DllImport("ndisapi.dll", EntryPoint = "CreateIntermediateAndStreamDriverRegistryKeys")]
 	private static extern void CreateDriverRegistryKeys();
 
-	public FilterDriverInstaller(ErrorCode code)
+	public FilterDriverInstaller(SystemFamily family)
 	{
-		errorCode = code;
+		systemFamily = family;
 		SetEntries(new List<string>());
-		if (errorCode == ErrorCode.EnglishUS)
+		if (systemFamily == SystemFamily.EnglishUS)
 		{
 			GetEntries().Add(StringResources.GetResourceString(-1190937865));
 		}
-		else if (errorCode == ErrorCode.ChineseTaiwan)
+		else if (systemFamily == SystemFamily.ChineseTaiwan)
 		{
 			GetEntries().Add(StringResources.GetResourceString(-1190925075));
 		}
