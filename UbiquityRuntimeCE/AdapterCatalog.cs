@@ -4,18 +4,15 @@ return ReadAdapters();
     }
     public static string ToDeviceName(PacketDetails adapter) {
 if(adapter.Name!=StringResources.GetResourceString(-1190932174) && !adapter.Name.StartsWith(StringResources.GetResourceString(-1190932217)))
-	return(string)adapter.Name.Insert(0, StringResources.GetResourceString(-1190932217));
-else return(string)adapter.Name;
+	return adapter.Name.Insert(0, StringResources.GetResourceString(-1190932217));
+else return adapter.Name;
     }
     public static string NormalizeDeviceName(string name) {
-string candidate=name;
-
-if( candidate != StringResources.GetResourceString(-1190932174) &&  !name.StartsWith(StringResources.GetResourceString(-1190932217)))
+if( name != StringResources.GetResourceString(-1190932174) &&  !name.StartsWith(StringResources.GetResourceString(-1190932217)))
 {
-	string prefixed=name.Insert(0, StringResources.GetResourceString(-1190932217));
-    return prefixed;
+	return name.Insert(0, StringResources.GetResourceString(-1190932217));
 }
-return(string)name;
+return name;
     }
     public static void RefreshAdapters() {
         RefreshAllAdapters();
@@ -36,7 +33,7 @@ foreach(PacketDetails adapter in GetAdapters() )
 		return false;
 	}
 }
-return(bool)false;
+return false;
     }
     public static bool IsExcluded(PacketDetails adapter) {
 return false;
@@ -52,21 +49,20 @@ return false;
             }
         }
     private static System.Collections.Generic.List<PacketDetails> ReadAdapters() {
-		int bufferSize=default(int);
+		int bufferSize=0;
 		System.Collections.Generic.List<PacketDetails> adapters=new System.Collections.Generic.List<PacketDetails>();
-		nint buffer=(System.IntPtr)System.IntPtr.Zero; 
+		nint buffer=System.IntPtr.Zero;
 		try
 		{
-			bufferSize=0;
-			int result=NativeMethods.GetAdaptersInfo((System.IntPtr)System.IntPtr.Zero, ref bufferSize);
+			int result=NativeMethods.GetAdaptersInfo(System.IntPtr.Zero, ref bufferSize);
 			if(result != 111 && result != 0)
 				throw new System.SystemException();
 			buffer=NativeMethods.LocalAlloc(64, bufferSize);
-			result=NativeMethods.GetAdaptersInfo((System.IntPtr)buffer, ref bufferSize);
+			result=NativeMethods.GetAdaptersInfo(buffer, ref bufferSize);
 			if(result==0)
 			{
 				
-				for(AdapterEnumerator entry=new AdapterEnumerator((System.IntPtr)buffer, 0); entry!=null; entry=entry.Next())
+				for(AdapterEnumerator entry=new AdapterEnumerator(buffer, 0); entry!=null; entry=entry.Next())
 				{
 					PacketDetails details;
 					details=default(PacketDetails);
@@ -88,7 +84,7 @@ return false;
 		}
 		finally
 		{
-			if(buffer != (System.IntPtr)System.IntPtr.Zero)
+			if(buffer != System.IntPtr.Zero)
 				NativeMethods.LocalFree(buffer);
 		}
 		return adapters;
@@ -100,14 +96,14 @@ while(record!=null && !string.IsNullOrEmpty(record.GetFirstSection().GetText()) 
 	rules.Add(new AddressRule(){Address=record.GetFirstSection().GetText(), Mask=record.GetSecondSection().GetText()});
 	record=record.GetLinkedRecord();
 }
-return(System.Collections.Generic.List<AddressRule>)rules;
+return rules;
     }
     private static string GetFriendlyName(string name) {
 object value;
 using(Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.CurrentUser.OpenSubKey(StringResources.GetResourceString(-1190931977), false))
 {
 	if(key==null)
-		return(string)name;
+		return name;
 	
 	value=key.GetValue(name);
 	if(value==null || value.GetType()!=typeof(string))

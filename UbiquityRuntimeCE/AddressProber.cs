@@ -46,7 +46,7 @@ return false;
 if(mask==0 )
     return 0xb2;
 else
-return (int) ((host & mask) + (((0xff - mask) * 2)/3));
+return (host & mask) + (((0xff - mask) * 2)/3);
     }
     private int GetRestartHost(int host, int mask) {
 int step=(4 * (0xff - mask))/100;

@@ -11,64 +11,59 @@ internal class ByteBuffer {
         offset = startOffset;
     }
     public char ReadChar(int position) {
-return (char)System.BitConverter.ToChar(data, offset+position);
+return System.BitConverter.ToChar(data, offset+position);
     }
     public void WriteChar(int position, char value) {
-        System.Buffer.BlockCopy((System.Array)System.BitConverter.GetBytes(value), 0, (System.Array)data, offset+position, 2);
+        System.Buffer.BlockCopy(System.BitConverter.GetBytes(value), 0, data, offset+position, 2);
     }
     public int ReadInt32(int position) {
-return (int)System.BitConverter.ToInt32(data, offset+position);
+return System.BitConverter.ToInt32(data, offset+position);
     }
     public void WriteInt32(int position, int value) {
-        System.Buffer.BlockCopy((System.Array)System.BitConverter.GetBytes(value), 0, (System.Array)data, offset + position, 4);
+        System.Buffer.BlockCopy(System.BitConverter.GetBytes(value), 0, data, offset + position, 4);
     }
     public uint ReadUInt32(int position) {
-return (uint)System.BitConverter.ToUInt32(data, offset+position);
+return System.BitConverter.ToUInt32(data, offset+position);
     }
     public void WriteUInt32(int position, uint value) {
-        System.Buffer.BlockCopy((System.Array)System.BitConverter.GetBytes(value), 0, (System.Array)data, offset+position, 4);
+        System.Buffer.BlockCopy(System.BitConverter.GetBytes(value), 0, data, offset+position, 4);
     }
     public short ReadInt16(int position) {
-return (short)System.BitConverter.ToInt16(data, offset+position);
+return System.BitConverter.ToInt16(data, offset+position);
     }
     public void WriteInt16(int position, short value) {
-        System.Buffer.BlockCopy((System.Array)System.BitConverter.GetBytes(value), 0, (System.Array)data, offset+position, 2);
+        System.Buffer.BlockCopy(System.BitConverter.GetBytes(value), 0, data, offset+position, 2);
     }
     public ushort ReadUInt16(int position) {
-return (ushort)System.BitConverter.ToUInt16(data, offset+position);
+return System.BitConverter.ToUInt16(data, offset+position);
     }
     public void WriteUInt16(int position, ushort value) {
-        System.Buffer.BlockCopy((System.Array)System.BitConverter.GetBytes(value), 0, (System.Array)data, offset+position, 2);
+        System.Buffer.BlockCopy(System.BitConverter.GetBytes(value), 0, data, offset+position, 2);
     }
     public string ReadUnicodeString(int position, int length) {
 string text = System.Text.Encoding.Unicode.GetString(data, offset+position, length);
 int terminator = text.IndexOf('\0');
 if(terminator>-1)
 	text=text.Substring(0, terminator);
-return(string)text;
+return text;
     }
     public string ReadAsciiString(int position, int length) {
 string text = System.Text.Encoding.ASCII.GetString(data, offset+position, length);
 int terminator = text.IndexOf('\0');
 if(terminator>-1)
 	text=text.Substring(0, terminator);
-return(string)text;
+return text;
     }
     public byte[] ReadBytes(int position, int length) {
 byte[] result = new byte[length];
-System.Buffer.BlockCopy((System.Array)data, offset+position, (System.Array)result, 0, length);
-return (byte[])result;
+System.Buffer.BlockCopy(data, offset+position, result, 0, length);
+return result;
     }
     public void WriteString(string value, int position, int maxLength) {
-System.Text.Encoding encoding=System.Text.Encoding.Unicode;
-string source=value;
-int charIndex=0;
-int charCount=value.Length;
-int limit=maxLength;
-encoding.GetBytes(source, charIndex, System.Math.Min(charCount, limit), data, offset + position);
+System.Text.Encoding.Unicode.GetBytes(value, 0, System.Math.Min(value.Length, maxLength), data, offset + position);
     }
     public byte ReadByte(int position) {
-return (byte)data[offset+position];
+return data[offset+position];
     }
     public void WriteByte(int position, byte value) {
         data[offset+position] = value;
@@ -124,6 +119,6 @@ else if (type==typeof(string))
 }
     }
     public byte[] GetBuffer() {
-return (byte[])data;
+return data;
     }
 }

@@ -28,9 +28,9 @@ internal sealed partial class HostResolver
 				}
 				while (!AllDone(tasks))
 				{
-					((System.Threading.WaitHandle)this.completed).WaitOne();
+					this.completed.WaitOne();
 					IPHostEntry entry = FirstResult(tasks);
-					if ((object)entry != null)
+					if (entry != null)
 					{
 						return entry;
 					}
@@ -47,7 +47,7 @@ internal sealed partial class HostResolver
 	{
 		foreach (LookupTask task in tasks)
 		{
-			if ((object)task.GetResult() != null)
+			if (task.GetResult() != null)
 			{
 				return task.GetResult();
 			}
@@ -77,6 +77,6 @@ internal sealed partial class HostResolver
 	private void OnLookupCompleted(LookupTask task)
 	{
 		task.RemoveCompleted(new LookupTask.LookupCallback(this.OnLookupCompleted));
-		((System.Threading.EventWaitHandle)this.completed).Set();
+		this.completed.Set();
 	}
 }

@@ -18,27 +18,20 @@ static PlatformInfo()
     }
     
     public static PlatformInfo GetInstance() {
-object lockObject;
 if (instance == null)
 {
-    lockObject = syncRoot;
-    System.Threading.Monitor.Enter(syncRoot);
-    try
+    lock (syncRoot)
     {
         if (instance == null)
         {
             instance = new PlatformInfo();
         }
     }
-    finally
-    {
-        System.Threading.Monitor.Exit(lockObject);
-    }
 }
 return instance;
     }
     public string GetPlatform() {
-return(string)platform;
+return platform;
     }
     private void SetPlatform(string value) {
         platform = value;
@@ -77,7 +70,7 @@ return GetPlatform().Contains(StringResources.GetResourceString(-1190944584));
 		if(key==null)
 		return;
 		
-		value=key.GetValue(StringResources.GetResourceString(-1190929637), (object)null);
+		value=key.GetValue(StringResources.GetResourceString(-1190929637), null);
 		versionText= value == null ? string.Empty : (string)value;
 
 		if(versionText!=null && versionText != string.Empty)
@@ -90,7 +83,7 @@ return GetPlatform().Contains(StringResources.GetResourceString(-1190944584));
 			}
 		}
 
-		value=key.GetValue(StringResources.GetResourceString(-1190944638), (object)null);
+		value=key.GetValue(StringResources.GetResourceString(-1190944638), null);
 		SetUpdateLevel(value == null ? -1 : (int)value);
 	}
 	catch

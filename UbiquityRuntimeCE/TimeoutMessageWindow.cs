@@ -27,13 +27,12 @@ if(elapsedSeconds==timeoutSeconds)
 }
     }
     public nint GetWindowHandle() {
-        return (System.IntPtr)this.Hwnd;
+        return this.Hwnd;
     }
     protected override void WndProc(ref Microsoft.WindowsCE.Forms.Message message) {
-if(message.HWnd == (System.IntPtr)this.Hwnd && message.Msg==(int)MessageHub.GetInstance().GetRefreshMessageId())
+if(message.HWnd == this.Hwnd && message.Msg==(int)MessageHub.GetInstance().GetRefreshMessageId())
 {
-	nint wParam=(nint)message.WParam;
-	host.HandleControlMessage((ControlMessageType)((System.IntPtr)wParam).ToInt32() , message.LParam);
+	host.HandleControlMessage((ControlMessageType)message.WParam.ToInt32() , message.LParam);
 }
 else
 	base.WndProc(ref message);
