@@ -9,29 +9,29 @@ internal struct AesGcmNative
         public static extern IntPtr CreateAes256GcmEncryptor();
 
         [DllImport("Runtime0.dll", EntryPoint = "CloseAes256GcmEncryptor")]
-        public static extern void CloseAes256GcmEncryptor(IntPtr p0);
+        public static extern void CloseAes256GcmEncryptor(IntPtr encryptor);
 
         [DllImport("Runtime0.dll", EntryPoint = "SetAes256GcmKey")]
-        public static extern void SetAes256GcmKey(IntPtr p0, IntPtr p1, int p2, int p3);
+        public static extern void SetAes256GcmKey(IntPtr encryptor, IntPtr key, int offset, int count);
 
         [DllImport("Runtime0.dll", EntryPoint = "SetAes256GcmIV")]
-        public static extern void SetAes256GcmIV(IntPtr p0, IntPtr p1, int p2, int p3);
+        public static extern void SetAes256GcmIV(IntPtr encryptor, IntPtr iv, int offset, int count);
 
         [DllImport("Runtime0.dll", EntryPoint = "Aes256GcmEncrypt")]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool Aes256GcmEncrypt(IntPtr p0, IntPtr p1, int p2, int p3, IntPtr p4, int p5, out int p6, IntPtr p7, int p8, int p9);
+        public static extern bool Aes256GcmEncrypt(IntPtr encryptor, IntPtr input, int inputOffset, int inputLength, IntPtr output, int outputOffset, out int outputLength, IntPtr tag, int tagOffset, int tagLength);
 
         [DllImport("Runtime0.dll", EntryPoint = "Aes256GcmEncrypt2")]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool Aes256GcmEncrypt2(IntPtr p0, IntPtr p1, int p2, int p3, IntPtr p4, int p5, out int p6);
+        public static extern bool Aes256GcmEncrypt2(IntPtr encryptor, IntPtr input, int inputOffset, int inputLength, IntPtr output, int outputOffset, out int outputLength);
 
         [DllImport("Runtime0.dll", EntryPoint = "Aes256GcmDecrypt")]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool Aes256GcmDecrypt(IntPtr p0, IntPtr p1, int p2, int p3, IntPtr p4, int p5, out int p6, IntPtr p7, int p8, int p9);
+        public static extern bool Aes256GcmDecrypt(IntPtr encryptor, IntPtr input, int inputOffset, int inputLength, IntPtr output, int outputOffset, out int outputLength, IntPtr tag, int tagOffset, int tagLength);
 
         [DllImport("Runtime0.dll", EntryPoint = "Aes256GcmDecrypt2")]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool Aes256GcmDecrypt2(IntPtr p0, IntPtr p1, int p2, int p3, IntPtr p4, int p5, out int p6);
+        public static extern bool Aes256GcmDecrypt2(IntPtr encryptor, IntPtr input, int inputOffset, int inputLength, IntPtr output, int outputOffset, out int outputLength);
     }
 
     public static IntPtr CreateEncryptor()

@@ -77,17 +77,17 @@ internal static class ZlibWrapper
 	internal static class ZlibNative
 	{
 		[System.Runtime.InteropServices.DllImportAttribute("Runtime0.dll", EntryPoint = "zlib_compress2")]
-		private static extern int NativeCompress2(nint p0, ref uint p1, nint p2, uint p3, int p4);
+		private static extern int NativeCompress2(nint dest, ref uint destLength, nint source, uint sourceLength, int level);
 		[System.Runtime.InteropServices.DllImportAttribute("Runtime0.dll", EntryPoint = "zlib_compress2")]
-		private static extern int NativeCompress2Long(nint p0, ref ulong p1, nint p2, ulong p3, int p4);
+		private static extern int NativeCompress2Long(nint dest, ref ulong destLength, nint source, ulong sourceLength, int level);
 		[System.Runtime.InteropServices.DllImportAttribute("Runtime0.dll", EntryPoint = "zlib_compressBound")]
-		private static extern uint NativeCompressBound(uint p0);
+		private static extern uint NativeCompressBound(uint sourceLength);
 		[System.Runtime.InteropServices.DllImportAttribute("Runtime0.dll", EntryPoint = "zlib_compressBound")]
-		private static extern ulong NativeCompressBoundLong(ulong p0);
+		private static extern ulong NativeCompressBoundLong(ulong sourceLength);
 		[System.Runtime.InteropServices.DllImportAttribute("Runtime0.dll", EntryPoint = "zlib_uncompress")]
-		private static extern int NativeUncompress(nint p0, ref uint p1, nint p2, uint p3);
+		private static extern int NativeUncompress(nint dest, ref uint destLength, nint source, uint sourceLength);
 		[System.Runtime.InteropServices.DllImportAttribute("Runtime0.dll", EntryPoint = "zlib_uncompress")]
-		private static extern int NativeUncompressLong(nint p0, ref ulong p1, nint p2, ulong p3);
+		private static extern int NativeUncompressLong(nint dest, ref ulong destLength, nint source, ulong sourceLength);
 		public static int CompressBuffer(nint dest, ref uint destLength, nint source, uint sourceLength, int level)
 		{
 			return NativeCompress2(dest, ref destLength, source, sourceLength, level);
