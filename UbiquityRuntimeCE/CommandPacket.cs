@@ -16,7 +16,7 @@ internal struct CommandPacket
 	[FieldOrder(6)]
 	public int Length;
 	[FieldOrder(7)]
-	public DwValue Kind;
+	public LinkStatus Kind;
 	[FieldOrder(8)]
 	public ResultCode Status;
 	[FieldOrder(9)]

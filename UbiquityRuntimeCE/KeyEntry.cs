@@ -7,7 +7,7 @@ internal struct KeyEntry {
     [FieldOrder(2)]
     public int Version;
     [FieldOrder(3)]
-    public DwValue Entry;
+    public LinkStatus Entry;
     [FieldOrder(4)]
     public byte[] Checksum;
 }

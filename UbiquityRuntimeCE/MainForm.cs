@@ -46,12 +46,12 @@ internal sealed class HostContext
     private void StartProbe()
     {
         ServerProbe probe = new ServerProbe(new int[] { ConnectionManager.ActivePort });
-        probe.AddResponseHandler(delegate(EntryDescriptor entry, bool success)
+        probe.AddResponseHandler(delegate(ProbeResult entry, bool success)
         {
-            Logger.LogInfo("Server probe: " + entry.Mode + " " + entry.Title + ":" + entry.Index);
+            Logger.LogInfo("Server probe: " + entry.Result + " " + entry.ExternalAddress + ":" + entry.ExternalPort);
             MainForm form = Form;
             if (form != null && form.IsHandleCreated)
-                form.BeginInvoke(new MethodInvoker(delegate { form.resultLabel.Text = "Server probe: " + entry.Mode; }));
+                form.BeginInvoke(new MethodInvoker(delegate { form.resultLabel.Text = "Server probe: " + entry.Result; }));
         });
         probe.Start();
     }

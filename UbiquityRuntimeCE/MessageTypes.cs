@@ -82,7 +82,7 @@ internal enum ContactInfo : int { Deny = 0, Allow = 1 }
 internal enum AddressSubnet : int { None = 0, Single = 1, Range = 2, Subnet = 3 }
 internal enum AlItem : int { Device = 0, Supervisor = 1, Server = 2 }
 internal enum AccessAuthorizationKind : int { Denied = 0, Granted = 1 }
-internal enum DwValue : int { DISCONNECTED = 0, CONNECTED = 1 }
+internal enum LinkStatus : int { DISCONNECTED = 0, CONNECTED = 1 }
 internal enum ResultCode : int { Unknown = 0, PCPsvrstatus = 1, SvrNoResponse = 2, sNAT = 3, pNAT = 4, CfQOS = 5, CfNOAT = 6, INVALIDSvr = 7 }
 
 // Field types of message structs that only carry a value.

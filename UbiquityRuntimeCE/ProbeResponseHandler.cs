@@ -1,1 +1,1 @@
-internal delegate void ProbeResponseHandler(EntryDescriptor entry, bool success);
+internal delegate void ProbeResponseHandler(ProbeResult entry, bool success);

@@ -121,7 +121,7 @@ internal sealed class ServerProbe
         else CheckPrimary();
         CloseSocket();
     }
-    private void Report(EntryDescriptor entry, bool success)
+    private void Report(ProbeResult entry, bool success)
     {
         if (aborted)
             return;
@@ -152,15 +152,15 @@ internal sealed class ServerProbe
                 firstResponse = lastResponse;
                 if (foundPortCount < 3)
                 {
-                    EntryDescriptor entry = new EntryDescriptor();
+                    ProbeResult entry = new ProbeResult();
                     try
                     {
-                        entry.Title = lastResponse.ExternalIPAddress;
-                        entry.Index = lastResponse.ExternalPort;
-                        entry.Mode = ResultCode.PCPsvrstatus;
-                        entry.Owner = DwValue.CONNECTED;
-                        entry.Offset = GetPort(socket.LocalEndPoint.ToString());
-                        entry.Length = foundPorts[0];
+                        entry.ExternalAddress = lastResponse.ExternalIPAddress;
+                        entry.ExternalPort = lastResponse.ExternalPort;
+                        entry.Result = ResultCode.PCPsvrstatus;
+                        entry.Status = LinkStatus.CONNECTED;
+                        entry.LocalPort = GetPort(socket.LocalEndPoint.ToString());
+                        entry.ServerPort = foundPorts[0];
                     }
                     catch { return; }
                     Report(entry, true);
@@ -185,22 +185,22 @@ internal sealed class ServerProbe
     }
     private void ReportNoResponse()
     {
-        EntryDescriptor entry = new EntryDescriptor();
-        entry.Owner = DwValue.CONNECTED;
-        entry.Mode = ResultCode.SvrNoResponse;
+        ProbeResult entry = new ProbeResult();
+        entry.Status = LinkStatus.CONNECTED;
+        entry.Result = ResultCode.SvrNoResponse;
         Report(entry, true);
     }
     private void ReportDirect()
     {
         if (aborted)
             return;
-        EntryDescriptor entry = new EntryDescriptor();
-        entry.Title = lastResponse.ExternalIPAddress;
-        entry.Index = lastResponse.ExternalPort;
-        entry.Owner = DwValue.CONNECTED;
-        entry.Mode = ResultCode.sNAT;
-        entry.Offset = GetPort(socket.LocalEndPoint.ToString());
-        entry.Length = foundPorts[0];
+        ProbeResult entry = new ProbeResult();
+        entry.ExternalAddress = lastResponse.ExternalIPAddress;
+        entry.ExternalPort = lastResponse.ExternalPort;
+        entry.Status = LinkStatus.CONNECTED;
+        entry.Result = ResultCode.sNAT;
+        entry.LocalPort = GetPort(socket.LocalEndPoint.ToString());
+        entry.ServerPort = foundPorts[0];
         Report(entry, true);
     }
     private int GetPort(string endPointText)
@@ -234,13 +234,13 @@ internal sealed class ServerProbe
             {
                 try
                 {
-                    EntryDescriptor entry = new EntryDescriptor();
-                    entry.Title = lastResponse.ExternalIPAddress;
-                    entry.Index = lastResponse.ExternalPort;
-                    entry.Mode = ResultCode.pNAT;
-                    entry.Owner = DwValue.CONNECTED;
-                    entry.Offset = GetPort(socket.LocalEndPoint.ToString());
-                    entry.Length = foundPorts[0];
+                    ProbeResult entry = new ProbeResult();
+                    entry.ExternalAddress = lastResponse.ExternalIPAddress;
+                    entry.ExternalPort = lastResponse.ExternalPort;
+                    entry.Result = ResultCode.pNAT;
+                    entry.Status = LinkStatus.CONNECTED;
+                    entry.LocalPort = GetPort(socket.LocalEndPoint.ToString());
+                    entry.ServerPort = foundPorts[0];
                     Report(entry, true);
                 }
                 catch { }
@@ -276,13 +276,13 @@ internal sealed class ServerProbe
             {
                 if (lastResponse.ExternalIPAddress != firstResponse.ExternalIPAddress || lastResponse.ExternalPort != firstResponse.ExternalPort)
                 {
-                    EntryDescriptor entry = new EntryDescriptor();
-                    entry.Title = lastResponse.ExternalIPAddress;
-                    entry.Index = lastResponse.ExternalPort;
-                    entry.Owner = DwValue.CONNECTED;
-                    entry.Mode = ResultCode.PCPsvrstatus;
-                    entry.Offset = GetPort(socket.LocalEndPoint.ToString());
-                    entry.Length = foundPorts[0];
+                    ProbeResult entry = new ProbeResult();
+                    entry.ExternalAddress = lastResponse.ExternalIPAddress;
+                    entry.ExternalPort = lastResponse.ExternalPort;
+                    entry.Status = LinkStatus.CONNECTED;
+                    entry.Result = ResultCode.PCPsvrstatus;
+                    entry.LocalPort = GetPort(socket.LocalEndPoint.ToString());
+                    entry.ServerPort = foundPorts[0];
                     Report(entry, true);
                     return;
                 }
@@ -314,13 +314,13 @@ internal sealed class ServerProbe
                 return;
             if (responseReceived)
             {
-                EntryDescriptor entry = new EntryDescriptor();
-                entry.Title = lastResponse.ExternalIPAddress;
-                entry.Index = lastResponse.ExternalPort;
-                entry.Owner = DwValue.CONNECTED;
-                entry.Mode = ResultCode.CfQOS;
-                entry.Offset = GetPort(socket.LocalEndPoint.ToString());
-                entry.Length = foundPorts[0];
+                ProbeResult entry = new ProbeResult();
+                entry.ExternalAddress = lastResponse.ExternalIPAddress;
+                entry.ExternalPort = lastResponse.ExternalPort;
+                entry.Status = LinkStatus.CONNECTED;
+                entry.Result = ResultCode.CfQOS;
+                entry.LocalPort = GetPort(socket.LocalEndPoint.ToString());
+                entry.ServerPort = foundPorts[0];
                 Report(entry, true);
                 return;
             }
@@ -328,13 +328,13 @@ internal sealed class ServerProbe
                 return;
             if (socketFailed) { Fail(3); return; }
         }
-        EntryDescriptor fallback = new EntryDescriptor();
-        fallback.Title = firstResponse.ExternalIPAddress;
-        fallback.Index = firstResponse.ExternalPort;
-        fallback.Owner = DwValue.CONNECTED;
-        fallback.Mode = ResultCode.CfNOAT;
-        fallback.Offset = GetPort(socket.LocalEndPoint.ToString());
-        fallback.Length = foundPorts[0];
+        ProbeResult fallback = new ProbeResult();
+        fallback.ExternalAddress = firstResponse.ExternalIPAddress;
+        fallback.ExternalPort = firstResponse.ExternalPort;
+        fallback.Status = LinkStatus.CONNECTED;
+        fallback.Result = ResultCode.CfNOAT;
+        fallback.LocalPort = GetPort(socket.LocalEndPoint.ToString());
+        fallback.ServerPort = foundPorts[0];
         Report(fallback, true);
     }
     private void Fail(int errorCode)
@@ -342,8 +342,8 @@ internal sealed class ServerProbe
         if (aborted)
             return;
         Logger.LogError("No PCP message found, error = " + errorCode);
-        EntryDescriptor entry = new EntryDescriptor();
-        entry.Mode = ResultCode.INVALIDSvr;
+        ProbeResult entry = new ProbeResult();
+        entry.Result = ResultCode.INVALIDSvr;
         Report(entry, false);
         CloseSocket();
     }

@@ -36,12 +36,12 @@ public class DeviceTests
             new Thread(() => { Answer(server); Answer(server); }) { IsBackground = true }.Start();
             ServerProbe.PrimaryServerName = ServerProbe.SecondaryServerName = "127.0.0.1";
             ServerProbe probe = new ServerProbe(new[] { ((IPEndPoint)server.Client.LocalEndPoint).Port });
-            EntryDescriptor result = null;
+            ProbeResult result = null;
             ManualResetEvent done = new ManualResetEvent(false);
             probe.AddResponseHandler((entry, success) => { result = entry; done.Set(); });
             probe.Start();
             Assert.True(done.WaitOne(10000));
-            Assert.Equal(ResultCode.PCPsvrstatus, result.Mode);
+            Assert.Equal(ResultCode.PCPsvrstatus, result.Result);
         }
     }
 
