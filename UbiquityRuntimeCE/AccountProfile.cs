@@ -1,7 +1,7 @@
 [Marker]
 internal struct AccountProfile {
     [FieldOrder(0)]
-    public ContactInfo Owner;
+    public RuleAction Owner;
     [FieldOrder(1)]
     public UserProfile Profile;
     [FieldOrder(2)]

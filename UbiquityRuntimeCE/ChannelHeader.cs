@@ -9,5 +9,5 @@ internal struct ChannelHeader {
     [FieldOrder(2)]
     public List<ChannelItem> Items;
     [FieldOrder(3)]
-    public ContactInfo Owner;
+    public RuleAction Owner;
 }

@@ -58,7 +58,7 @@ internal struct ConnectionFilter
 		this.SourceAddressBytes = profile.Modulus;
 		this.SourceScope = (PacketParser.AddressScope)profile.Profile.Role;
 		this.DestinationScope = (PacketParser.IpProtocol)profile.Account;
-		if (profile.Owner == ContactInfo.Allow)
+		if (profile.Owner == RuleAction.Allow)
 		{
 			this.Action = FilterAction.Allow;
 		}

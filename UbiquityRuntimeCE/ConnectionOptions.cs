@@ -14,5 +14,5 @@ internal struct ConnectionOptions
 	[FieldOrder(5)]
 	public bool Compress;
 	[FieldOrder(6)]
-	public ContactInfo Proxy;
+	public RuleAction Proxy;
 	}

@@ -73,7 +73,7 @@ internal struct DocumentRecord
 	[FieldOrder(33)]
 	public bool IsHidden;
 	[FieldOrder(34)]
-	public ContactInfo Layer;
+	public RuleAction Layer;
 	[FieldOrder(35)]
 	public DateTimeOffset Min;
 	[FieldOrder(36)]

@@ -13,7 +13,7 @@ internal struct FileEntry4 {
     [FieldOrder(4)]
     public bool IsHidden;
     [FieldOrder(5)]
-    public ContactInfo Owner;
+    public RuleAction Owner;
     [FieldOrder(6)]
     public bool IsReadOnly;
     [FieldOrder(7)]

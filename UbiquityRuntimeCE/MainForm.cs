@@ -212,7 +212,7 @@ internal sealed class MainForm : Form
                 resultLabel.Text = ((RevisionInfo)argument).Revision == 0 ? "Export failed" : "Exported to " + ExportPath;
                 break;
             case HostEvent.DeviceOpenRequestAssistanceReply:
-                resultLabel.Text = ((CvWrapper)argument).Reply == 0 ? "Assistance requested" : "Assistance request refused";
+                resultLabel.Text = ((ReplyWrapper)argument).Reply == 0 ? "Assistance requested" : "Assistance request refused";
                 break;
             case HostEvent.DeviceCloseRequestedAssistanceReply:
                 resultLabel.Text = "Assistance request: " + ((ItemRef)argument).Item;

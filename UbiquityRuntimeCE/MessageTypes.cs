@@ -78,9 +78,9 @@ internal enum PatchFlag : int { None = 0, Compress = 1 }
 internal enum ExportStatus : int { None = 0, Confirm = 1, Warning = 2, Error = 3 }
 internal enum CloseAssistanceResult : int { Closed = 0, NotRequested = 1, Failed = 2 }
 internal enum CommandKind : int { Query = 0, Start = 1, Stop = 2, Started = 3, Stopped = 4, AlreadyRunning = 5, PortInUse = 6, CreateConnectionFailed = 7 }
-internal enum ContactInfo : int { Deny = 0, Allow = 1 }
+internal enum RuleAction : int { Deny = 0, Allow = 1 }
 internal enum AddressSubnet : int { None = 0, Single = 1, Range = 2, Subnet = 3 }
-internal enum AlItem : int { Device = 0, Supervisor = 1, Server = 2 }
+internal enum EndpointKind : int { Device = 0, Supervisor = 1, Server = 2 }
 internal enum AccessAuthorizationKind : int { Denied = 0, Granted = 1 }
 internal enum LinkStatus : int { DISCONNECTED = 0, CONNECTED = 1 }
 internal enum ResultCode : int { Unknown = 0, PCPsvrstatus = 1, SvrNoResponse = 2, sNAT = 3, pNAT = 4, CfQOS = 5, CfNOAT = 6, INVALIDSvr = 7 }
@@ -155,7 +155,7 @@ internal struct RecordEnvelope
 [Marker]
 internal struct ProtocolMessage
 {
-    [FieldOrder(0)] public AlItem Kind;
+    [FieldOrder(0)] public EndpointKind Kind;
     [FieldOrder(1)] public byte[] DeviceID;
     [FieldOrder(2)] public string DeviceName;
     [FieldOrder(3)] public string PrivateIP;
@@ -197,7 +197,7 @@ internal struct EditDeviceReplyMessage
 }
 
 [Marker]
-internal struct CvWrapper
+internal struct ReplyWrapper
 {
     [FieldOrder(0)] public int Reply;
 }

@@ -1397,7 +1397,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 IsOwn = request.IsInline;
 
                 ProtocolMessage reply = default(ProtocolMessage);
-                reply.Kind = AlItem.Device;
+                reply.Kind = EndpointKind.Device;
                 reply.DeviceID = DeviceID;
                 reply.DeviceName = DeviceName;
                 reply.PrivateIP = PrivateIP;
@@ -1529,7 +1529,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             case MessageKind.DeviceOpenRequestAssistanceReply:
             {
-                CvWrapper needReply = BinarySerializer.Deserialize<CvWrapper>(envelope.Payload);
+                ReplyWrapper needReply = BinarySerializer.Deserialize<ReplyWrapper>(envelope.Payload);
 
                 if (needReply.Reply == 0)
                 {

@@ -12,5 +12,5 @@ internal struct ViewLayout
 	[FieldOrder(4)]
 	public ServerAddress Anchor;
 	[FieldOrder(5)]
-	public ContactInfo Layer;
+	public RuleAction Layer;
 	}

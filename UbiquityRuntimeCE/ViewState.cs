@@ -20,5 +20,5 @@ internal struct ViewState
 	[FieldOrder(8)]
 	public bool IsSelected;
 	[FieldOrder(9)]
-	public ContactInfo Layer;
+	public RuleAction Layer;
 	}

@@ -291,7 +291,7 @@ internal static class StubServer
             case MessageKind.DeviceOpenRequestAssistanceRequest:
             {
                 OrganizationInfo info = BinarySerializer.Deserialize<OrganizationInfo>(payload);
-                CvWrapper reply = new CvWrapper();
+                ReplyWrapper reply = new ReplyWrapper();
                 reply.Reply = session.Device.AssistanceRequested ? 1 : 0;
                 session.Device.AssistanceRequested = true;
                 AddLog(session.Device, "Assistance requested by " + info.Organization + "/" + info.Department + "/" + info.Location, DateTime.Now, DateTime.Now);

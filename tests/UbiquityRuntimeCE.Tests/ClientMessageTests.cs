@@ -32,7 +32,7 @@ public class ClientMessageTests
         Assert.Equal("newpass1", client.AnonymousPassword);
         Assert.Contains(HostEvent.AccountModeChanged, events);
 
-        CvWrapper opened = new CvWrapper();
+        ReplyWrapper opened = new ReplyWrapper();
         Receive(client, MessageKind.DeviceOpenRequestAssistanceReply, BinarySerializer.Serialize(opened, false));
         Assert.True(client.AssistanceRequested);
         AccountRecord closed = new AccountRecord();
