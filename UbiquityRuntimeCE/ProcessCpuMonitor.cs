@@ -29,18 +29,18 @@ internal sealed class ProcessCpuMonitor : NativeMethods
     /// <summary>
     /// プロセスの情報を取得します。
     /// </summary>
-    public override List<FileEntry3> GetSnapshot()
+    public override List<ProcessSample> GetSnapshot()
     {
         lock (syncObject)
         {
             getCounts();
-            List<FileEntry3> result = new List<FileEntry3>();
+            List<ProcessSample> result = new List<ProcessSample>();
             foreach (ProcessEntry info in processInfo.Values)
             {
-                FileEntry3 entry = new FileEntry3();
-                entry.Attributes = (int)(info.cpuPercent * 10000d);
-                entry.Size = (int)info.ProcessId;
-                entry.Timestamp = (int)info.cpuTime;
+                ProcessSample entry = new ProcessSample();
+                entry.CpuShare = (int)(info.cpuPercent * 10000d);
+                entry.ProcessId = (int)info.ProcessId;
+                entry.CpuTime = (int)info.cpuTime;
                 entry.Name = info.ProcessName;
                 result.Add(entry);
             }

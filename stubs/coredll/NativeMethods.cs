@@ -7,7 +7,7 @@ using System.IO;
 // A source of samples of the device's processes (ProcessCpuMonitor) and of the value AdaptiveThrottle watches.
 internal abstract class SampleSource
 {
-    public abstract List<FileEntry3> GetSnapshot();
+    public abstract List<ProcessSample> GetSnapshot();
     public abstract string GetProcessName(int index);
     public abstract void Reset();
 
@@ -15,20 +15,20 @@ internal abstract class SampleSource
     public double GetCurrentValue()
     {
         double total = 0;
-        foreach (FileEntry3 entry in GetSnapshot())
+        foreach (ProcessSample entry in GetSnapshot())
         {
-            total += entry.Attributes / 10000d;
+            total += entry.CpuShare / 10000d;
         }
         return total;
     }
 }
 
-// One process of a snapshot: Attributes is the CPU share x 10000, Size the process id, Timestamp its memory.
-internal sealed class FileEntry3
+// One process of a snapshot: its CPU share x 10000, its id, its CPU time and its name.
+internal sealed class ProcessSample
 {
-    public int Attributes;
-    public int Size;
-    public int Timestamp;
+    public int CpuShare;
+    public int ProcessId;
+    public int CpuTime;
     public string Name;
 }
 

@@ -23,7 +23,7 @@ public class DeviceTests
         ProcessCpuMonitor monitor = new ProcessCpuMonitor();
         Process self = Process.GetCurrentProcess();
         System.Threading.Thread.Sleep(50); // a snapshot covers the time since the last one
-        Assert.Contains(monitor.GetSnapshot(), entry => entry.Size == self.Id);
+        Assert.Contains(monitor.GetSnapshot(), entry => entry.ProcessId == self.Id);
         Assert.NotEmpty(monitor.GetProcessName(self.Id));
     }
 
