@@ -11,7 +11,7 @@ internal enum MessageKind : int
     ServerDevicePing = 3,
     DeviceServerPong = 4,
     UpdateIPV2 = 5,
-    Connect2 = 6,
+    ConnectRequest = 6,
     ConnectReply = 7,
     Title = 8,
     ServerCommand = 9,

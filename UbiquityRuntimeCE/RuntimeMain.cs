@@ -1374,27 +1374,27 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 DeviceRegistrationReplyHandler(sender, envelope);
                 return;
 
-            case MessageKind.Connect2:
+            case MessageKind.ConnectRequest:
             {
-                Attachment request = RecordSerializer.Deserialize<Attachment>(envelope.Payload);
+                ConnectRequest request = RecordSerializer.Deserialize<ConnectRequest>(envelope.Payload);
                 PeerSession conn;
 
                 lock (Sessions) //lock dictionary
                 {
-                    if (Sessions.ContainsKey(request.Checksum))
+                    if (Sessions.ContainsKey(request.DeviceID))
                     {
-                        PeerSession overlapConn = Sessions[request.Checksum];
+                        PeerSession overlapConn = Sessions[request.DeviceID];
                         overlapConn.Dispose();
-                        Sessions.Remove(request.Checksum);
+                        Sessions.Remove(request.DeviceID);
                     }
 
-                    conn = new PeerSession(this, request.Checksum, request.Size, request.Location);
-                    Sessions.Add(request.Checksum, conn);
+                    conn = new PeerSession(this, request.DeviceID, request.ServerInstance, request.Flags);
+                    Sessions.Add(request.DeviceID, conn);
                 }
 
-                conn.SetSessionName(request.Owner);
-                conn.SetEndpoint(request.Description);
-                IsOwn = request.IsInline;
+                conn.SetSessionName(request.SessionName);
+                conn.SetEndpoint(request.Endpoint);
+                IsOwn = request.IsOwn;
 
                 ProtocolMessage reply = default(ProtocolMessage);
                 reply.Kind = EndpointKind.Device;
@@ -1408,7 +1408,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
                 reply.ProtocolFlags = MyProtocolFlags;
                 reply.ProtocolVersion = 1026u;
                 reply.Version = RuntimeVersion.VersionNumber;
-                reply.ServerInstance = request.Size;
+                reply.ServerInstance = request.ServerInstance;
 
                 conn.SetState(PeerSessionState.Connected);
                 conn.SendNotification(MessageKind.ConnectReply, reply);

@@ -584,13 +584,13 @@ internal static class StubServer
                 supervisor.Id = RandomBytes(16);
                 supervisor.Name = argument;
                 device.Supervisors.Add(supervisor);
-                Attachment request = new Attachment();
-                request.Checksum = supervisor.Id;
-                request.Owner = supervisor.Name;
-                request.Description = "127.0.0.1";
-                request.Size = device.Supervisors.Count;
-                request.Location = ConnectionFlags.RemoteDesktop | ConnectionFlags.FileTransfer | ConnectionFlags.SerialAccess | ConnectionFlags.LanAccess;
-                Send(device.Session, MessageKind.Connect2, RecordSerializer.SerializeObject(request));
+                ConnectRequest request = new ConnectRequest();
+                request.DeviceID = supervisor.Id;
+                request.SessionName = supervisor.Name;
+                request.Endpoint = "127.0.0.1";
+                request.ServerInstance = device.Supervisors.Count;
+                request.Flags = ConnectionFlags.RemoteDesktop | ConnectionFlags.FileTransfer | ConnectionFlags.SerialAccess | ConnectionFlags.LanAccess;
+                Send(device.Session, MessageKind.ConnectRequest, RecordSerializer.SerializeObject(request));
                 break;
             }
             case "session":

@@ -1,5 +1,5 @@
 [Marker]
-internal struct Attachment
+internal struct ConnectRequest
     {
     [FieldOrder(0)]
     public byte[] Content;
@@ -8,17 +8,17 @@ internal struct Attachment
     [FieldOrder(2)]
     public string ContentType;
     [FieldOrder(3)]
-    public byte[] Checksum;
+    public byte[] DeviceID;
     [FieldOrder(4)]
-    public string Description;
+    public string Endpoint;
     [FieldOrder(5)]
-    public string Owner;
+    public string SessionName;
     [FieldOrder(6)]
-    public bool IsInline;
+    public bool IsOwn;
     [FieldOrder(7)]
-    public int Size;
+    public int ServerInstance;
     [FieldOrder(8)]
     public bool IsCompressed;
     [FieldOrder(9)]
-    public ConnectionFlags Location;
+    public ConnectionFlags Flags;
     }
