@@ -209,13 +209,13 @@ internal sealed class MainForm : Form
                 errorLabel.Text = "Registration refused: " + argument;
                 break;
             case HostEvent.ConnectionLogsExportReply:
-                resultLabel.Text = ((RevisionInfo)argument).Revision == 0 ? "Export failed" : "Exported to " + ExportPath;
+                resultLabel.Text = ((ExportResult)argument).Status == 0 ? "Export failed" : "Exported to " + ExportPath;
                 break;
             case HostEvent.DeviceOpenRequestAssistanceReply:
                 resultLabel.Text = ((ReplyWrapper)argument).Reply == 0 ? "Assistance requested" : "Assistance request refused";
                 break;
             case HostEvent.DeviceCloseRequestedAssistanceReply:
-                resultLabel.Text = "Assistance request: " + ((ItemRef)argument).Item;
+                resultLabel.Text = "Assistance request: " + ((CloseAssistanceReply)argument).Result;
                 break;
             case HostEvent.AnonymousMigrationSuccess:
                 resultLabel.Text = "Anonymous migration done";

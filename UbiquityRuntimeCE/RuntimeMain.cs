@@ -1498,16 +1498,16 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             case MessageKind.ConnectionLogsExportReply:
             {
-                Bundle relpy = BinarySerializer.Deserialize<Bundle>(envelope.Payload);
+                Bundle reply = BinarySerializer.Deserialize<Bundle>(envelope.Payload);
 
-                RevisionInfo resultReply = default(RevisionInfo);
-                resultReply.Revision = (int)relpy.Context;
+                ExportResult resultReply = default(ExportResult);
+                resultReply.Status = (int)reply.Context;
 
-                if (relpy.Context == ExportStatus.Confirm || relpy.Context == ExportStatus.Warning)
+                if (reply.Context == ExportStatus.Confirm || reply.Context == ExportStatus.Warning)
                 {
-                    if (!ReportWriter.WriteReport(relpy, _exportPath))
+                    if (!ReportWriter.WriteReport(reply, _exportPath))
                     {
-                        resultReply.Revision = 0;
+                        resultReply.Status = 0;
                     }
                 }
 
@@ -1542,9 +1542,9 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             case MessageKind.DeviceCloseRequestedAssistanceReply:
             {
-                ItemRef closeReply = BinarySerializer.Deserialize<ItemRef>(envelope.Payload);
+                CloseAssistanceReply closeReply = BinarySerializer.Deserialize<CloseAssistanceReply>(envelope.Payload);
 
-                if (closeReply.Item == 0)
+                if (closeReply.Result == 0)
                 {
                     AssistanceRequested = false;
                 }
@@ -1555,9 +1555,9 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             case MessageKind.RequestAssistanceNotify:
             {
-                AccountRecord notify = BinarySerializer.Deserialize<AccountRecord>(envelope.Payload);
+                AssistanceRequestNotify notify = BinarySerializer.Deserialize<AssistanceRequestNotify>(envelope.Payload);
 
-                AssistanceRequested = notify.Kind.DateTime != RecordSerializer.EpochStart;
+                AssistanceRequested = notify.RequestTime.DateTime != RecordSerializer.EpochStart;
 
                 Dispatcher(HostEvent.RequestAssistanceNotifyToDevice, notify);
                 return;
@@ -1565,7 +1565,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
             case MessageKind.DeviceCanRequestAssistanceNotify:
             {
-                IsDirty notify = BinarySerializer.Deserialize<IsDirty>(envelope.Payload);
+                CanRequestAssistanceNotify notify = BinarySerializer.Deserialize<CanRequestAssistanceNotify>(envelope.Payload);
                 CanRequestAssistance = notify.Value;
 
                 Dispatcher(HostEvent.DeviceCanRequestAssistanceNotify, notify);
@@ -1606,14 +1606,14 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
     void UpdatePermissionsHandler(RecordEnvelope envelope)
     {
-        PayloadRange packet = BinarySerializer.Deserialize<PayloadRange>(envelope.Payload);
+        PermissionsNotify packet = BinarySerializer.Deserialize<PermissionsNotify>(envelope.Payload);
 
-        if (packet.Payload == null)
+        if (packet.DeviceID == null)
         {
             return;
         }
 
-        PeerSession session = FindSession(packet.Payload);
+        PeerSession session = FindSession(packet.DeviceID);
 
         if (session == null)
         {
@@ -1622,7 +1622,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
 
         global::ConnectionFlags oldFlags = session.GetFlags();
 
-        session.SetFlags(packet.Range);
+        session.SetFlags(packet.Flags);
 
         if (session.MatchesFlags(oldFlags, global::ConnectionFlags.RemoteDesktop)
             || session.MatchesFlags(oldFlags, global::ConnectionFlags.FileTransfer)

@@ -300,8 +300,8 @@ internal static class StubServer
             }
             case MessageKind.DeviceCloseRequestedAssistanceRequest:
             {
-                ItemRef reply = new ItemRef();
-                reply.Item = session.Device.AssistanceRequested ? CloseAssistanceResult.Closed : CloseAssistanceResult.NotRequested;
+                CloseAssistanceReply reply = new CloseAssistanceReply();
+                reply.Result = session.Device.AssistanceRequested ? CloseAssistanceResult.Closed : CloseAssistanceResult.NotRequested;
                 session.Device.AssistanceRequested = false;
                 Send(session, MessageKind.DeviceCloseRequestedAssistanceReply, BinarySerializer.Serialize(reply, false));
                 break;
@@ -547,7 +547,7 @@ internal static class StubServer
             }
             case "canrequest":
             {
-                IsDirty notify = new IsDirty();
+                CanRequestAssistanceNotify notify = new CanRequestAssistanceNotify();
                 notify.Value = argument == "on";
                 Send(device.Session, MessageKind.DeviceCanRequestAssistanceNotify, BinarySerializer.Serialize(notify, false));
                 break;
@@ -563,8 +563,8 @@ internal static class StubServer
             {
                 // a supervisor took or closed the request: the device's request is no longer open
                 device.AssistanceRequested = false;
-                AccountRecord notify = new AccountRecord();
-                notify.Kind = new DateTimeOffset(RecordSerializer.EpochStart, TimeSpan.Zero);
+                AssistanceRequestNotify notify = new AssistanceRequestNotify();
+                notify.RequestTime = new DateTimeOffset(RecordSerializer.EpochStart, TimeSpan.Zero);
                 Send(device.Session, MessageKind.RequestAssistanceNotify, BinarySerializer.Serialize(notify, false));
                 AddLog(device, "Assistance request closed by the server", DateTime.Now, DateTime.Now);
                 break;
@@ -619,9 +619,9 @@ internal static class StubServer
             case "permissions":
             {
                 // permissions <name> <flags>: the supervisor's rights change (a right taken away ends its session)
-                PayloadRange rights = new PayloadRange();
-                rights.Payload = Find(device, words[1]).Id;
-                rights.Range = (ConnectionFlags)Enum.Parse(typeof(ConnectionFlags), words[2]);
+                PermissionsNotify rights = new PermissionsNotify();
+                rights.DeviceID = Find(device, words[1]).Id;
+                rights.Flags = (ConnectionFlags)Enum.Parse(typeof(ConnectionFlags), words[2]);
                 Send(device.Session, MessageKind.UpdateUserPermissionsNotify, BinarySerializer.Serialize(rights, false));
                 break;
             }

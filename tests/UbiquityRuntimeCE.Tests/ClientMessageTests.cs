@@ -35,8 +35,8 @@ public class ClientMessageTests
         ReplyWrapper opened = new ReplyWrapper();
         Receive(client, MessageKind.DeviceOpenRequestAssistanceReply, BinarySerializer.Serialize(opened, false));
         Assert.True(client.AssistanceRequested);
-        AccountRecord closed = new AccountRecord();
-        closed.Kind = new DateTimeOffset(RecordSerializer.EpochStart, TimeSpan.Zero);
+        AssistanceRequestNotify closed = new AssistanceRequestNotify();
+        closed.RequestTime = new DateTimeOffset(RecordSerializer.EpochStart, TimeSpan.Zero);
         Receive(client, MessageKind.RequestAssistanceNotify, BinarySerializer.Serialize(closed, false));
         Assert.False(client.AssistanceRequested);
 

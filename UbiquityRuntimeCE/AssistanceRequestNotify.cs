@@ -1,10 +1,10 @@
 using System;
 [Marker]
-internal struct AccountRecord {
+internal struct AssistanceRequestNotify {
     [FieldOrder(0)]
     public byte[] Blob;
     [FieldOrder(1)]
-    public DateTimeOffset Kind;
+    public DateTimeOffset RequestTime;
     [FieldOrder(2)]
     public string Title;
     [FieldOrder(3)]

@@ -1,5 +1,5 @@
 [Marker]
-internal struct IsDirty
+internal struct CanRequestAssistanceNotify
 	{
 	[FieldOrder(0)]
 	public bool Value;

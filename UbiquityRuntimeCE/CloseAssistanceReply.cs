@@ -1,0 +1,6 @@
+[Marker]
+internal struct CloseAssistanceReply
+	{
+	[FieldOrder(0)]
+	public CloseAssistanceResult Result;
+	}

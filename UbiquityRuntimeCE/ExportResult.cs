@@ -1,0 +1,5 @@
+[Marker]
+internal struct ExportResult {
+    [FieldOrder(0)]
+    public int Status;
+}

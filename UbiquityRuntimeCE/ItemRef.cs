@@ -1,6 +1,0 @@
-[Marker]
-internal struct ItemRef
-	{
-	[FieldOrder(0)]
-	public CloseAssistanceResult Item;
-	}

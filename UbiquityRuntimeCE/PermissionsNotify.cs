@@ -1,0 +1,7 @@
+[Marker]
+internal struct PermissionsNotify {
+    [FieldOrder(0)]
+    public byte[] DeviceID;
+    [FieldOrder(1)]
+    public ConnectionFlags Flags;
+}

@@ -1,5 +1,0 @@
-[Marker]
-internal struct RevisionInfo {
-    [FieldOrder(0)]
-    public int Revision;
-}
