@@ -701,7 +701,7 @@ internal class SocketConnection : global::System.IDisposable, IRelayClient {
         }
     }
 
-    public int Listen2(int startPort, bool retry) {
+    public int Listen(int startPort, bool retry) {
         if (this.GetSocket() != null) {
             this.Close();
         }
