@@ -1544,7 +1544,7 @@ internal sealed partial class SupportClient : INotifyPropertyChanged, IDisposabl
             {
                 CloseAssistanceReply closeReply = BinarySerializer.Deserialize<CloseAssistanceReply>(envelope.Payload);
 
-                if (closeReply.Result == 0)
+                if (closeReply.Result == CloseAssistanceResult.Closed)
                 {
                     AssistanceRequested = false;
                 }
